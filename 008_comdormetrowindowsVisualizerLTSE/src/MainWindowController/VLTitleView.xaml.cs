@@ -1,0 +1,16 @@
+using com.dormetro.windows.MVVM;
+using com.dormetro.windows.ApplicationKit;
+using MVVMKit.VisualizerLTSE;
+namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
+{
+    /// <summary>
+    /// VLTitleView.xaml 的互動邏輯
+    /// </summary>
+    public partial class VLTitleView
+    {
+        public VLTitleView()
+        {
+            InitializeComponent();
+        }
+    }
+}
