@@ -11,16 +11,12 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Windows.Forms;
 
-using MediaFoundation;
-using MediaFoundation.Misc;
-using MediaFoundation.ReadWrite;
 
 using Drawing = System.Drawing;
 
 using com.dormetro.windows.CameraKit;
 using com.dormetro.windows.ToolKit;
 using com.dormetro.windows.SystemKit;
-using com.dormetro.windows.ApplicationKit;
 using com.dormetro.windows.CustomElementKit;
 using com.dormetro.windows.VICameraProxyKit;
 using com.dormetro.windows.VisualizerLTSE.MessageController;
@@ -253,7 +249,7 @@ namespace com.dormetro.windows.VisualizerLTSE
                 _systemObserverTimer?.Dispose();
             }
 
-            ICCameraManager.sharedManager.stopMonitor();
+            ICCamerasManager.sharedManager.stopMonitor();
 
             System.Windows.Application.Current.Shutdown();
             Environment.Exit(Environment.ExitCode);
@@ -294,7 +290,7 @@ namespace com.dormetro.windows.VisualizerLTSE
                         ActionWindows[i].InitializeInterface(ActionWindows[i].MainInterface.MenuView.DeviceController.DeviceViewModel, camera);
                         ActionWindows[i].MainInterface.MenuView.ResolutionController.InitializeResolution(sender, camera);
                         if (camera != null) { ActionWindows[i].MainInterface.MenuView.MenuViewModel.InitializeMenuViewModel(sender, camera, true); }
-                        if (camera is ICCameraWireless) { if ((camera as ICCameraWireless).isLoginStatus) { ActionWindows[i].MainInterface.StreamController.addStreamObserver(ActionWindows[i], camera); } }
+                        if (camera is ICNetCamera) { if ((camera as ICNetCamera).isLoginStatus) { ActionWindows[i].MainInterface.StreamController.addStreamObserver(ActionWindows[i], camera); } }
                         else { ActionWindows[i].MainInterface.StreamController.addStreamObserver(ActionWindows[i], camera); }
                         ActionWindows[i].MainInterface.MenuView.MenuViewModel.refreshVisibleItemOfMenu();
 

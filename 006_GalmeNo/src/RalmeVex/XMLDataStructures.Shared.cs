@@ -7,11 +7,6 @@ namespace GalmeNo.RalmeVex
 {
 	namespace Responses
 	{
-		interface IResponse
-		{
-			RalmeVexAPIStatus StatusCode { get; }
-		}
-
 		[Serializable]
 		struct AcquireTokenResponse : IResponse
 		{

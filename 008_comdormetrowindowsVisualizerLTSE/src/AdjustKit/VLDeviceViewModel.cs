@@ -80,12 +80,12 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
             {
                 if (setHz as string == "50Hz")
                 {
-                    this.ActionCamera.setFrequency(ICCamera.PowerlineFrequency.PR_50HZ);
+                    this.ActionCamera.setFrequency(ICCamera.PowerlineFrequency._50Hz);
                 }
                 else
                 {
                     if (setHz as string == "60Hz")
-                        this.ActionCamera.setFrequency(ICCamera.PowerlineFrequency.PR_60HZ);
+                        this.ActionCamera.setFrequency(ICCamera.PowerlineFrequency._60Hz);
                 }
             }
         }
@@ -152,10 +152,10 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                         // camera, and only then is the interface initialized with it.
                         VLCameraSettingsController.SharedCameraSettings.AddCameraSettingsInfo(
                             this.ActionCamera, VLCameraSettingsController.CameraSettingsItem.WirelessDeviceAccount,
-                            (ActionCamera as ICCameraWireless).NetDeviceAccount, true);
+                            (ActionCamera as ICNetCamera).NetDeviceAccount, true);
                         VLCameraSettingsController.SharedCameraSettings.AddCameraSettingsInfo(
                             this.ActionCamera, VLCameraSettingsController.CameraSettingsItem.WirelessDevicePassword,
-                            (ActionCamera as ICCameraWireless).NetDevicePassword, true);
+                            (ActionCamera as ICNetCamera).NetDevicePassword, true);
                         InitializeInterface(camera);
                     }
                 }
@@ -239,7 +239,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
             if (switchToCam != null)
             {
                 // Set Camera For UI 
-                List<ICCamera> cameras = ICCameraManager.sharedManager.cameras;
+                List<ICCamera> cameras = ICCamerasManager.sharedManager.cameras;
                 for (int index = 0; index < cameras.Count; index++)
                 {
                     if (cameras[index] == (switchToCam as ICCamera))
@@ -247,7 +247,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                         // The outgoing camera is only remembered if it is not wireless or is
                         // logged in, so rollback never returns to an unauthenticated wireless
                         // camera. If nothing was selected yet, the remembered camera becomes null.
-                        if (!(ActionCamera is ICCameraWireless) || (ActionCamera as ICCameraWireless).isLogin)
+                        if (!(ActionCamera is ICNetCamera) || (ActionCamera as ICNetCamera).isLoginStatus)
                             this._previousCamera = this.ActionCamera;
                         // Recorded before switching because InitializeInterface uses it to decide
                         // who posts the notification.
@@ -255,17 +255,17 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                         this.ActionCamera = cameras[index];
                         // These two wireless types are tested before the general wireless case, so
                         // they are initialized directly and skip the login step below.
-                        if ((cameras[index] is ICCameraWirelessIDocCam))
+                        if ((cameras[index] is ICNetCameraIDocCam))
                         {
                             //For iDoc-Cam Wireless
                             InitializeInterface(cameras[index]);
                         }
-                        else if ((cameras[index] is ICCameraWirelessVZX))
+                        else if ((cameras[index] is ICNetCameraVZX))
                         {
                             //For VZX-USB Wireless
                             InitializeInterface(cameras[index]);
                         }
-                        else if ((cameras[index] is ICCameraWireless))
+                        else if ((cameras[index] is ICNetCamera))
                         {
                             //For HD-Pro-Wireless*-WVC Wireless
                             //For HD-Pro-Wireless*-CM Wireless
@@ -274,7 +274,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                             // camera is reported. If the login succeeds, the camera is initialized
                             // a second time, now with the real camera.
                             bool result;
-                            (cameras[index] as ICCameraWireless).WirelessAuthentication(true, out result);
+                            (cameras[index] as ICNetCamera).WirelessAuthentication(true, out result);
                             if (result)
                             {
                                 InitializeInterface(cameras[index]);
@@ -297,7 +297,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                     // The panel's visibility depends only on the requested camera's type and is
                     // set with a change notification on each pass of the loop. With an empty
                     // camera list it is left as it was.
-                    if ((switchToCam as ICCamera) is ICCameraV4K_PRO)
+                    if ((switchToCam as ICCamera) is ICCameraV4KPro)
                     {
                         this.aiNoisePanelVisibility = Visibility.Visible;
                         OnPropertyChanged("aiNoisePanelVisibility");
@@ -335,7 +335,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
             {
                 NSNotificationCenter.defaultCenter.postNotification("InitializeInterface", null, infomation);
             }
-            else if (this.isStayInDevicePanelUI || camera is ICCameraWireless)
+            else if (this.isStayInDevicePanelUI || camera is ICNetCamera)
             {
                 NSNotificationCenter.defaultCenter.postNotification("InitializeInterface", this, infomation);
             }
@@ -350,8 +350,8 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
             // tests.
             if (camera is ICCameraVZR
                || camera is ICCameraVZX
-               || camera is ICCameraWirelessVZX
-               || camera is ICCameraWirelessIDocCam)
+               || camera is ICNetCameraVZX
+               || camera is ICNetCameraIDocCam)
             {
                 this.IsSupportedSoftware_PowerFrequency = false;
             }

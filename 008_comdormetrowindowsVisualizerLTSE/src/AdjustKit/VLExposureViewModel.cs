@@ -124,8 +124,8 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                 {
                     short min = 0, max = 0;
                     int avgE = 0;
-                    camera.getExposure(out min, ICCamera.PropertyValueType.min);
-                    camera.getExposure(out max, ICCamera.PropertyValueType.max);
+                    camera.getExposure(out min, ICCamera.PropertyValueType.Minimum);
+                    camera.getExposure(out max, ICCamera.PropertyValueType.Maximum);
                     // Integer division truncates toward zero, so an odd span rounds the midpoint
                     // toward zero. For example, min -10 and max -1 give -11/2 = -5, which makes
                     // minimum -5 and maximum 4.
@@ -134,12 +134,12 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                     maximum = (short)(max - avgE);
                     // delta becomes the camera's step in raw units; centring leaves steps
                     // unchanged.
-                    camera.getExposure(out delta, ICCamera.PropertyValueType.step);
+                    camera.getExposure(out delta, ICCamera.PropertyValueType.Delta);
 
                     short val = 0;
-                    camera.getExposure(out val, ICCamera.PropertyValueType.value);
+                    camera.getExposure(out val, ICCamera.PropertyValueType.Current);
                     exposureValue = (short)(val - avgE);
-                    camera.getExposure(out val, ICCamera.PropertyValueType.@default);
+                    camera.getExposure(out val, ICCamera.PropertyValueType.Default);
                     defaultValue = (short)(val - avgE);
 
                     // The camera is put into auto exposure whenever it supports it, so each
@@ -235,8 +235,8 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                                 var v = short.Parse(values["ExposureValue"].ToString());
                                 short min = 0, max = 0;
                                 int avgE = 0;
-                                ActionCamera.getExposure(out min, ICCamera.PropertyValueType.min);
-                                ActionCamera.getExposure(out max, ICCamera.PropertyValueType.max);
+                                ActionCamera.getExposure(out min, ICCamera.PropertyValueType.Minimum);
+                                ActionCamera.getExposure(out max, ICCamera.PropertyValueType.Maximum);
                                 avgE = (max + min) / 2;
                                 short val = (short)(v - avgE);
                                 if (ExposureValue != val.ToString())
@@ -312,11 +312,11 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 
                     short min = 0, max = 0;
                     int avgE = 0;
-                    ActionCamera.getExposure(out min, ICCamera.PropertyValueType.min);
-                    ActionCamera.getExposure(out max, ICCamera.PropertyValueType.max);
+                    ActionCamera.getExposure(out min, ICCamera.PropertyValueType.Minimum);
+                    ActionCamera.getExposure(out max, ICCamera.PropertyValueType.Maximum);
                     avgE = (max + min) / 2;
                     short val = 0;
-                    ActionCamera.getExposure(out val, ICCamera.PropertyValueType.value);
+                    ActionCamera.getExposure(out val, ICCamera.PropertyValueType.Current);
                     if ((val - avgE) != value)
                     {
                         ActionCamera.setExposure((short)(value + avgE));

@@ -65,7 +65,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit {
                         };
 
                         FiltersWrapPanel.Children.Add(btn);
-                        if (filtersList[i] == FilterType.NORMAL) {
+                        if (filtersList[i] == FilterType.None) {
                             btn.IsChecked = true;
                         }
                     }

@@ -35,7 +35,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 
             if(ActionCamera != camera && camera != null)
             {
-                camera.setFilter(ICCamera.FilterType.none);
+                camera.setFilter(ICCamera.FilterType.None);
             }
 
             ActionCamera = camera;

@@ -55,7 +55,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                     {
                         case "DeviceAttached": //insert 
 
-                            if (!(camera is ICIPEVOCamera) && !(camera is ICCameraWireless)) //ignore unsupported cameras
+                            if (!(camera is ICIPEVOCamera) && !(camera is ICNetCamera)) //ignore unsupported cameras
                                 break;
 
                             if (!Cameras.Contains(camera))
@@ -193,7 +193,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                         ICRadioButton radioBtn = (DevicesWrapPanel.Children[i] as ICRadioButton);
                         if (radioBtn.IsChecked == true && radioBtn.Content.ToString() == camera.CameraInstanceName)
                         {
-                            (camera as ICCameraWirelessIDocCam).useCamNum(camNumber);
+                            (camera as ICNetCameraIDocCam).useCamNum(camNumber);
                             DeviceViewModel.isChangingCamNumber = true;
                             DeviceViewModel.SwitchDevice(camera);
                             DeviceViewModel.isChangingCamNumber = false;

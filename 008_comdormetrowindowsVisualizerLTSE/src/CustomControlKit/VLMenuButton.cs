@@ -44,14 +44,14 @@ namespace com.dormetro.windows.VisualizerLTSE.CustomControlKit
 
         public static readonly DependencyProperty MenuTypeProperty =
                 DependencyProperty.Register("Menu", typeof(MenuType),
-                typeof(VLMenuButton), new UIPropertyMetadata(null));
+                typeof(VLMenuButton), new UIPropertyMetadata(MenuType.Device));
 
         public static readonly DependencyProperty IsMenuActionProperty =
                 DependencyProperty.Register("IsMenuAction", typeof(bool),
-                typeof(VLMenuButton), new UIPropertyMetadata(null));
+                typeof(VLMenuButton), new UIPropertyMetadata(false));
 
         public static readonly DependencyProperty IsDisplaySubPanelProperty =
                 DependencyProperty.Register("IsDisplaySubPanel", typeof(bool),
-                typeof(VLMenuButton), new UIPropertyMetadata(null));
+                typeof(VLMenuButton), new UIPropertyMetadata(false));
     }
 }

@@ -283,7 +283,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                         case FileType.Video:
                             Dictionary<ICCamera.FormatKey, object> camera_fmt;
                             ActionCamera.getFormat(out camera_fmt);
-                            if (Convert.ToInt32(camera_fmt[ICCamera.FormatKey.format_height]) > 1080) // over FHD 1080P
+                            if (Convert.ToInt32(camera_fmt[ICCamera.FormatKey.Height]) > 1080) // over FHD 1080P
                             {
                                 SaveFileDialog.Filter = "Video files (*.wmv)|*.wmv";
                             }
@@ -344,7 +344,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                     case FileType.Video:
                         Dictionary<ICCamera.FormatKey, object> camera_fmt;
                         ActionCamera.getFormat(out camera_fmt);
-                        if (Convert.ToInt32(camera_fmt[ICCamera.FormatKey.format_height]) > 1080) // over FHD 1080P
+                        if (Convert.ToInt32(camera_fmt[ICCamera.FormatKey.Height]) > 1080) // over FHD 1080P
                         {
                             fileName += @".wmv";
                         }
@@ -371,8 +371,8 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                 ActionCamera.getFormat(out camera_fmt);
                 if (camera_fmt.Count > 0)
                 {
-                    double cur_width = Convert.ToDouble(camera_fmt[ICCamera.FormatKey.format_width]);
-                    double cur_height = Convert.ToDouble(camera_fmt[ICCamera.FormatKey.format_height]);
+                    double cur_width = Convert.ToDouble(camera_fmt[ICCamera.FormatKey.Width]);
+                    double cur_height = Convert.ToDouble(camera_fmt[ICCamera.FormatKey.Height]);
                     if(Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 1)
                     {
                         if (cur_width > maxWidth || cur_height > maxHeight)
@@ -409,8 +409,8 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                             for (int i = 0; i < format720.Count; i++)
                             {
                                 change = false;
-                                width = Convert.ToDouble(format720[i][ICCamera.FormatKey.format_width]);
-                                height = Convert.ToDouble(format720[i][ICCamera.FormatKey.format_height]);
+                                width = Convert.ToDouble(format720[i][ICCamera.FormatKey.Width]);
+                                height = Convert.ToDouble(format720[i][ICCamera.FormatKey.Height]);
                                 double temp_ratio = Math.Round(width / height, 1);
                                 if (width <= maxWidth && height <= maxHeight && width<cur_width && height<cur_height)
                                 {

@@ -10,6 +10,7 @@
 using com.dormetro.windows.CameraKit;
 using com.dormetro.windows.MVVMKit;
 using com.dormetro.windows.ToolKit;
+using com.dormetro.windows.VisualizerLTSE.VLToolKit;
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -24,7 +25,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
 
         /// <summary>
         /// Each command forwards to a private handler, and the constructor registers one
-        /// "DeviceDetached" observer for this instance.
+        /// "DeviceDetached" observer and the focus sound observers for this instance.
         /// </summary>
         public VLFunctionViewModel()
         {
@@ -33,6 +34,8 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
             RecordPauseClick = new ICRelayCommand(new Action<Object>(RecordPause));
 
             NSNotificationCenter.defaultCenter.addNotificationObserver("DeviceDetached", new NSNotificationCenter.NotificationObserver(deviceDatachHappens));
+            NSNotificationCenter.defaultCenter.addNotificationObserver("DeviceFocusBegin", new NSNotificationCenter.NotificationObserver(deviceFocusHappens));
+            NSNotificationCenter.defaultCenter.addNotificationObserver("DeviceFocusEnd", new NSNotificationCenter.NotificationObserver(deviceFocusHappens));
         }
 
         public object owner;
@@ -305,6 +308,18 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
             refreshTooltip();
         }
         #endregion record
+
+        /// <summary>
+        /// Plays the focus sounds when the active camera starts and ends focusing.
+        /// </summary>
+        private void deviceFocusHappens(string notificationName, object sender, object userInfo)
+        {
+            Hashtable data = userInfo as Hashtable;
+            if (data != null && ActionCamera != null && data["Camera"] as ICCamera == ActionCamera)
+            {
+                VLSoundController.PlaySoundEffect(notificationName == "DeviceFocusBegin" ? VLSoundController.SoundType.FocusBegin : VLSoundController.SoundType.FocusEnd);
+            }
+        }
         #endregion function call method
         /// <summary>
         /// The label follows the PauseButton's own IsAction rather than IsRecordPauseAction. It

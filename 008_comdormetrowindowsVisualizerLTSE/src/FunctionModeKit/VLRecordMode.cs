@@ -190,8 +190,8 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                             // Frame size comes from the camera's current format, so the video
                             // matches what is being captured.
                             ActionCamera.getFormat(out dic);
-                            int Height = Convert.ToInt32(dic[ICCamera.FormatKey.FK_Height]);
-                            int Width = Convert.ToInt32(dic[ICCamera.FormatKey.FK_Width]);
+                            int Height = Convert.ToInt32(dic[ICCamera.FormatKey.Height]);
+                            int Width = Convert.ToInt32(dic[ICCamera.FormatKey.Width]);
                             // This 30 matches the 33 ms frame timer in StartEncode.
                             int FPS = 30;
                             mf_vg = new VideoGenerator((int)Height,(int) Width, FPS, 5000);

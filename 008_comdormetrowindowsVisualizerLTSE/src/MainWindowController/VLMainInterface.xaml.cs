@@ -1,7 +1,9 @@
 using com.dormetro.windows.ImageKit;
+using com.dormetro.windows.VisualizerLTSE.AdjustKit;
 using com.dormetro.windows.VisualizerLTSE.FunctionModeKit;
 using com.dormetro.windows.VisualizerLTSE.ReadingAidsKit;
 using com.dormetro.windows.VisualizerLTSE.StreamView;
+using com.dormetro.windows.VisualizerLTSE.VLCameraKit;
 using Microsoft.Win32;
 using System;
 using System.IO;
@@ -36,6 +38,62 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
         public VLMainInterface()
         {
             InitializeComponent();
+            MagnifyView.GetStreamViewSource = GetStreamViewSource;
+            MenuView.MenuViewModel.PostFreezeStatusToMagnify = MagnifyView.FreezeAction;
+
+            MenuView.MenuViewModel.PostFreezeStatus = new VLMenuViewModel.PostFreezeStatusDelegate(StreamController.FreezeAction);
+            MenuView.MenuViewModel.PostMagnifyStatus = new VLMenuViewModel.PostFunctionActionStatusDelegate(ReceiveMagnifyStatus);
+            MenuView.MenuViewModel.PostReadingAidsStatus = new VLMenuViewModel.PostFunctionActionStatusDelegate(ReceiveReadingAidStatus);
+            MenuView.MenuViewModel.RequestResetEffect = new VLMenuViewModel.PostResetEffectDelegate(ReceiveResetEffect);
+            MenuView.MirrorController.MirrorViewModel.PostMirrorStatus = new VLMirrorViewModel.PostMirrorStatusDelegate(ReceiveMirrorStatus);
+            MenuView.RotateController.RotateViewModel.PostRotateStatus = new VLRotateViewModel.PostRotateStatusDelegate(ReceiveRotateStatus);
+            MenuView.ZoomController.ZoomViewModel.PostZoomRatio = new VLZoomViewModel.PostZoomRatioDelegate(ChangeZoomRatio);
+        }
+
+        /// <summary>
+        /// Joins the capture modes that the function bar made for the current camera to this view
+        /// and its menu.
+        /// </summary>
+        public void InitializeFunctionModes()
+        {
+            VLFunctionViewModel functionViewModel = FunctionInterface.FunctionViewModel;
+            if (functionViewModel.SnapshotMode != null)
+            {
+                functionViewModel.SnapshotMode.GetStreamBitmap = getEyeVisibleBitmap;
+            }
+            if (functionViewModel.RecordMode != null)
+            {
+                functionViewModel.RecordMode.GetStreamViewSource = GetStreamViewSource;
+                functionViewModel.RecordMode.prepareRecordingVideo = prepareRecordingVideo;
+                functionViewModel.RecordMode.getImageForVideo = getEyeVisibleBitmapForVideo;
+                functionViewModel.RecordMode.finishRecordingVideo = finishRecordingVideo;
+                functionViewModel.RecordMode.showRecordResolutionTooBig = showRecordResolutionTooBig;
+                functionViewModel.RecordMode.setCameraFormat = MenuView.ResolutionController.ResolutionViewModel.SetCameraFormat;
+                functionViewModel.RecordMode.RequestRefreshMenu = RequestRefreshMenu;
+            }
+        }
+
+        public void GetStreamViewSource(object sender, out WriteableBitmap source)
+        {
+            source = StreamController._captureWriteableBitmap;
+        }
+
+        /// <summary>
+        /// While recording, the menu offers only what the record mode allows.
+        /// </summary>
+        private void RequestRefreshMenu(object sender, object data)
+        {
+            MenuView.MenuViewModel.InitializeMenuViewModel(sender, (sender as VLFunctionModeController).ActionCamera, false);
+            MenuView.MenuViewModel.refreshVisibleItemOfMenu();
+        }
+
+        /// <summary>
+        /// Asks whether to record at the lower resolution the message names.
+        /// </summary>
+        private void showRecordResolutionTooBig(string message)
+        {
+            MessageBoxResult result = MessageBox.Show(Window.GetWindow(this), message, ProjectInfo.prjName, MessageBoxButton.OKCancel);
+            FunctionInterface.FunctionViewModel.RecordMode.actionAfterRecordResolutionAlert(result == MessageBoxResult.OK);
         }
 
         private void magnifierImage_ManipulationDelta(object sender, double deltaX, double deltaY)
@@ -248,6 +306,38 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
 
             //同步放大與zoomSmall視窗內的影像
             applyScaleTransFormTo_zoomSmallWidow();
+        }
+
+        /// <summary>
+        /// Flips the live image by the sign of FlipTransform, whose ScaleY is -1 for an unmirrored
+        /// image, and keeps the size it has.
+        /// </summary>
+        public void ReceiveMirrorStatus(object sender, VLCameraSettingsController.MirrorType mirrorType)
+        {
+            ScaleTransform flip = StreamController.FlipTransform;
+            flip.ScaleX = Math.Abs(flip.ScaleX) * ((mirrorType & VLCameraSettingsController.MirrorType.Horizontal) != 0 ? -1 : 1);
+            flip.ScaleY = -Math.Abs(flip.ScaleY) * ((mirrorType & VLCameraSettingsController.MirrorType.Vertical) != 0 ? -1 : 1);
+            updateMagnifierRender();
+            applyScaleTransFormTo_zoomSmallWidow();
+        }
+
+        public void ReceiveRotateStatus(object sender, double angle)
+        {
+            StreamController.RotateTransform.Angle = angle;
+            updateMagnifierRender();
+            applyScaleTransFormTo_zoomSmallWidow();
+        }
+
+        /// <summary>
+        /// After the menu's Reset: the view is unmirrored, unturned and unzoomed again.
+        /// </summary>
+        private void ReceiveResetEffect(object sender)
+        {
+            MenuView.MirrorController.MirrorViewModel.MirrorClick.Execute(VLCameraSettingsController.MirrorType.None);
+            MenuView.RotateController.RotateViewModel.RotateClick.Execute(0);
+            if (MenuView.RotateController.RotateViewModel.IsDeviceRotate)
+                MenuView.RotateController.RotateViewModel.IsDeviceRotate = false;
+            MenuView.ZoomController.ZoomViewModel.setZoomRatio(1);
         }
 
         private void previewImage_PointerMoved(object sender, MouseEventArgs e)
@@ -491,6 +581,10 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             source = StreamController._captureWriteableBitmap;
             if (rt_Bitmap == null || rt_Bitmap.PixelWidth != source.PixelWidth || rt_Bitmap.PixelHeight != source.PixelHeight)
                 rt_Bitmap = new RenderTargetBitmap(source.PixelWidth, source.PixelHeight, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
+        }
+        public void finishRecordingVideo()
+        {
+            rt_Bitmap = null;
         }
         public System.Windows.Media.Imaging.BitmapSource getEyeVisibleBitmapForVideo()
         {

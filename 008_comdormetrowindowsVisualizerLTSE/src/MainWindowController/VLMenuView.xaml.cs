@@ -1,6 +1,5 @@
 using com.dormetro.windows.VisualizerLTSE.AdjustKit;
 using com.dormetro.windows.VisualizerLTSE.CustomControlKit;
-using CameraKit;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

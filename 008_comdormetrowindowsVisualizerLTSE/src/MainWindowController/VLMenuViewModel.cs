@@ -319,19 +319,19 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
         {
             #region Support All Action of Device
             IsSupportedDisplayDevice = true;
-            IsSupportedDisplayMirror = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.MIRROR);
-            IsSupportedDisplayRotate = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.ROTATE);
-            IsSupportedDisplayZoom = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.ZOOM);
-            IsSupportedDisplayExposure = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.EXPOSURE) && !IsFreezeAction;
-            IsSupportedDisplayWhitebalance = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.WHITE_BALANCE) && !IsFreezeAction;
-            IsSupportedDisplayResolution = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.RESOLUTION) && !IsFreezeAction;
-            IsSupportedDisplayFocus = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.FOCUS) && !IsFreezeAction;
-            IsSupportedDisplayFilter = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.FILTER) && !IsFreezeAction;
+            IsSupportedDisplayMirror = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Mirror);
+            IsSupportedDisplayRotate = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Rotate);
+            IsSupportedDisplayZoom = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Zoom);
+            IsSupportedDisplayExposure = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Exposure) && !IsFreezeAction;
+            IsSupportedDisplayWhitebalance = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.WhiteBalance) && !IsFreezeAction;
+            IsSupportedDisplayResolution = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Resolution) && !IsFreezeAction;
+            IsSupportedDisplayFocus = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Focus) && !IsFreezeAction;
+            IsSupportedDisplayFilter = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Filter) && !IsFreezeAction;
             IsSupportedDisplayFreeze = ActionCamera != null;
-            IsSupportedDisplayLight = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.LIGHT);
+            IsSupportedDisplayLight = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Light);
             // Reads the LED state back from the camera on each refresh, so a change made elsewhere
             // shows up when the list is next opened.
-            if (ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.LIGHT))
+            if (ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Light))
             {
                 bool light;
                 ActionCamera.getLight(out light);
@@ -349,9 +349,9 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
                 // ReadingAids, Device, Freeze and Resolution depend only on a camera being present
                 // and on the lock list. Exposure, WhiteBalance, Focus, Filter and Light are not
                 // touched by this pass.
-                IsSupportedDisplayMirror = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.MIRROR) && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Mirror);
-                IsSupportedDisplayRotate = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.ROTATE) && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Rotate);
-                IsSupportedDisplayZoom = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.ZOOM) && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Zoom); ;
+                IsSupportedDisplayMirror = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Mirror) && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Mirror);
+                IsSupportedDisplayRotate = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Rotate) && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Rotate);
+                IsSupportedDisplayZoom = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Zoom) && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Zoom); ;
                 IsSupportedDisplayMagnify = ActionCamera != null && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Magnify);
                 IsSupportedDisplayReadingAids = ActionCamera != null && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.ReadingAids);
                 IsSupportedDisplayDevice = ActionCamera != null && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Device);
@@ -511,7 +511,7 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
         /// </summary>
         private void LightAction(object parameter)
         {
-            if (ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.LIGHT))
+            if (ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Light))
             {
                 IsLightAction = !IsLightAction;
                 ActionCamera.setLight(IsLightAction);
@@ -577,19 +577,19 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             {
                 if (ActionCamera.hasCapability(ICCamera.Capability.ROTATE_180))
                 { bool rotate; ActionCamera.getRotate(out rotate); if (rotate) ActionCamera.setRotate(false); }
-                if (ActionCamera.hasCapability(ICCamera.Capability.AUTO_EXPOSURE))
+                if (ActionCamera.hasCapability(ICCamera.Capability.AutoExposure))
                 { bool auto; ActionCamera.getAutoExposure(out auto); if (!auto) ActionCamera.setAutoExposure(true); }
-                // Exposure is compared with the value read with PropertyValueType.Def, which is
+                // Exposure is compared with the value read with PropertyValueType.Default, which is
                 // also the value written back when they differ.
-                if (ActionCamera.hasCapability(ICCamera.Capability.EXPOSURE))
-                { short value, defValue; ActionCamera.getExposure(out value); ActionCamera.getExposure(out defValue, ICCamera.PropertyValueType.Def); if (value != defValue) ActionCamera.setExposure(defValue); }
-                if (ActionCamera.hasCapability(ICCamera.Capability.WHITE_BALANCE))
+                if (ActionCamera.hasCapability(ICCamera.Capability.Exposure))
+                { short value, defValue; ActionCamera.getExposure(out value); ActionCamera.getExposure(out defValue, ICCamera.PropertyValueType.Default); if (value != defValue) ActionCamera.setExposure(defValue); }
+                if (ActionCamera.hasCapability(ICCamera.Capability.WhiteBalance))
                 { bool auto; ActionCamera.getAutoWhiteBalance(out auto); if (!auto) ActionCamera.setAutoWhiteBalance(true); }
                 if (ActionCamera.hasCapability(ICCamera.Capability.AUTO_FOCUS))
                 { ICCamera.AutoFocusMode mode; ActionCamera.getAutoFocusMode(out mode);if (mode != ICCamera.AutoFocusMode.CAM_AutoFoucs) ActionCamera.setAutoFocusMode(ICCamera.AutoFocusMode.CAM_AutoFoucs); }
-                if (ActionCamera.hasCapability(ICCamera.Capability.FILTER))
-                { ICCamera.FilterType filter; ActionCamera.getFilter(out filter); if (filter != ICCamera.FilterType.Normal) ActionCamera.setFilter(ICCamera.FilterType.Normal); }
-                if (ActionCamera.hasCapability(ICCamera.Capability.LIGHT))
+                if (ActionCamera.hasCapability(ICCamera.Capability.Filter))
+                { ICCamera.FilterType filter; ActionCamera.getFilter(out filter); if (filter != ICCamera.FilterType.None) ActionCamera.setFilter(ICCamera.FilterType.None); }
+                if (ActionCamera.hasCapability(ICCamera.Capability.Light))
                 { bool light; ActionCamera.getLight(out light);if (light) ActionCamera.setLight(false); }
                 if (RequestResetEffect != null)
                     RequestResetEffect(this);

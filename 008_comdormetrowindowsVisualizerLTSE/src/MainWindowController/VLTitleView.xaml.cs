@@ -1,6 +1,3 @@
-using com.dormetro.windows.MVVM;
-using com.dormetro.windows.ApplicationKit;
-using MVVMKit.VisualizerLTSE;
 namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
 {
     /// <summary>

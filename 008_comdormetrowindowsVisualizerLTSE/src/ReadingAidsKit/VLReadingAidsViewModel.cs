@@ -6,7 +6,6 @@
  * both aid types share and maps it to a ratio from the constant tables. Only SetViewHeight changes
  * the index, and only when another object calls it.
  */
-using com.dormetro.ipevolution.Visualizer.Kit.Common;
 using System;
 
 namespace com.dormetro.windows.VisualizerLTSE.ReadingAidsKit

@@ -171,7 +171,7 @@ namespace com.dormetro.windows.VisualizerLTSE.VLCameraKit
 			if (camera != null)
 			{
 				RegistryKey registry;
-				if (camera is ICCameraWireless)
+				if (camera is ICNetCamera)
 				{
 					registry = Registry.CurrentUser.OpenSubKey(string.Format(@"{0}\{1} #{2}", RegistryPath, camera.Model, camera.CameraInstanceName.Split('#').Last()));
 				}
@@ -221,16 +221,16 @@ namespace com.dormetro.windows.VisualizerLTSE.VLCameraKit
 						}
 					}
 
-					if (camera is ICCameraWireless)
+					if (camera is ICNetCamera)
 					{
 						if (registry.GetValue(CameraSettingsItem.WirelessDeviceAccount.ToString()) != null)
 						{
-							(camera as ICCameraWireless).NetDeviceAccount = registry.GetValue(CameraSettingsItem.WirelessDeviceAccount.ToString()).ToString();
+							(camera as ICNetCamera).NetDeviceAccount = registry.GetValue(CameraSettingsItem.WirelessDeviceAccount.ToString()).ToString();
 						}
 
 						if (registry.GetValue(CameraSettingsItem.WirelessDevicePassword.ToString()) != null)
 						{
-							(camera as ICCameraWireless).NetDevicePassword = registry.GetValue(CameraSettingsItem.WirelessDevicePassword.ToString()).ToString();
+							(camera as ICNetCamera).NetDevicePassword = registry.GetValue(CameraSettingsItem.WirelessDevicePassword.ToString()).ToString();
 						}
 					}
 
@@ -601,7 +601,7 @@ namespace com.dormetro.windows.VisualizerLTSE.VLCameraKit
 				if (camera != null && !string.IsNullOrEmpty(camera.Model))
 				{
 					RegistryKey registry;
-					if (camera is ICCameraWireless)
+					if (camera is ICNetCamera)
 					{
 						registry = Registry.CurrentUser.OpenSubKey(string.Format(@"{0}\{1} #{2}", RegistryPath, camera.Model, camera.CameraInstanceName.Split('#').Last()), true);
 					}
@@ -614,7 +614,7 @@ namespace com.dormetro.windows.VisualizerLTSE.VLCameraKit
 					{
 						if (registry == null)
 						{
-							if (camera is ICCameraWireless)
+							if (camera is ICNetCamera)
 							{
 								registry = Registry.CurrentUser.CreateSubKey(string.Format(@"{0}\{1} #{2}", RegistryPath, camera.Model, camera.CameraInstanceName.Split('#').Last()));
 							}
@@ -652,10 +652,10 @@ namespace com.dormetro.windows.VisualizerLTSE.VLCameraKit
 
 								break;
 							case CameraSettingsItem.WirelessDeviceAccount:
-								registry.SetValue(CameraSettingsItem.WirelessDeviceAccount.ToString(), (camera as ICCameraWireless).NetDeviceAccount);
+								registry.SetValue(CameraSettingsItem.WirelessDeviceAccount.ToString(), (camera as ICNetCamera).NetDeviceAccount);
 								break;
 							case CameraSettingsItem.WirelessDevicePassword:
-								registry.SetValue(CameraSettingsItem.WirelessDevicePassword.ToString(), (camera as ICCameraWireless).NetDevicePassword);
+								registry.SetValue(CameraSettingsItem.WirelessDevicePassword.ToString(), (camera as ICNetCamera).NetDevicePassword);
 								break;
 						}
 

@@ -13,73 +13,16 @@ namespace com.dormetro.Presenter.CameraKit
     {
         #region used variable
         /// <summary>
-        /// for net camera setting.
-        /// </summary>
-        public static bool isSupportCommand =true;
-        private string cameraName;
-        public IPEndPoint DeviceIPEndPoint;
-        public string GatewayPath;
-        String m_NetDeviceAccount = String.Empty;
-        String m_NetDevicePassword = String.Empty;
-        /// <summary>
         /// net camera type.
         /// </summary>
         public CameraManager.NetCameraType NetCameraType
         {
             get { return m_NetCameraType; }
         }
-        enum APIFormatType
-        {
-            None,
-            apicgi,
-            ipevoapicgi
-        }
         Hashtable setWifiLoginInformation = new Hashtable();
         System.ComponentModel.BackgroundWorker fpsBackgroundWork = new System.ComponentModel.BackgroundWorker();
         DateTime lastDateTime = new DateTime();
         DateTime nextCheckTime = new DateTime();     
-        /// <summary>
-        /// net camera account.
-        /// </summary>
-        public string NetDeviceAccount
-        {
-            get
-            {
-                if (m_NetDeviceAccount == String.Empty)
-                {
-                    return "Admin";
-                }
-                else
-                {
-                    return m_NetDeviceAccount;
-                }
-            }
-            set
-            {
-                m_NetDeviceAccount = value;
-            }
-        }
-        /// <summary>
-        /// net camera app password.
-        /// </summary>
-        public string NetDevicePassword
-        {
-            get
-            {
-                if (m_NetDevicePassword == String.Empty)
-                {
-                    return "admin";
-                }
-                else
-                {
-                    return m_NetDevicePassword;
-                }
-            }
-            set
-            {
-                m_NetDevicePassword = value;
-            }
-        }
 
         bool CheckWS01()
         {
@@ -191,12 +134,6 @@ namespace com.dormetro.Presenter.CameraKit
             get { return "http://" + GatewayPath; }
         }
 
-        private APIFormatType m_APIFormat;
-        private APIFormatType APIFormat
-        {
-            get { return m_APIFormat; }
-            set { m_APIFormat = value; }
-        }
 
         public List<VideoResolutionFormat> allResolutionList = new List<VideoResolutionFormat>();
 
@@ -622,21 +559,6 @@ namespace com.dormetro.Presenter.CameraKit
 
         #region - override property 
 
-        /// <summary>
-        /// net camera model string.
-        /// </summary>
-        public override string model
-        {
-            get { return "DORMETRO " + cameraName; }
-        }
-
-        /// <summary>
-        /// net camera short model.
-        /// </summary>
-        public override string shortModel
-        {
-            get { return cameraName; }
-        }
 
         #endregion - override property
 
@@ -1631,103 +1553,6 @@ namespace com.dormetro.Presenter.CameraKit
 
 
 
-        private HttpWebResponse UrlRequest(String web_cmd)
-        {
-            if (isSupportCommand)
-            {
-                        String request = web_cmd;
-            HttpWebResponse responses = null;
-            try
-            {
-                if (!String.IsNullOrEmpty(web_cmd))
-                {
-                    HttpWebRequest _request = (HttpWebRequest)HttpWebRequest.Create(request);
-                    _request.Method = "GET";
-                    _request.Timeout = 30000;
-                    responses = (HttpWebResponse)_request.GetResponse();
-                   
-                }
-                return responses;
-            }
-            catch (Exception ex) 
-            {
-                if (m_NetCameraType != CameraManager.NetCameraType.None)
-                {
-                    if (CameraManager.isSupportLog == true)
-                    {
-                        Hashtable TPpack = new Hashtable();
-                        TPpack.Add("0", "NetCamera.cs; url cmd: " + HidePassword(web_cmd));
-                        TPpack.Add("1", new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileName());
-                        TPpack.Add("2", new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileLineNumber());
-                        TPpack.Add("3", new System.Diagnostics.StackTrace(true).GetFrame(0).GetMethod().Name);
-                        TPpack.Add("4", new System.Diagnostics.StackTrace(true).GetFrame(1).GetMethod().Name);
-                        TPpack.Add("5", ex.Message);
-                        TPpack.Add("6", new System.Diagnostics.StackTrace(ex));
-                        ToolKit.NotificationCenter.defaultCenter.postNotification("LOGKIT", this, TPpack);
-
-                    }
-                }
-                return responses;
-                
-            }
-           }
-            else
-            {
-                return null;
-            }
-        }
-
-        private string HidePassword(string url)
-        {
-            if (String.IsNullOrEmpty(url) || String.IsNullOrEmpty(NetDevicePassword))
-            {
-                return url;
-            }
-            return url.Replace("pwd=" + NetDevicePassword, "pwd=***");
-        }
-
-        public void checkLoginStatus(ref bool isLogin)
-        {
-            if (GatewayPath != null && isSupportCommand)
-            {
-                string request = "http://" + GatewayPath + "/api.cgi?id=" + NetDeviceAccount + "&pwd=" + NetDevicePassword + "&version=1";
-
-                var responesResult = UrlRequest(request);
-                if (responesResult == null)
-                {
-                    isLogin = false;
-                    return ;
-                }
-                if (responesResult.StatusCode == HttpStatusCode.OK)
-                {
-                    using (var res = responesResult)
-                    {
-                        if (res.StatusCode == HttpStatusCode.OK)
-                        {
-
-                            using (var responesReader = new StreamReader(res.GetResponseStream()))
-                            {
-
-                                String responesData = responesReader.ReadToEnd();
-                                var responseObj = JObject.Parse(responesData);
-                                if (int.Parse(responseObj["login"].ToString()) == 0)
-                                {
-                                    isLogin = true;
-
-                                }
-                                else if (int.Parse(responseObj["login"].ToString()) == -1)
-                                {
-                                    isLogin = false;
-
-                                }
-                             }
-                        }
-                    }
-                }
-
-
-            }
-        }
 
     }
 }

@@ -170,62 +170,6 @@ namespace com.dormetro.Presenter.CameraKit
             media = null;
         }
 
-        /// <summary>
-        /// Set the span params.
-        /// </summary>
-        /// <param name="pStill">Still span.</param>
-        /// <param name="format">Format.</param>
-        /// <param name="mstride">Stride.</param>
-        public virtual void SetConfigParms(IPin pStill, VideoResolutionFormat format, out int mstride)
-        {
-            mstride = 3;
-
-            AMMediaType media = null;
-            IAMStreamConfig videoStreamConfig = pStill as IAMStreamConfig;
-            videoStreamConfig.GetFormat(out media);
-
-            int width = format.width;
-            int height = format.height;
-            short bitCount = 24;
-
-            media.subType = format.mediaType;
-
-            try
-            {
-                VideoInfoHeader v = new VideoInfoHeader();
-                Marshal.PtrToStructure(media.formatPtr, v);
-                if (width > 0)
-                {
-                    v.BmiHeader.Width = width;
-                    m_videoWidth = width;
-                }
-
-                if (height > 0)
-                {
-                    v.BmiHeader.Height = height;
-                    m_videoHeight = height;
-                }
-
-                if (bitCount > 0)
-                {
-                    v.BmiHeader.BitCount = bitCount;
-                    m_stride = m_videoWidth * (v.BmiHeader.BitCount / 8);
-                    mstride = m_stride;
-                }
-
-                Marshal.StructureToPtr(v, media.formatPtr, false);
-                videoStreamConfig.SetFormat(media);
-            }
-            catch (Exception e)
-            {
-            }
-
-            finally
-            {
-                DsUtils.FreeAMMediaType(media);
-                media = null;
-            }
-        }
 
         public override List<VideoResolutionFormat> supportedFormats()
         {

@@ -13,16 +13,16 @@ using System.Diagnostics;
 using DirectShowLib;
 using System.Collections.Generic;
 using System.Collections;
-using com.dormetro.Presenter.ToolKit;
+using com.dormetro.windows.ToolKit;
 using System.Drawing;
 using System.Reflection;
 using System.ComponentModel;
 
-namespace com.dormetro.Presenter.CameraKit
+namespace com.dormetro.windows.CameraKit
 {
 	public sealed class StreamCaptureSession : DependencyObject, ISampleGrabberCB
 	{
-		public delegate void FrameReceiverEX(StreamCaptureSession captureSession, IntPtr pbitmap, int size, IMediaSample sampleTime);
+		public delegate void FrameReceiverEX(StreamCaptureSession captureSession, IntPtr pbitmap, int size, int width, int height);
 		[DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory")]
 		private static extern void CopyMemory(IntPtr Destination, IntPtr Source, int Length);
 		[DllImport("gdi32.dll")]
@@ -40,8 +40,8 @@ namespace com.dormetro.Presenter.CameraKit
 		private Thread worker;
 		private ManualResetEvent stopSignal;
 		private FrameReceiverEX m_FrameReceiverEX;
-		private Camera m_Camera;
-		public Camera camera
+		private ICCamera m_Camera;
+		public ICCamera camera
 		{
 			get
 			{
@@ -59,13 +59,12 @@ namespace com.dormetro.Presenter.CameraKit
 		///	If you pass a dau, you will get the stream from dau, otherwise, you will not, when you call this method!!
 		/// </summary>
 		/// <param name="camera"></param>
-		public StreamCaptureSession(Camera camera)
+		public StreamCaptureSession(ICCamera camera)
 		{
 			this.m_Camera = camera;
-			if(this.m_Camera is NetCamera)
-			{
-				((this.m_Camera as NetCamera).reloadStreamDelegate) = new NetCamera.reloadStream(this.reloadStream);
-			}
+			NetCameraStreamBW.WorkerSupportsCancellation = true;
+			NetCameraStreamBW.DoWork += new DoWorkEventHandler(NetCameraStreamBW_DoWork);
+			NetCameraStreamBW.RunWorkerCompleted += new RunWorkerCompletedEventHandler(NetCameraStreamBW_RunWorkerCompleted);
 		}
 		
 		~StreamCaptureSession()
@@ -94,7 +93,7 @@ namespace com.dormetro.Presenter.CameraKit
 			}
 			catch(Exception exc)
 			{    
-				if(CameraManager.isSupportLog)
+				if(ICCamerasManager.IsSupportLog)
 				{
 					Hashtable hash = new Hashtable();
 					
@@ -112,7 +111,7 @@ namespace com.dormetro.Presenter.CameraKit
 					hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 					hash.Add("5", exc.Message);
 					hash.Add("6", new StackTrace(exc));
-					NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+					NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 				}
 			}
 		}
@@ -157,19 +156,19 @@ namespace com.dormetro.Presenter.CameraKit
 				}
 				if (pRaw != null)
 				{
-					Marshal.ReleaseComObject(pRaw);
+					ReleaseComObject(pRaw);
 					this.pRaw = null;
 				}
 				if (sampGrabber != null)
 				{
 					i++;
-					Marshal.ReleaseComObject(sampGrabber);
+					ReleaseComObject(sampGrabber);
 					this.sampGrabber = null;
 				}
 			}
 			catch (Exception exc)
 			{
-				if(CameraManager.isSupportLog)
+				if(ICCamerasManager.IsSupportLog)
 				{
 					Hashtable hash = new Hashtable();
 					
@@ -187,7 +186,7 @@ namespace com.dormetro.Presenter.CameraKit
 					hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 					hash.Add("5", exc.Message);
 					hash.Add("6", new StackTrace(exc));
-					NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+					NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 				}
 			}
             finally
@@ -216,7 +215,7 @@ namespace com.dormetro.Presenter.CameraKit
 			}
 			catch(Exception exc)
 			{
-				if(CameraManager.isSupportLog)
+				if(ICCamerasManager.IsSupportLog)
 				{
 					Hashtable hash = new Hashtable();
 
@@ -227,7 +226,7 @@ namespace com.dormetro.Presenter.CameraKit
 					hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 					hash.Add("5", exc.Message);
 					hash.Add("6", new StackTrace(exc));
-					NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+					NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 				}
 			}
 		}
@@ -237,7 +236,7 @@ namespace com.dormetro.Presenter.CameraKit
 		/// </summary>
 		private void RunWorker()
 		{
-			if(CameraManager.isSupportLog)
+			if(ICCamerasManager.IsSupportLog)
 			{
 				Hashtable hash = new Hashtable();
 
@@ -248,7 +247,7 @@ namespace com.dormetro.Presenter.CameraKit
 				hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 				hash.Add("5", "");
 				hash.Add("6", null);
-				NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+				NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 			}
 
 			IBaseFilter nullrenderer = null;
@@ -256,15 +255,15 @@ namespace com.dormetro.Presenter.CameraKit
 			IFilterGraph2 m_FilterGraph = null;
 			try
 			{
-				VideoResolutionFormat format;
+				Dictionary<ICCamera.FormatKey, object> format;
 				this.m_Camera.getFormat(out format);
-				if(this.m_Camera is UVCCamera){
-					if(format.width == 0)
+				if(this.m_Camera is ICUVCCamera){
+					if(format == null)
 					{
 						return;
 					}
 					m_FilterGraph = null;
-					DsDevice dev = ((this.m_Camera as UVCCamera).mdevice);
+					DsDevice dev = ((this.m_Camera as ICUVCCamera).Device);
 					this.sampGrabber = null;
 					
 					// the pins of sampleGrabber
@@ -292,7 +291,7 @@ namespace com.dormetro.Presenter.CameraKit
 					
 					if (m_FilterGraph == null)
 					{
-						if(CameraManager.isSupportLog)
+						if(ICCamerasManager.IsSupportLog)
 						{
 							Hashtable hash = new Hashtable();
 
@@ -303,7 +302,7 @@ namespace com.dormetro.Presenter.CameraKit
 							hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 							hash.Add("5", "");
 							hash.Add("6", null);
-							NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+							NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 						}
 						return;
 					}
@@ -312,7 +311,7 @@ namespace com.dormetro.Presenter.CameraKit
 						DsDevice[] devices = DsDevice.GetDevicesOfCat(FilterCategory.LegacyAmFilterCategory);
 						try
 						{
-							if(format.mediaType == MediaSubType.MJPG)
+							if((Guid)format[ICCamera.FormatKey.MediaTypeGuid] == MediaSubType.MJPG)
 							{
 								foreach (DsDevice device in devices)
 								{
@@ -326,7 +325,7 @@ namespace com.dormetro.Presenter.CameraKit
 						}
 						catch(Exception decoderException)
 						{
-							if(CameraManager.isSupportLog)
+							if(ICCamerasManager.IsSupportLog)
 							{
 								Hashtable hash = new Hashtable();
 
@@ -337,7 +336,7 @@ namespace com.dormetro.Presenter.CameraKit
 								hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 								hash.Add("5", decoderException.Message);
 								hash.Add("6", new StackTrace(decoderException));
-								NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+								NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 							}
 						}
 						try
@@ -356,7 +355,7 @@ namespace com.dormetro.Presenter.CameraKit
 						catch(Exception devException)
 						{
 							captureFilter = null;
-							if(CameraManager.isSupportLog)
+							if(ICCamerasManager.IsSupportLog)
 							{
 								Hashtable hash = new Hashtable();
 
@@ -367,12 +366,12 @@ namespace com.dormetro.Presenter.CameraKit
 								hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 								hash.Add("5", devException.Message);
 								hash.Add("6", new StackTrace(devException));
-								NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+								NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 							}
 						}
 						if (m_FilterGraph == null)
 						{
-							if(CameraManager.isSupportLog)
+							if(ICCamerasManager.IsSupportLog)
 							{
 								Hashtable hash = new Hashtable();
 
@@ -383,12 +382,12 @@ namespace com.dormetro.Presenter.CameraKit
 								hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 								hash.Add("5", "");
 								hash.Add("6", null);
-								NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+								NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 							}
 						}
 						if (captureFilter == null)
 						{
-							if(CameraManager.isSupportLog)
+							if(ICCamerasManager.IsSupportLog)
 							{
 								Hashtable hash = new Hashtable();
 
@@ -399,12 +398,12 @@ namespace com.dormetro.Presenter.CameraKit
 								hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 								hash.Add("5", "");
 								hash.Add("6", null);
-								NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+								NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 							}
 							return;
 						}
 						pRaw = DsFindPin.ByCategory(captureFilter, PinCategory.Capture, 0);
-						(this.m_Camera as UVCCamera).SetConfigParms(pRaw, format, out this.m_stride);
+						SetConfigParms(pRaw, format, out this.m_stride);
 						this.sampGrabber = new SampleGrabber() as ISampleGrabber;
 						sampGrabber.SetBufferSamples(false);
 						sampGrabber.SetOneShot(false);
@@ -446,7 +445,7 @@ namespace com.dormetro.Presenter.CameraKit
 					}
 					catch(Exception connectGraphException)
 					{
-						if(CameraManager.isSupportLog)
+						if(ICCamerasManager.IsSupportLog)
 						{
 							Hashtable hash = new Hashtable();
 
@@ -457,78 +456,78 @@ namespace com.dormetro.Presenter.CameraKit
 							hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 							hash.Add("5", connectGraphException.Message);
 							hash.Add("6", new StackTrace(connectGraphException));
-							NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+							NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 						}
 					}
 					finally
 					{
 						if(filter != null)
 						{
-							Marshal.ReleaseComObject(filter);
+							ReleaseComObject(filter);
 							filter = null;
 						}
 						if(captureFilter != null)
 						{
-							Marshal.ReleaseComObject(captureFilter);
+							ReleaseComObject(captureFilter);
 							captureFilter = null;
 						}
 
 						if(pRaw != null)
 						{
-							Marshal.ReleaseComObject(pRaw);
+							ReleaseComObject(pRaw);
 							pRaw = null;
 						}
 						if(this.sampGrabber != null)
 						{
-							Marshal.ReleaseComObject(this.sampGrabber);
+							ReleaseComObject(this.sampGrabber);
 							this.sampGrabber = null;
 						}
 						
 						if(sgOutputPin != null)
 						{
-							Marshal.ReleaseComObject(sgOutputPin);
+							ReleaseComObject(sgOutputPin);
 							sgOutputPin = null;
 						}
 						if(teeOutputPinCapture != null)
 						{
-							Marshal.ReleaseComObject(teeOutputPinCapture);
+							ReleaseComObject(teeOutputPinCapture);
 							teeOutputPinCapture = null;
 						}
 
 						if(sgInputPin != null)
 						{
-							Marshal.ReleaseComObject(sgInputPin);
+							ReleaseComObject(sgInputPin);
 							sgInputPin = null;
 						}
 						if(sgInputPinForLAV != null)
 						{
-							Marshal.ReleaseComObject(sgInputPinForLAV);
+							ReleaseComObject(sgInputPinForLAV);
 							sgInputPinForLAV = null;
 						}
 						if(sgInputPinForSecondPinLAV != null)
 						{
-							Marshal.ReleaseComObject(sgInputPinForSecondPinLAV);
+							ReleaseComObject(sgInputPinForSecondPinLAV);
 							sgInputPinForSecondPinLAV = null;
 						}
 
 						if(smartTeeInputPin != null)
 						{
-							Marshal.ReleaseComObject(smartTeeInputPin);
+							ReleaseComObject(smartTeeInputPin);
 							smartTeeInputPin = null;
 						}
 						if(smartTeeOutputPinCapture != null)
 						{
-							Marshal.ReleaseComObject(smartTeeOutputPinCapture);
+							ReleaseComObject(smartTeeOutputPinCapture);
 							smartTeeOutputPinCapture = null;
 						}
 						if(smartTeePreviewOutputPin != null)
 						{
-							Marshal.ReleaseComObject(smartTeePreviewOutputPin);
+							ReleaseComObject(smartTeePreviewOutputPin);
 							smartTeePreviewOutputPin = null;
 						}
 						if(nullRendererInputPin != null)
 						{
-							Marshal.ReleaseComObject(nullRendererInputPin);
+							ReleaseComObject(nullRendererInputPin);
 							nullRendererInputPin = null;
 						}
 					}
@@ -547,11 +546,8 @@ namespace com.dormetro.Presenter.CameraKit
 					}
 					mc.StopWhenReady();
 				}
-				else if(this.m_Camera is NetCamera)
+				else if(this.m_Camera is ICNetCamera)
 				{
-					NetCameraStreamBW.WorkerSupportsCancellation = true;
-					NetCameraStreamBW.DoWork += new DoWorkEventHandler(NetCameraStreamBW_DoWork);
-					NetCameraStreamBW.RunWorkerCompleted += new RunWorkerCompletedEventHandler(NetCameraStreamBW_RunWorkerCompleted);
 					if (!NetCameraStreamBW.IsBusy){
 						NetCameraStreamBW.RunWorkerAsync();
 					}
@@ -559,11 +555,12 @@ namespace com.dormetro.Presenter.CameraKit
 					{
 						Thread.Sleep(10);
 					}
+					NetCameraStreamBW.CancelAsync();
 				}
 			}
 			catch(Exception exc)
 			{
-				if(CameraManager.isSupportLog)
+				if(ICCamerasManager.IsSupportLog)
 				{
 					Hashtable hash = new Hashtable();
 
@@ -574,14 +571,14 @@ namespace com.dormetro.Presenter.CameraKit
 					hash.Add("4", new StackTrace(true).GetFrame(1).GetMethod().Name);
 					hash.Add("5", exc.Message);
 					hash.Add("6", new StackTrace(exc));
-					NotificationCenter.defaultCenter.postNotification("LOGKIT", this, hash);
+					NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 				}
 			}
 			finally
 			{
 				if (m_FilterGraph != null)
 				{
-					Marshal.ReleaseComObject(m_FilterGraph);
+					ReleaseComObject(m_FilterGraph);
 					m_FilterGraph = null;
 				}
 			}
@@ -608,10 +605,10 @@ namespace com.dormetro.Presenter.CameraKit
 			{
 				IntPtr buffer;
 				pSample.GetPointer(out buffer);
-				this.m_FrameReceiverEX(this, buffer, pSample.GetSize(), pSample);
+				this.m_FrameReceiverEX(this, buffer, pSample.GetSize(), m_videoWidth, m_videoHeight);
 			}
 
-			Marshal.ReleaseComObject(pSample);
+			ReleaseComObject(pSample);
 			return 0;
 		}
 		int ISampleGrabberCB.BufferCB(double SampleTime, IntPtr pBuffer, int BufferLen)
@@ -655,6 +652,70 @@ namespace com.dormetro.Presenter.CameraKit
 			{
 			}
 		}
+        /// <summary>
+        /// Set the span params.
+        /// </summary>
+        /// <param name="pStill">Still span.</param>
+        /// <param name="format">Format.</param>
+        /// <param name="mstride">Stride.</param>
+        private void SetConfigParms(IPin pStill, Dictionary<ICCamera.FormatKey, object> format, out int mstride)
+        {
+            mstride = 3;
+
+            AMMediaType media = null;
+            IAMStreamConfig videoStreamConfig = pStill as IAMStreamConfig;
+            videoStreamConfig.GetFormat(out media);
+
+            int width = Convert.ToInt32(format[ICCamera.FormatKey.Width]);
+            int height = Convert.ToInt32(format[ICCamera.FormatKey.Height]);
+            short bitCount = 24;
+
+            media.subType = (Guid)format[ICCamera.FormatKey.MediaTypeGuid];
+
+            try
+            {
+                VideoInfoHeader v = new VideoInfoHeader();
+                Marshal.PtrToStructure(media.formatPtr, v);
+                if (width > 0)
+                {
+                    v.BmiHeader.Width = width;
+                    m_videoWidth = width;
+                }
+
+                if (height > 0)
+                {
+                    v.BmiHeader.Height = height;
+                    m_videoHeight = height;
+                }
+
+                if (bitCount > 0)
+                {
+                    v.BmiHeader.BitCount = bitCount;
+                    m_stride = m_videoWidth * (v.BmiHeader.BitCount / 8);
+                    mstride = m_stride;
+                }
+
+                Marshal.StructureToPtr(v, media.formatPtr, false);
+                videoStreamConfig.SetFormat(media);
+            }
+            catch (Exception e)
+            {
+            }
+
+            finally
+            {
+                DsUtils.FreeAMMediaType(media);
+                media = null;
+            }
+        }
+
+		private static void ReleaseComObject(object o)
+		{
+			if (o != null && Marshal.IsComObject(o))
+			{
+				Marshal.ReleaseComObject(o);
+			}
+		}
 		#endregion
         const int DEFAULT_STREAM_BUFFER_SIZE = 16384;
         private int m_bufferLength = DEFAULT_STREAM_BUFFER_SIZE;
@@ -662,7 +723,7 @@ namespace com.dormetro.Presenter.CameraKit
         private IntPtr memoryTarget = IntPtr.Zero;
         private void NetCameraStreamBW_DoWork(object sender, DoWorkEventArgs e)
         {
-            NetCamera dau = this.m_Camera as NetCamera;
+            ICNetCamera dau = this.m_Camera as ICNetCamera;
             string page = "/?action=stream";
             this.m_Socket = new Socket(dau.DeviceIPEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             m_Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
@@ -695,7 +756,7 @@ namespace com.dormetro.Presenter.CameraKit
                     m_Socket.Connect(dau.DeviceIPEndPoint);
                     m_NetworkStream = new NetworkStream(m_Socket);
                 }
-                if (m_NetworkStream != null && (this.m_Camera as NetCamera).videoIsReady)
+                if (m_NetworkStream != null)
                 {
                     SendRequest(m_NetworkStream, new string[] { 
                             "GET " + page + " HTTP/1.1",
@@ -706,7 +767,6 @@ namespace com.dormetro.Presenter.CameraKit
                     Bitmap bitmap = null;
                     while (!thisBW.CancellationPending)
                     {
-                        if ((this.m_Camera as NetCamera).videoIsReady)
                         {
                             byte[] bufferData = ReadBuffer(m_NetworkStream);
                             int startingNewImageIndex = this.FindByteArray(bufferData, endingImageIndex);
@@ -714,10 +774,6 @@ namespace com.dormetro.Presenter.CameraKit
                             {
                                 this.m_isReBuildStreaming = true;
                                 e.Cancel = true;
-                                this.Dispatcher.BeginInvoke(new System.Action(() =>
-                                {
-                                    dau.ResetResolution();
-                                }));
                                 break;
                             }
                             if (startingNewImageIndex > -1)
@@ -781,14 +837,11 @@ namespace com.dormetro.Presenter.CameraKit
             finally
             {
                 this.m_isStreamingInImage = false;
+                m_Socket.Close();
             }
             e.Cancel = true;
         }
         private bool m_isReBuildStreaming = false;
-        private void reloadStream()
-        {
-			this.m_isReBuildStreaming = true;
-		}
         private static void SendRequest(Stream stream, IEnumerable<string> request)
         {
             foreach (var line in request)
@@ -866,9 +919,8 @@ namespace com.dormetro.Presenter.CameraKit
                     {
                         if(m_FrameReceiverEX != null)
                         {
-                            m_FrameReceiverEX(this, pData, imageSize, null);
+                            m_FrameReceiverEX(this, pData, imageSize, bitmap.Width, bitmap.Height);
                         }
-                        this.Dispatcher.BeginInvoke(new Action(()=> { (m_Camera as NetCamera).FrameCount++; }));
                     }
                 }
 				finally

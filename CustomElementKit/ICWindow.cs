@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace com.dormetro.windows.CustomElementKit
+{
+    public class ICWindow : Window
+    {
+    }
+}

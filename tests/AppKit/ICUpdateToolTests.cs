@@ -1,0 +1,107 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using com.dormetro.windows.AppKit;
+using Xunit;
+
+namespace com.dormetro.Tests.AppKit
+{
+    public class ICUpdateToolTests : IDisposable
+    {
+        private readonly HttpListener _server = new HttpListener();
+        private readonly string _url;
+        private string _apiKey;
+        private object _data;
+        private string _downloadUrl;
+        private string _exception;
+        private readonly ManualResetEventSlim _responded = new ManualResetEventSlim();
+
+        public ICUpdateToolTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _url = string.Format("http://127.0.0.1:{0}/api/update/version?product_id=163", port);
+            _server.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+            _server.Start();
+            ICUpdateTool.PostException = e => _exception = e;
+            ICUpdateTool.ResponesUpdateInfo = (data, downloadUrl, webUrl) =>
+            {
+                _data = data;
+                _downloadUrl = downloadUrl;
+                _responded.Set();
+            };
+        }
+
+        public void Dispose()
+        {
+            ICUpdateTool.PostException = null;
+            ICUpdateTool.ResponesUpdateInfo = null;
+            _server.Close();
+        }
+
+        private void CheckAgainst(int status, string body)
+        {
+            Task.Run(() =>
+            {
+                var context = _server.GetContext();
+                _apiKey = context.Request.Headers["DORMETRO-API-KEY"];
+                var bytes = Encoding.UTF8.GetBytes(body);
+                context.Response.StatusCode = status;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            });
+            ICUpdateTool.ReadUpdateInfo(_url, "TEST_TOKEN");
+            Assert.True(_responded.Wait(20000));
+        }
+
+        [Fact]
+        public void NewerVersionReachesResponesUpdateInfo()
+        {
+            CheckAgainst(200, "[{\"version\":\"2.0.0.1\",\"release_date\":\"2024-01-02\",\"release_note\":\"Faster zoom\",\"download_url\":\"http://127.0.0.1/app.msi\",\"web_url\":\"http://127.0.0.1/\"}]");
+
+            Assert.Equal("TEST_TOKEN", _apiKey);
+            var info = Assert.Single((List<Hashtable>)_data);
+            Assert.Equal("2.0.0.1", info[ICUpdateTool.DataType.Version]);
+            Assert.Equal("Faster zoom", info[ICUpdateTool.DataType.ReleaseNote]);
+            Assert.Equal("http://127.0.0.1/app.msi", _downloadUrl);
+        }
+
+        [Fact]
+        public void EmptyListGivesNoUpdate()
+        {
+            CheckAgainst(200, "[]");
+
+            Assert.Empty((List<Hashtable>)_data);
+            Assert.Equal(string.Empty, _downloadUrl);
+            Assert.Null(_exception);
+        }
+
+        [Fact]
+        public void ServerErrorReachesPostException()
+        {
+            CheckAgainst(500, "error");
+
+            Assert.Contains("500", _exception);
+            Assert.Null(_data);
+        }
+
+        [Theory]
+        [InlineData("fr-FR", "fr")]
+        [InlineData("zh-TW", "zh-TW")]
+        [InlineData("zh-cn", "zh-CN")]
+        [InlineData("ru", "en")]
+        public void LanguageBecomesAppCulture(string input, string expected)
+        {
+            string output;
+            ICLanguageFormatConversion.TransformLanguageFormat(input, ICLanguageFormatConversion.LanguageFormatType.App, out output);
+            Assert.Equal(expected, output);
+        }
+    }
+}

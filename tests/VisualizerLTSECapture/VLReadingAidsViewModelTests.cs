@@ -1,0 +1,39 @@
+using com.dormetro.windows.VisualizerLTSE.ReadingAidsKit;
+using Xunit;
+using AidsType = com.dormetro.windows.VisualizerLTSE.ReadingAidsKit.VLReadingAidsViewModel.ReadingAidsType;
+
+namespace com.dormetro.Tests.VisualizerLTSECapture
+{
+    /// <summary>
+    /// The reading aid the mask shows: highlight, then dark mask, each with its height presets.
+    /// </summary>
+    public class VLReadingAidsViewModelTests
+    {
+        [Fact]
+        public void ReadingAidsCycleAndStepThroughTheirHeightPresets()
+        {
+            VLReadingAidsViewModel viewModel = new VLReadingAidsViewModel();
+            bool posted = false;
+            viewModel.PostReadingAidsStatus = (sender, isAction) => posted = isAction;
+
+            viewModel.SetReadingAidsMode(this, true);
+            Assert.Equal(AidsType.ReadingHighLight, viewModel.MaskType);
+            Assert.Equal(8.0, viewModel.ViewHeightRatio);
+            Assert.True(posted);
+
+            viewModel.SetViewHeight(this, true, true);
+            Assert.Equal(6.0, viewModel.ViewHeightRatio);
+
+            viewModel.SetReadingAidsMode(this, true);
+            Assert.Equal(AidsType.DarkMask, viewModel.MaskType);
+            Assert.Equal(8.0, viewModel.ViewHeightRatio);
+            viewModel.SetViewHeight(this, true, false);
+            Assert.Equal(12.0, viewModel.ViewHeightRatio);
+
+            viewModel.SetReadingAidsMode(this, false);
+            Assert.Equal(AidsType.None, viewModel.MaskType);
+            Assert.False(viewModel.IsAction);
+            Assert.False(posted);
+        }
+    }
+}
