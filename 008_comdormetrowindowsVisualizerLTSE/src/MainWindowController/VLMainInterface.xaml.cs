@@ -713,6 +713,10 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
                 Application.Current.Resources.MergedDictionaries[0].Source = _resource.Source;
             }
 
+            //localize menu panels
+            MenuView.FilterController.refreshTooltip();
+            MenuView.ExposureController.ExposureViewModel.refreshTooltip();
+
             //localize function ui
             //snapshot
             FunctionInterface.SnapshotButton.Content = Application.Current.Resources.MergedDictionaries[0]["lang_Snapshot"].ToString();

@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace com.dormetro.windows.CameraKit
 {
-    public class ICCamera : DependencyObject
+    public class ICCamera : DependencyObject, System.IEquatable<ICCamera>
     {
         public enum Capability
         {
@@ -186,6 +186,14 @@ namespace com.dormetro.windows.CameraKit
         public override string ToString()
         {
             return CameraInstanceName;
+        }
+
+        /// <summary>
+        /// Cameras are the same only by reference; lists of cameras compare through this (Mono's DependencyObject.Equals is not implemented).
+        /// </summary>
+        public bool Equals(ICCamera other)
+        {
+            return ReferenceEquals(this, other);
         }
 
         /// <returns>List of supported video formats</returns>

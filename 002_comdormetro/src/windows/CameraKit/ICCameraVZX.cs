@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Text;
 using DirectShowLib;
-using USBLibrary;
 using com.dormetro.windows.ToolKit;
 
 

@@ -1484,7 +1484,8 @@ namespace com.dormetro.windows.CameraKit
         {
             if (_cameraList != null)
             {
-                this.Dispatcher.Invoke(() =>
+                // Invoke runs the action at once on the dispatcher's own thread; there it is called directly (Mono has no working Invoke(Action)).
+                Action detach = () =>
                 {
                     if (_cameraList.Contains(camera) == true)
                     {
@@ -1525,7 +1526,15 @@ namespace com.dormetro.windows.CameraKit
                         }
                         #endregion
                     }
-                });
+                };
+                if (this.CheckAccess())
+                {
+                    detach();
+                }
+                else
+                {
+                    this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, detach);
+                }
             }
         }
 

@@ -803,7 +803,7 @@ namespace com.dormetro.windows.CameraKit
                 { "Camera",this},
                 { "AutoExposureStatus", value }
             };
-            NSNotificationCenter.defaultCenter.postNotification("AutoFocusChanged", this, info);
+            NSNotificationCenter.defaultCenter.postNotification("AutoExposureChanged", this, info);
             return ICCamera.CommandReturnValue.Successed;
         }
 
@@ -1134,7 +1134,8 @@ namespace com.dormetro.windows.CameraKit
 
         public override void PrepareToDetach()
         {
-            if (_pRaw != null)
+            // Only a COM object has a reference to release (the DirectShowLib stand-in hands out plain objects).
+            if (_pRaw != null && Marshal.IsComObject(_pRaw))
             {
                 Marshal.ReleaseComObject(_pRaw);
                 _pRaw = null;
@@ -1145,7 +1146,7 @@ namespace com.dormetro.windows.CameraKit
                 _baseFilter = null;
             }
 
-            if (_filterGraph != null)
+            if (_filterGraph != null && Marshal.IsComObject(_filterGraph))
             {
                 Marshal.ReleaseComObject(_filterGraph);
                 _filterGraph = null;

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using com.dormetro.windows.CameraKit;
+using com.dormetro.windows.ToolKit;
+using DirectShowLib;
+using Xunit;
+
+namespace com.dormetro.Tests.CameraKitManager
+{
+    // The manager scans the devices that the DirectShowLib stand-in lists; mDNS and polling stay off, so nothing
+    // reaches the network. Each test makes a new manager on its own thread, the thread it works on.
+    public class ICCamerasManagerTests : IDisposable
+    {
+        private ICCamerasManager _manager;
+        private readonly List<DsDevice> _devices = new List<DsDevice>();
+        private readonly List<ICCamera> _attached = new List<ICCamera>();
+        private readonly List<ICCamera> _detached = new List<ICCamera>();
+
+        public ICCamerasManagerTests()
+        {
+            ICCamerasManager.IsSupportedUPNP = false;
+            ICCamerasManager.IsSupportPolling = false;
+            NSNotificationCenter.defaultCenter.addNotificationObserver(ICCamerasManager.ICNotification.DeviceAttached, OnAttached);
+            NSNotificationCenter.defaultCenter.addNotificationObserver(ICCamerasManager.ICNotification.DeviceDetached, OnDetached);
+        }
+
+        public void Dispose()
+        {
+            NSNotificationCenter.defaultCenter.removeNotificationObserver(ICCamerasManager.ICNotification.DeviceAttached, OnAttached);
+            NSNotificationCenter.defaultCenter.removeNotificationObserver(ICCamerasManager.ICNotification.DeviceDetached, OnDetached);
+            lock (DsDevice.VideoInputDevices)
+            {
+                _devices.ForEach(device => DsDevice.VideoInputDevices.Remove(device));
+            }
+            ICCamerasManager.IsSupportedUPNP = true;
+            ICCamerasManager.IsSupportPolling = true;
+        }
+
+        private void RunManager(Action test)
+        {
+            ICCamerasManager.sharedManager.dispose();
+            _manager = ICCamerasManager.sharedManager;
+            try
+            {
+                _manager.startMonitor();
+                test();
+            }
+            finally
+            {
+                _manager.stopMonitor();
+            }
+        }
+
+        private void OnAttached(string name, object sender, object userInfo)
+        {
+            _attached.Add(userInfo as ICCamera);
+        }
+
+        private void OnDetached(string name, object sender, object userInfo)
+        {
+            _detached.Add(userInfo as ICCamera);
+        }
+
+        private DsDevice AddDevice(string name, string vidPid)
+        {
+            DsDevice device = new DsDevice(name, @"\\?\usb#" + vidPid + "&mi_00#7&2a1b3c&0&" + _devices.Count.ToString("x4") + "#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\\global",
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 1920, 1080, 30),
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
+            _devices.Add(device);
+            lock (DsDevice.VideoInputDevices)
+            {
+                DsDevice.VideoInputDevices.Add(device);
+            }
+            return device;
+        }
+
+        private ICCamera CameraOf(DsDevice device)
+        {
+            return _manager.cameras.SingleOrDefault(camera => camera.UUID == device.DevicePath);
+        }
+
+        [Fact]
+        public void ScanAttachesTheModelClassOfEachDormetroDeviceUnderAUniqueName()
+        {
+            DsDevice p2v1 = AddDevice("DORMETRO Point 2 View", "vid_1778&pid_0204");
+            DsDevice p2v2 = AddDevice("DORMETRO Point 2 View", "vid_1778&pid_0204");
+            DsDevice v4ks = AddDevice("DORMETRO V4Ks", "vid_1778&PID_D008");
+            DsDevice z4k = AddDevice("VC-Z4K", "vid_33f1&pid_1013");
+
+            RunManager(() =>
+            {
+                Assert.IsType<ICCameraP2V>(CameraOf(p2v1));
+                Assert.IsType<ICCameraP2V>(CameraOf(p2v2));
+                Assert.IsType<ICCameraV4Ks>(CameraOf(v4ks));
+                Assert.Equal("ICCameraZ4K", CameraOf(z4k).GetType().Name);
+                Assert.StartsWith("P2V #", CameraOf(p2v1).CameraInstanceName);
+                Assert.StartsWith("P2V #", CameraOf(p2v2).CameraInstanceName);
+                Assert.NotEqual(CameraOf(p2v1).CameraInstanceName, CameraOf(p2v2).CameraInstanceName);
+                Assert.Contains(CameraOf(p2v1), _attached);
+                Assert.Contains(CameraOf(v4ks), _attached);
+            });
+        }
+
+        [Fact]
+        public void NonDormetroDeviceAndUnknownDormetroPidBecomePlainUVCCameras()
+        {
+            DsDevice other = AddDevice("USB Webcam", "vid_046d&pid_085b");
+            DsDevice unknown = AddDevice("DORMETRO Camera", "vid_1778&pid_0fff");
+
+            RunManager(() =>
+            {
+                Assert.Equal(typeof(ICUVCCamera), CameraOf(other).GetType());
+                Assert.Equal(typeof(ICUVCCamera), CameraOf(unknown).GetType());
+            });
+        }
+
+        [Fact]
+        public void CamerasListsDormetroUsbCamerasFirst()
+        {
+            AddDevice("USB Webcam", "vid_046d&pid_085b");
+            AddDevice("DORMETRO Ziggi-HD", "vid_1778&pid_0210");
+
+            RunManager(() =>
+            {
+                List<ICCamera> cameras = _manager.cameras;
+                int lastDormetro = cameras.FindLastIndex(camera => camera is ICIPEVOCamera);
+                int firstOther = cameras.FindIndex(camera => !(camera is ICIPEVOCamera));
+                Assert.True(lastDormetro >= 0 && firstOther > lastDormetro);
+                Assert.NotSame(cameras, _manager.cameras);
+            });
+        }
+
+        [Fact]
+        public void RescanDetachesTheDeviceThatIsGone()
+        {
+            DsDevice kept = AddDevice("DORMETRO Point 2 View", "vid_1778&pid_0208");
+            DsDevice gone = AddDevice("DORMETRO V4K PRO", "vid_1778&pid_d002");
+
+            RunManager(() =>
+            {
+                ICCamera goneCamera = CameraOf(gone);
+                Assert.IsType<ICCameraV4KPro>(goneCamera);
+                lock (DsDevice.VideoInputDevices)
+                {
+                    DsDevice.VideoInputDevices.Remove(gone);
+                }
+
+                // What the USB watcher does when Windows reports a removed device.
+                Type action = typeof(ICCamerasManager).GetNestedType("USBDeviceAction", BindingFlags.NonPublic);
+                typeof(ICCamerasManager).GetMethod("ScanUVCCamera", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(_manager, new[] { Enum.Parse(action, "RemoveUSB") });
+
+                Assert.Contains(goneCamera, _detached);
+                Assert.DoesNotContain(CameraOf(kept), _detached);
+                Assert.Null(CameraOf(gone));
+                Assert.IsType<ICCameraP2VR>(CameraOf(kept));
+            });
+        }
+
+        [Fact]
+        public void StopMonitorDetachesEveryCamera()
+        {
+            AddDevice("DORMETRO Ziggi", "vid_1778&pid_0205");
+            AddDevice("USB Webcam", "vid_046d&pid_085b");
+
+            RunManager(() =>
+            {
+                List<ICCamera> cameras = _manager.cameras;
+
+                _manager.stopMonitor();
+
+                Assert.Empty(_manager.cameras);
+                Assert.Equal(cameras.OrderBy(camera => camera.UUID), _detached.OrderBy(camera => camera.UUID));
+            });
+        }
+    }
+}

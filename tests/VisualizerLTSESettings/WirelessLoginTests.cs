@@ -1,0 +1,92 @@
+using System;
+using System.Collections;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using com.dormetro.windows.CameraKit;
+using com.dormetro.windows.ToolKit;
+using com.dormetro.windows.VisualizerLTSE;
+using com.dormetro.windows.VisualizerLTSE.MessageController;
+using Xunit;
+
+namespace com.dormetro.Tests.VisualizerLTSESettings
+{
+    /// <summary>
+    /// The message window in Wireless mode logs a camera in with what the user typed; the camera
+    /// here is a small api.cgi answerer on 127.0.0.1.
+    /// </summary>
+    public class WirelessLoginTests : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly int _port;
+
+        public WirelessLoginTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            _port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _listener.Prefixes.Add("http://127.0.0.1:" + _port + "/");
+            _listener.Start();
+            new Thread(Answer) { IsBackground = true }.Start();
+        }
+
+        private void Answer()
+        {
+            try
+            {
+                while (_listener.IsListening)
+                {
+                    HttpListenerContext context = _listener.GetContext();
+                    bool ok = context.Request.QueryString["id"] == "teacher" && context.Request.QueryString["pwd"] == "chalk";
+                    byte[] body = Encoding.UTF8.GetBytes(ok ? "{\"login\":0}" : "{\"login\":-1}");
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
+        }
+
+        [Fact]
+        public void WrongPasswordStaysOpenAndTheRightOneLogsTheCameraIn()
+        {
+            var camera = new ICNetCamera("Classroom", IPAddress.Loopback, ICCamera.WirelessDeviceMode.WS01, ICNetCamera.APIFormatType.apicgi, 1.0) { GatewayPath = "127.0.0.1:" + _port };
+            var login = new VLMessageBoxViewModel();
+            login.InstallMessageViewModel(null, new Hashtable
+            {
+                { VLMainController.CommonString.MessageMode, "Wireless" },
+                { VLMainController.CommonString.Device, camera }
+            });
+            var posted = new ArrayList();
+            NSNotificationCenter.NotificationObserver observer = (name, sender, info) => posted.Add(((Hashtable)info)["WirelessAuthenticationStatus"]);
+            NSNotificationCenter.defaultCenter.addNotificationObserver("WirelessAuthentication", observer);
+            try
+            {
+                login.Account = "teacher";
+                login.Password = "board";
+                login.OKClick.Execute(null);
+                Assert.True(login.IsLoginFailed);
+                Assert.False(camera.isLoginStatus);
+
+                login.Password = "chalk";
+                login.OKClick.Execute(null);
+                Assert.False(login.IsLoginFailed);
+                Assert.True(camera.isLoginStatus);
+                Assert.Equal("chalk", camera.NetDevicePassword);
+                Assert.Equal(new object[] { false, true }, posted.ToArray());
+            }
+            finally
+            {
+                NSNotificationCenter.defaultCenter.removeNotificationObserver("WirelessAuthentication", observer);
+            }
+        }
+    }
+}
