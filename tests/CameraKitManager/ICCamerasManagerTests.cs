@@ -11,6 +11,7 @@ namespace com.dormetro.Tests.CameraKitManager
 {
     // The manager scans the devices that the DirectShowLib stand-in lists; mDNS and polling stay off, so nothing
     // reaches the network. Each test makes a new manager on its own thread, the thread it works on.
+    [Collection("DirectShow devices")]
     public class ICCamerasManagerTests : IDisposable
     {
         private ICCamerasManager _manager;

@@ -26,7 +26,7 @@ namespace com.dormetro.windows.VisualizerLTSE.SettingsKit
 
         public VLAboutViewModel()
         {
-            CheckUpdateClick = new ICRelayCommand((parameter) => VLUpdateController.ShareUpdateController.CheckUpdatInfo(this, false));
+            CheckUpdateClick = new ICRelayCommand(CheckUpdateAction);
             CloseClick = new ICRelayCommand((parameter) => VLMainController.SharedController.AboutAction(this, aboutParent, false));
         }
 
@@ -38,6 +38,15 @@ namespace com.dormetro.windows.VisualizerLTSE.SettingsKit
         public string Version
         {
             get { return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion; }
+        }
+
+        /// <summary>
+        /// Probes the user's rights (IsAdministrator) and asks for the newest version.
+        /// </summary>
+        private void CheckUpdateAction(object parameter)
+        {
+            VLUpdateController.ShareUpdateController.CheckAdministrator();
+            VLUpdateController.ShareUpdateController.CheckUpdatInfo(this, false);
         }
 
         public void InitializeAboutViewModel(object sender, object parent)
