@@ -33,17 +33,17 @@ namespace com.dormetro.windows.CamControl
             // the ExposureValue setter stops forwarding to a device.
             if (camera != null)
             {
-                IsExposureEnabled = camera.hasCapability(ICCamera.Capability.EXPOSURE);
+                IsExposureEnabled = camera.hasCapability(ICCamera.Capability.Exposure);
                 if (IsExposureEnabled)
                 {
                     short _min;
-                    camera.getExposure(out _min, ICCamera.PropertyValueType.MINIMUM);
+                    camera.getExposure(out _min, ICCamera.PropertyValueType.Minimum);
                     short _max;
-                    camera.getExposure(out _max, ICCamera.PropertyValueType.MAXIMUM);
+                    camera.getExposure(out _max, ICCamera.PropertyValueType.Maximum);
                     short _delta;
-                    camera.getExposure(out _delta, ICCamera.PropertyValueType.STEP);
+                    camera.getExposure(out _delta, ICCamera.PropertyValueType.Delta);
                     short _defalue;
-                    camera.getExposure(out _defalue, ICCamera.PropertyValueType.DEFAULT);
+                    camera.getExposure(out _defalue, ICCamera.PropertyValueType.Default);
 
                     ExposureMinimum = _min;
                     ExposureMaximum = _max;

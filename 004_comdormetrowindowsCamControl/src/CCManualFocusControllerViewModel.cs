@@ -63,15 +63,15 @@ namespace com.dormetro.windows.CamControl {
             // ActionCamera is assigned before the null check, so passing null detaches any earlier
             // camera and later notifications and commands are ignored.
             if (camera == null) return;
-            IsManualFocusEnabled = camera.hasCapability(ICCamera.Capability.FOCUS);
+            IsManualFocusEnabled = camera.hasCapability(ICCamera.Capability.Focus);
             IsManualAutoFocusModeEnabled = camera.hasCapability(ICCamera.Capability.AUTO_FOCUS);
 
             if (IsManualFocusEnabled) {
                 // The device reports short values; they are widened to double for binding.
-                camera.getFocus(out short min, ICCamera.PropertyValueType.MIN);
-                camera.getFocus(out short max, ICCamera.PropertyValueType.MAX);
-                camera.getFocus(out short delta, ICCamera.PropertyValueType.STEP);
-                camera.getFocus(out short value, ICCamera.PropertyValueType.DEF);
+                camera.getFocus(out short min, ICCamera.PropertyValueType.Minimum);
+                camera.getFocus(out short max, ICCamera.PropertyValueType.Maximum);
+                camera.getFocus(out short delta, ICCamera.PropertyValueType.Delta);
+                camera.getFocus(out short value, ICCamera.PropertyValueType.Default);
 
                 FocusMinimum = min;
                 FocusMaximum = max;

@@ -137,7 +137,7 @@ namespace com.dormetro.Tests.CameraKit
         }
 
         [Fact]
-        public void IPEVOCameraKeepsFormatsFrom640x480AndAddsA30FpsCopyOf60Fps()
+        public void VendorCameraKeepsFormatsFrom640x480AndAddsA30FpsCopyOf60Fps()
         {
             DsDevice device = Plug(@"\\?\usb#vid_1778&pid_0208&mi_00#7&2b3c4d&0&0000#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global",
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1920, 1080, 60),

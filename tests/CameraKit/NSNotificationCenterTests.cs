@@ -4,6 +4,8 @@ using Xunit;
 
 namespace com.dormetro.Tests.CameraKit
 {
+    // The center is not thread-safe: run beside the other tests that observe it, not at the same time.
+    [Collection("DirectShow devices")]
     public class NSNotificationCenterTests
     {
         [Fact]

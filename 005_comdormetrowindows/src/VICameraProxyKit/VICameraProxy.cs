@@ -42,7 +42,7 @@ namespace com.dormetro.windows.VICameraProxyKit
                     _dormetroCameras = new List<ICCamera>();
                 }
 
-                List<ICCamera> cameras = ICCameraManager.sharedManager.cameras;
+                List<ICCamera> cameras = ICCamerasManager.sharedManager.cameras;
 
                 if (_dormetroCameras.Count > 0)
                 {
@@ -61,7 +61,7 @@ namespace com.dormetro.windows.VICameraProxyKit
                 {
                     ICCamera camera = cameras[i];
 
-                    if (camera is ICIPEVOCamera || camera is ICCameraWireless)
+                    if (camera is ICIPEVOCamera || camera is ICNetCamera)
                     {                        
                         if (!_dormetroCameras.Contains(camera))
                         {
@@ -86,7 +86,7 @@ namespace com.dormetro.windows.VICameraProxyKit
                     _dormetroUSBCameras = new List<ICCamera>();
                 }
 
-                List<ICCamera> cameras = ICCameraManager.sharedManager.cameras;
+                List<ICCamera> cameras = ICCamerasManager.sharedManager.cameras;
                 if (_dormetroUSBCameras.Count > 0)
                 {
                     //remove unplugged camera
@@ -261,7 +261,7 @@ namespace com.dormetro.windows.VICameraProxyKit
                 bool isPictrueLockS6, isTimerLockS7, isVideoLockS8, isUserPrefffers;
 
                 isPictrueLockS6 = isTimerLockS7 = isVideoLockS8 = isUserPrefffers = false;
-                if (camera is ICCameraVZR || camera is ICCameraVZX || camera is ICCameraWirelessVZX)
+                if (camera is ICCameraVZR || camera is ICCameraVZX || camera is ICNetCameraVZX)
                 {
                     isPictrueLockS6 = true;
                     isTimerLockS7 = true;
@@ -287,18 +287,18 @@ namespace com.dormetro.windows.VICameraProxyKit
         public virtual void GetWirelessAuthenticationDefaultInfo(ICCamera camera, out string account, out string password)
         {
             account = string.Empty; password = string.Empty;
-            if (camera != null && camera is ICCameraWireless)
+            if (camera != null && camera is ICNetCamera)
             {                
-                ICCameraWireless.APIFormatType type = (camera as ICCameraWireless).APIFormat;
+                ICNetCamera.APIFormatType type = (camera as ICNetCamera).APIFormat;
                 switch (type)
                 {
-                    case ICCameraWireless.APIFormatType.HTTPWS1:
+                    case ICNetCamera.APIFormatType.HTTPWS1:
                         account = "Admin";
                         break;
-                    case ICCameraWireless.APIFormatType.HTTPSWS1:
+                    case ICNetCamera.APIFormatType.HTTPSWS1:
                         account = "Admin";
                         break;
-                    case ICCameraWireless.APIFormatType.HTTPWS2:
+                    case ICNetCamera.APIFormatType.HTTPWS2:
                         account = "admin";
                         break;
                 }

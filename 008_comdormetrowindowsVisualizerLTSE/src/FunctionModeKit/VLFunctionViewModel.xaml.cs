@@ -5,7 +5,6 @@ using com.dormetro.windows.CameraKit;
 using com.dormetro.windows.ImageKit;
 using com.dormetro.windows.MVVMKit;
 using com.dormetro.windows.ToolKit;
-using com.dormetro.windows.CameraProxyKit;
 using System.Windows.Forms;
 using com.dormetro.windows.VisualizerLTSE.CustomControlKit;
 using com.dormetro.windows.VisualizerLTSE.SettingsKit;

@@ -737,6 +737,8 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
                 string RecordInfo = Application.Current.Resources.MergedDictionaries[0]["lang_Record"].ToString();
                 (FunctionInterface.DataContext as VLFunctionViewModel).RecordInfo = RecordInfo;
             }
+            //title bar
+            ((VLMainWindow)Window.GetWindow(this)).TitleViewModel.refreshTooltip();
         }
     }
 }

@@ -28,6 +28,11 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
         /// </summary>
         public bool IsPreventSystemSleep { get; private set; }
 
+        /// <summary>
+        /// View model of the title bar part, set once the template is applied.
+        /// </summary>
+        public VLTitleViewModel TitleViewModel { get; private set; }
+
         private ICCamera ActionCamera { get; set; }
         private bool isMinimized = false;
 
@@ -44,6 +49,8 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
         {
             base.OnApplyTemplate();
             VLTitleView titleBar = Template.FindName("titleBar", this) as VLTitleView;
+            TitleViewModel = titleBar.TitleViewModel;
+            TitleViewModel.currTitleView = titleBar;
             titleBar.FullScreenButton.CommandParameter = new List<object> { this, MainInterface };
             titleBar.MouseLeftButtonDown += TitleBar_MouseLeftButtonDown;
         }

@@ -37,8 +37,8 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
         public bool IsFullScreenAction { get; set; } = false;
 
         /// <summary>
-        /// Taken from the window template's "titleBar" part on each toggle. refreshTooltip
-        /// dereferences it, so it needs a toggle to have run first.
+        /// Taken from the window template's "titleBar" part: by the main window once its template
+        /// is applied, and again on each toggle. refreshTooltip dereferences it.
         /// </summary>
         public VLTitleView currTitleView = null;
         /// <summary>

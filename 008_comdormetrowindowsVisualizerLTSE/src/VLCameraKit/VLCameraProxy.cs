@@ -1,5 +1,4 @@
 using com.dormetro.windows.CameraKit;
-using com.dormetro.windows.CameraProxyKit;
 using System;
 using System.Collections.Generic;
 using System.Windows;

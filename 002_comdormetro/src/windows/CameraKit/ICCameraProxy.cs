@@ -115,6 +115,9 @@ namespace com.dormetro.windows.CameraKit
             }
         }
 
+        /// <summary>
+        /// The code shows no button-lock command for any camera (nor its extension-unit bytes), so nothing is sent.
+        /// </summary>
         private void SetCustomLockDeviceButton(ICCamera camera, bool isPictrueLockS6, bool isTimerLockS7, bool isVideoLockS8, bool isUserPrefffers)
         {
         }

@@ -9,10 +9,10 @@ using com.dormetro.windows.ToolKit;
 namespace com.dormetro.windows.CameraKit {
     public class ICCameraStreamProxy {
         private static ICCameraStreamProxy m_Proxy;
-        private Dictionary<ICCamera, Dictionary<ObserverInfoKey, object>> m_ObserverDictionary = new Dictionary<ICCamera, Dictionary<ObserverInfoKey, object>>();
+        private Dictionary<ICCamera, Dictionary<ObserverInfoKey, object>> m_ObserverDictionary = new Dictionary<ICCamera, Dictionary<ObserverInfoKey, object>>(CameraComparer.Shared);
         private BackgroundWorker scanActionStreamBackgroundWork = new BackgroundWorker();
-        private Dictionary<ICCamera, bool> m_checkCameraStream = new Dictionary<ICCamera, bool>();
-        private Dictionary<ICCamera, CameraAction> m_ActiveCameraInformation = new Dictionary<ICCamera, CameraAction>();
+        private Dictionary<ICCamera, bool> m_checkCameraStream = new Dictionary<ICCamera, bool>(CameraComparer.Shared);
+        private Dictionary<ICCamera, CameraAction> m_ActiveCameraInformation = new Dictionary<ICCamera, CameraAction>(CameraComparer.Shared);
 
         private ICCameraStreamProxy() {
             NSNotificationCenter.defaultCenter.addNotificationObserver("DeviceDetached", detachCamera);
@@ -268,6 +268,21 @@ namespace com.dormetro.windows.CameraKit {
         /// Called on the capture thread; pBitmap is valid only during the call.
         /// </summary>
         public delegate void StreamObserverEX(ICCamera camera, IntPtr pBitmap, Int32 size, int width, int height);
+
+        /// <summary>
+        /// Cameras as keys by reference (Mono's DependencyObject has no GetHashCode).
+        /// </summary>
+        private class CameraComparer : IEqualityComparer<ICCamera> {
+            public static readonly CameraComparer Shared = new CameraComparer();
+
+            public bool Equals(ICCamera x, ICCamera y) {
+                return ReferenceEquals(x, y);
+            }
+
+            public int GetHashCode(ICCamera camera) {
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(camera);
+            }
+        }
 
         private enum ObserverInfoKey {
             Observer = 0,

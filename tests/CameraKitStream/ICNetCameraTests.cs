@@ -1,0 +1,100 @@
+using System;
+using System.Collections;
+using System.Net;
+using System.Text;
+using System.Threading;
+using com.dormetro.windows.CameraKit;
+using com.dormetro.windows.ToolKit;
+using Xunit;
+
+namespace com.dormetro.Tests.CameraKitStream
+{
+    // A wireless camera's HTTP API served on 127.0.0.1: "Admin"/"secret" is the only account it accepts.
+    public class ICNetCameraTests : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly int _port;
+        private Hashtable _posted;
+
+        public ICNetCameraTests()
+        {
+            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            _port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            _listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", _port));
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+            NSNotificationCenter.defaultCenter.addNotificationObserver("WirelessAuthentication", OnAuthentication);
+        }
+
+        public void Dispose()
+        {
+            NSNotificationCenter.defaultCenter.removeNotificationObserver("WirelessAuthentication", OnAuthentication);
+            _listener.Close();
+        }
+
+        private void OnAuthentication(string name, object sender, object userInfo)
+        {
+            _posted = userInfo as Hashtable;
+        }
+
+        private void Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = _listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                bool ok = context.Request.QueryString["id"] == "Admin" && context.Request.QueryString["pwd"] == "secret";
+                string reply = context.Request.Url.AbsolutePath == "/api.cgi"
+                    ? "{\"login\":" + (ok ? "0" : "-1") + "}"
+                    : "{\"Status\":" + (ok ? "0" : "1") + ",\"Resolution\":\"1280x720\"}";
+                byte[] body = Encoding.ASCII.GetBytes(reply);
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+        }
+
+        [Theory]
+        [InlineData(ICNetCamera.APIFormatType.apicgi, "secret", true)]
+        [InlineData(ICNetCamera.APIFormatType.apicgi, "admin", false)]
+        [InlineData(ICNetCamera.APIFormatType.ipevoapicgi, "secret", true)]
+        [InlineData(ICNetCamera.APIFormatType.ipevoapicgi, "admin", false)]
+        public void WirelessAuthenticationChecksTheAccountOnTheCameraAndPostsTheResult(ICNetCamera.APIFormatType api, string password, bool expected)
+        {
+            ICNetCamera camera = new ICNetCamera("WS01", IPAddress.Loopback, ICCamera.WirelessDeviceMode.IPCamera, api, 1.5);
+            camera.GatewayPath = "127.0.0.1:" + _port;
+            camera.NetDevicePassword = password;
+            Assert.False(camera.isLoginStatus);
+
+            bool result;
+            camera.WirelessAuthentication(true, out result);
+
+            Assert.Equal(expected, result);
+            Assert.Equal(expected, camera.isLoginStatus);
+            Assert.Same(camera, _posted["Camera"]);
+            Assert.Equal(expected, _posted["WirelessAuthenticationStatus"]);
+        }
+
+        [Fact]
+        public void CameraWithoutAccountApiIsLoggedInWithoutAsking()
+        {
+            ICNetCamera camera = new ICNetCameraVZX("VZ-X_1234", IPAddress.Loopback, ICCamera.WirelessDeviceMode.VZX, ICNetCamera.APIFormatType.ipevoipcam, 1.0);
+            camera.GatewayPath = "127.0.0.1:1";
+
+            bool result;
+            camera.WirelessAuthentication(true, out result);
+
+            Assert.True(result);
+            Assert.True(camera.isLoginStatus);
+            Assert.Equal(true, _posted["WirelessAuthenticationStatus"]);
+        }
+    }
+}
