@@ -286,6 +286,11 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                                 {
                                     this.PostResetSelectedStatus.Invoke(this, this._previousCamera);
                                 }
+                                // Asks for the camera's account and password; once they are right, choosing the camera again logs it in.
+                                VLMainController.SharedController.MessageAction(this, VLMainController.SharedController.ActionWindows[0], new Hashtable {
+                                    { VLMainController.CommonString.MessageTitle, cameras[index].CameraInstanceName },
+                                    { VLMainController.CommonString.MessageMode, MessageController.VLMessageBoxViewModel.MessageMode.Wireless },
+                                    { VLMainController.CommonString.Device, cameras[index] } });
                             }
                         }
                         else

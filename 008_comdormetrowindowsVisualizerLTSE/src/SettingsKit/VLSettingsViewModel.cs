@@ -7,6 +7,7 @@ using System.Windows.Input;
 using com.dormetro.windows.AppKit;
 using com.dormetro.windows.FileKit;
 using com.dormetro.windows.MVVMKit;
+using com.dormetro.windows.ToolKit;
 using com.dormetro.windows.VisualizerLTSE.MessageController;
 using com.dormetro.windows.VisualizerLTSE.VLToolKit;
 
@@ -118,7 +119,11 @@ namespace com.dormetro.windows.VisualizerLTSE.SettingsKit
         public bool KeepCameraSettings
         {
             get { return Convert.ToBoolean(Settings[VLSettingsController.SettingsItem.KeepCameraSettings]); }
-            set { SaveSetting(VLSettingsController.SettingsItem.KeepCameraSettings, value); }
+            set
+            {
+                SaveSetting(VLSettingsController.SettingsItem.KeepCameraSettings, value);
+                if (value) { NSNotificationCenter.defaultCenter.postNotification("KeepCameraSettingAction", this, null); }
+            }
         }
 
         public bool SoundEffectFocus

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using com.dormetro.windows.CameraKit;
+using com.dormetro.windows.CamControl;
+using com.dormetro.windows.VICameraProxyKit;
+using DirectShowLib;
+using Xunit;
+
+namespace com.dormetro.Tests.CameraProxy
+{
+    // The proxy reaches the camera kit by reflection; the cameras are devices of the DirectShowLib stand-in.
+    [Collection("DirectShow devices")]
+    public class VICameraProxyTests : IDisposable
+    {
+        private readonly List<DsDevice> _devices = new List<DsDevice>();
+
+        public void Dispose()
+        {
+            lock (DsDevice.VideoInputDevices)
+            {
+                _devices.ForEach(device => DsDevice.VideoInputDevices.Remove(device));
+            }
+        }
+
+        private DsDevice Plug(string vidPid, params DsDevice.StreamFormat[] formats)
+        {
+            DsDevice device = new DsDevice("Proxy Camera", @"\\?\usb#" + vidPid + "&mi_00#7&4d3c2b&0&" + _devices.Count.ToString("x4") + @"#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global", formats);
+            _devices.Add(device);
+            lock (DsDevice.VideoInputDevices)
+            {
+                DsDevice.VideoInputDevices.Add(device);
+            }
+            return device;
+        }
+
+        private static string Resolution(Dictionary<ICCamera.FormatKey, object> format)
+        {
+            return format[ICCamera.FormatKey.Resolution].ToString();
+        }
+
+        [Fact]
+        public void StartMonitorSetsTheSwitchesAndAttachesTheDevices()
+        {
+            // mDNS stays off so that the test sends nothing to the network.
+            DsDevice device = Plug("vid_1778&pid_0204", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
+            ICCamerasManager.sharedManager.dispose();
+            try
+            {
+                VICameraProxy.SharedProxy.StartMonitor(false, false, false);
+
+                Assert.False(ICCamerasManager.IsSupportPolling);
+                Assert.False(ICCamerasManager.IsSupportedUPNP);
+                Assert.Contains(VICameraProxy.SharedProxy.DORMETROCamera, camera => camera.UUID == device.DevicePath);
+            }
+            finally
+            {
+                ICCamerasManager.sharedManager.stopMonitor();
+                ICCamerasManager.IsSupportPolling = true;
+                ICCamerasManager.IsSupportedUPNP = true;
+            }
+        }
+
+        [Fact]
+        public void CustomFormatsKeepsTheFormatsWithinTheLimits()
+        {
+            DsDevice device = Plug("vid_046d&pid_0827",
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 1920, 1080, 30),
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 1280, 720, 30),
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 1024, 768, 30),
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
+            ICCamera camera = new ICUVCCamera(device);
+            camera.PrepareToWork();
+
+            List<Dictionary<ICCamera.FormatKey, object>> formats;
+            VICameraProxy.SharedProxy.CustomFormats(camera, 1024, 768, 0, 0, out formats);
+            Assert.Equal(new[] { "1920x1080", "1024x768" }, formats.Select(Resolution));
+
+            VICameraProxy.SharedProxy.CustomFormats(camera, 640, 480, 1280, 768, out formats);
+            Assert.Equal(new[] { "1280x720", "1024x768", "640x480" }, formats.Select(Resolution));
+        }
+
+        [Fact]
+        public void SupportedFiltersAreThoseTheAppOffersInItsOrder()
+        {
+            ICCamera camera = new ICIPEVOCamera(Plug("vid_1778&pid_0fff", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30)));
+            List<ICCamera.FilterType> filters;
+
+            VICameraProxy.SharedProxy.GetSupportedFilters(camera, out filters);
+            Assert.Equal(new List<ICCamera.FilterType> { ICCamera.FilterType.None, ICCamera.FilterType.BlackAndWhite, ICCamera.FilterType.InvertedBW,
+                ICCamera.FilterType.RedOnBlack, ICCamera.FilterType.YellowOnBlack, ICCamera.FilterType.YellowOnBlue, ICCamera.FilterType.WhiteOnBlue,
+                ICCamera.FilterType.InvertedColor, ICCamera.FilterType.Grayscale, ICCamera.FilterType.Sepia }, filters);
+
+            VICameraProxy.SharedProxy.GetSupportedFilters(new ICNetCamera("WS01", IPAddress.Loopback, ICCamera.WirelessDeviceMode.WS01, ICNetCamera.APIFormatType.apicgi, 1.0), out filters);
+            Assert.Empty(filters);
+        }
+
+        [Fact]
+        public void ExposureViewModelReadsTheRangeAndWritesTheValueToTheCamera()
+        {
+            DsDevice device = Plug("vid_1778&pid_0fff", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
+            ICCamera camera = new ICIPEVOCamera(device);
+            camera.PrepareToWork();
+            CCExpusureControllerViewModel viewModel = new CCExpusureControllerViewModel();
+
+            viewModel.InitializeExposureViewModel(camera);
+            Assert.True(viewModel.IsExposureEnabled);
+            Assert.Equal(new double[] { 1, 15, 1, 8 }, new[] { viewModel.ExposureMinimum, viewModel.ExposureMaximum, viewModel.ExposureDelta, viewModel.ExposureValue });
+
+            viewModel.ExposureValue = 12;
+
+            ICCamera reader = new ICUVCCamera(device);
+            reader.PrepareToWork();
+            short value;
+            reader.getExposure(out value);
+            Assert.Equal(12, value);
+        }
+    }
+}
