@@ -12,7 +12,6 @@ namespace com.dormetro.windows.CameraKit
 
         public ICCameraVZR(object device) : base(device)
         {
-            SupportCapability[Capability.DeviceButtonLock] = true;
         }
 
         public override string Model => "DORMETRO VZ-R USB Camera";
