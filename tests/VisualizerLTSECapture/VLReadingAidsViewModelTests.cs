@@ -35,5 +35,19 @@ namespace com.dormetro.Tests.VisualizerLTSECapture
             Assert.False(viewModel.IsAction);
             Assert.False(posted);
         }
+
+        [Fact]
+        public void DarkMaskTakesOneOfItsOwnPresetsAfterTheFourthHighlightPreset()
+        {
+            VLReadingAidsViewModel viewModel = new VLReadingAidsViewModel();
+            viewModel.SetReadingAidsMode(this, true);
+            viewModel.SetViewHeight(this, true, true);
+            viewModel.SetViewHeight(this, true, true);
+            Assert.Equal(5.0, viewModel.ViewHeightRatio);
+
+            viewModel.SetReadingAidsMode(this, true);
+            Assert.Equal(AidsType.DarkMask, viewModel.MaskType);
+            Assert.Equal(16.0, viewModel.ViewHeightRatio);
+        }
     }
 }

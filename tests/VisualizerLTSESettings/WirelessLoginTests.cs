@@ -66,7 +66,7 @@ namespace com.dormetro.Tests.VisualizerLTSESettings
                 { VLMainController.CommonString.Device, camera }
             });
             var posted = new ArrayList();
-            NSNotificationCenter.NotificationObserver observer = (name, sender, info) => posted.Add(((Hashtable)info)["WirelessAuthenticationStatus"]);
+            NSNotificationCenter.NotificationObserver observer = (name, sender, info) => { if (sender == camera) posted.Add(((Hashtable)info)["WirelessAuthenticationStatus"]); };
             NSNotificationCenter.defaultCenter.addNotificationObserver("WirelessAuthentication", observer);
             try
             {

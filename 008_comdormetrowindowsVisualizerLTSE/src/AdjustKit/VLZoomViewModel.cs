@@ -4,6 +4,7 @@
  * minimum, and every change is handed to PostZoomRatio, whose receiver zooms the view.
  */
 using com.dormetro.windows.CameraKit;
+using com.dormetro.windows.VisualizerLTSE.SettingsKit;
 using com.dormetro.windows.VisualizerLTSE.VLCameraKit;
 using System;
 
@@ -17,12 +18,18 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 
         private double zoomRatio = 1;
         /// <summary>
-        /// Bound to the panel's slider; the setter goes through setZoomRatio.
+        /// Bound to the panel's slider; the setter goes through setZoomRatio and keeps the ratio in the
+        /// app settings, which "initZoom" restores.
         /// </summary>
         public double ZoomRatio
         {
             get { return zoomRatio; }
-            set { setZoomRatio(value); }
+            set
+            {
+                setZoomRatio(value);
+                VLSettingsController.SharedSettings.AppSettingsHashtable[VLSettingsController.SettingsItem.Zoom] = zoomRatio;
+                VLSettingsController.SharedSettings.RequestSaveAppSettings(this);
+            }
         }
         public string ZoomText { get { return string.Format("{0} X", zoomRatio); } }
         public bool IsAction { get { return zoomRatio > ZoomMinimum; } }

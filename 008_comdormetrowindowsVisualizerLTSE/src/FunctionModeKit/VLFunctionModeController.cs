@@ -358,6 +358,10 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                         break;
                 }
             }
+            else
+            {
+                fileName = string.Empty;
+            }
         }
 
 
@@ -496,7 +500,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                                 PostFunctionaInfo?.Invoke("FunctionEndPrepare", this, false);
                                 IsPreparingPrimary = false;
                             }
-                            SwitchFormat.Clear();
+                            SwitchFormat = new Dictionary<ICCamera.FormatKey, object>();
                         }
                     }
                 }

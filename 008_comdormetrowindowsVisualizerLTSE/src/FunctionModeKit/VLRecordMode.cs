@@ -142,10 +142,11 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
         {
             if (Convert.ToBoolean(isOk))
             {
-                // On confirmation the format is reset and the record command runs again; owner
-                // must be a VLFunctionViewModel here or the call fails.
-                this.ResetFormat();
+                // On confirmation the record command runs again, then the format is reset (its
+                // ResolutionChanged may start the recording at once); owner must be a
+                // VLFunctionViewModel here or the call fails.
                 (owner as VLFunctionViewModel).RecordClick.Execute(null);
+                this.ResetFormat();
             }
             else
             {

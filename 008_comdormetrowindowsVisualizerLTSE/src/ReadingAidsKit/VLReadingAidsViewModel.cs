@@ -4,7 +4,7 @@
  * type, derives IsAction from it, raises a change notification for every property, calls both
  * status delegates and then reapplies the height. SetViewHeight steps a wrapping preset index that
  * both aid types share and maps it to a ratio from the constant tables. Only SetViewHeight changes
- * the index, and only when another object calls it.
+ * the index, and steps it only when another object calls it.
  */
 using System;
 
@@ -74,8 +74,8 @@ namespace com.dormetro.windows.VisualizerLTSE.ReadingAidsKit
             OnProperyChanged(null);
             PostReadingAidsStatus?.Invoke(this, IsAction);
             RequestHideTitleBar?.Invoke(this, IsAction);
-            // Passing this as sender keeps the index unchanged, so only the ratio for the current
-            // preset is reapplied.
+            // Passing this as sender does not step the index, only wraps it to the new mode's
+            // count, so the ratio for the current preset is reapplied.
             SetViewHeight(this, IsAction, true);
         }
 
@@ -97,8 +97,8 @@ namespace com.dormetro.windows.VisualizerLTSE.ReadingAidsKit
                     if(sender != this)
                     {
                         HighLightIndex++;
-                        HighLightIndex %= maxCount;
                     }
+                    HighLightIndex %= maxCount;
                     tmpRatio = HighLightIndex; 
                 }
                 else
