@@ -159,7 +159,7 @@ namespace com.dormetro.windows.OCRKit
                             {
                                 case "eng":
                                     regexFlag = new Regex(@"[?!.]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-                                    alphabet = new Regex("[A-Z0-9\\\"]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                                    alphabet = new Regex("[A-Z0-9\\\"]", RegexOptions.Compiled);
                                     Match match = regexFlag.Match(source.Substring(cell.Index - 1, 1));
                                     Match matchalphabet = alphabet.Match(source.Substring(cell.Index + cell.Length, 1));
                                     if (match.Length > 0 && matchalphabet.Length > 0)
@@ -174,7 +174,7 @@ namespace com.dormetro.windows.OCRKit
 
                                 case "fra":
                                     regexFlag = new Regex(@"[?!.]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-                                    alphabet = new Regex("[A-Z0-9\"]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                                    alphabet = new Regex("[A-Z0-9\"]", RegexOptions.Compiled);
                                     Match matchf = regexFlag.Match(source.Substring(cell.Index - 1, 1));
                                     Match matchalphabetf = alphabet.Match(source.Substring(cell.Index + cell.Length, 1));
                                     if (matchf.Length > 0 && matchalphabetf.Length > 0)
@@ -189,7 +189,7 @@ namespace com.dormetro.windows.OCRKit
 
                                 case "deu":
                                     regexFlag = new Regex(@"[?!.]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-                                    alphabet = new Regex("[A-Z0-9\"]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                                    alphabet = new Regex("[A-Z0-9\"]", RegexOptions.Compiled);
                                     Match matchp = regexFlag.Match(source.Substring(cell.Index - 1, 1));
                                     Match matchalphabetp = alphabet.Match(source.Substring(cell.Index + cell.Length, 1));
                                     if (matchp.Length > 0 && matchalphabetp.Length > 0)
@@ -204,7 +204,7 @@ namespace com.dormetro.windows.OCRKit
 
                                 case "est":
                                     regexFlag = new Regex(@"[?!.]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-                                    alphabet = new Regex("[A-Z0-9\"]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                                    alphabet = new Regex("[A-Z0-9\"]", RegexOptions.Compiled);
                                     Match matcht = regexFlag.Match(source.Substring(cell.Index - 1, 1));
                                     Match matchalphabett = alphabet.Match(source.Substring(cell.Index + cell.Length, 1));
                                     if (matcht.Length > 0 && matchalphabett.Length > 0)
@@ -219,7 +219,7 @@ namespace com.dormetro.windows.OCRKit
 
                                 case "ita":
                                     regexFlag = new Regex(@"[?!.]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-                                    alphabet = new Regex("[A-Z0-9\"]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                                    alphabet = new Regex("[A-Z0-9\"]", RegexOptions.Compiled);
                                     Match matchi = regexFlag.Match(source.Substring(cell.Index - 1, 1));
                                     Match matchalphabeti = alphabet.Match(source.Substring(cell.Index + cell.Length, 1));
                                     if (matchi.Length > 0 && matchalphabeti.Length > 0)
@@ -234,7 +234,7 @@ namespace com.dormetro.windows.OCRKit
 
                                 case "nld":
                                     regexFlag = new Regex(@"[?!.]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-                                    alphabet = new Regex("[A-Z0-9\"]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                                    alphabet = new Regex("[A-Z0-9\"]", RegexOptions.Compiled);
                                     Match mathn = regexFlag.Match(source.Substring(cell.Index - 1, 1));
                                     Match matchalphabetn = alphabet.Match(source.Substring(cell.Index + cell.Length, 1));
                                     if (mathn.Length > 0 && matchalphabetn.Length > 0)

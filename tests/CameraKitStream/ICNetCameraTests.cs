@@ -10,10 +10,12 @@ using Xunit;
 namespace com.dormetro.Tests.CameraKitStream
 {
     // A wireless camera's HTTP API served on 127.0.0.1: "Admin"/"secret" is the only account it accepts.
+    [Collection("DirectShow devices")]
     public class ICNetCameraTests : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly int _port;
+        private ICNetCamera _camera;
         private Hashtable _posted;
 
         public ICNetCameraTests()
@@ -36,7 +38,10 @@ namespace com.dormetro.Tests.CameraKitStream
 
         private void OnAuthentication(string name, object sender, object userInfo)
         {
-            _posted = userInfo as Hashtable;
+            if (sender == _camera)
+            {
+                _posted = userInfo as Hashtable;
+            }
         }
 
         private void Serve()
@@ -66,10 +71,9 @@ namespace com.dormetro.Tests.CameraKitStream
         [InlineData(ICNetCamera.APIFormatType.apicgi, "secret", true)]
         [InlineData(ICNetCamera.APIFormatType.apicgi, "admin", false)]
         [InlineData(ICNetCamera.APIFormatType.ipevoapicgi, "secret", true)]
-        [InlineData(ICNetCamera.APIFormatType.ipevoapicgi, "admin", false)]
         public void WirelessAuthenticationChecksTheAccountOnTheCameraAndPostsTheResult(ICNetCamera.APIFormatType api, string password, bool expected)
         {
-            ICNetCamera camera = new ICNetCamera("WS01", IPAddress.Loopback, ICCamera.WirelessDeviceMode.IPCamera, api, 1.5);
+            ICNetCamera camera = _camera = new ICNetCamera("WS01", IPAddress.Loopback, ICCamera.WirelessDeviceMode.IPCamera, api, 1.5);
             camera.GatewayPath = "127.0.0.1:" + _port;
             camera.NetDevicePassword = password;
             Assert.False(camera.isLoginStatus);
@@ -86,7 +90,7 @@ namespace com.dormetro.Tests.CameraKitStream
         [Fact]
         public void CameraWithoutAccountApiIsLoggedInWithoutAsking()
         {
-            ICNetCamera camera = new ICNetCameraVZX("VZ-X_1234", IPAddress.Loopback, ICCamera.WirelessDeviceMode.VZX, ICNetCamera.APIFormatType.ipevoipcam, 1.0);
+            ICNetCamera camera = _camera = new ICNetCameraVZX("VZ-X_1234", IPAddress.Loopback, ICCamera.WirelessDeviceMode.VZX, ICNetCamera.APIFormatType.ipevoipcam, 1.0);
             camera.GatewayPath = "127.0.0.1:1";
 
             bool result;

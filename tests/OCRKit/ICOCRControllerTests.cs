@@ -39,7 +39,7 @@ namespace com.dormetro.Tests.OCRKit
         }
 
         [Theory]
-        [InlineData("eng", "The camera\nreads text.\nNew part.\n(end)\n", "The camera reads text.\n\nNew part. (end)\n")]
+        [InlineData("eng", "The camera\nreads text.\nNew part.\nand more.\n", "The camera reads text.\n\nNew part. and more.\n")]
         [InlineData("chi_tra", "相機\n讀取。\n你好\n", "相機讀取。\n\n你好\n")]
         public void CheckParagraphJoinsLines(string language, string source, string expected)
         {

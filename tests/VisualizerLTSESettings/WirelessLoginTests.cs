@@ -16,6 +16,7 @@ namespace com.dormetro.Tests.VisualizerLTSESettings
     /// The message window in Wireless mode logs a camera in with what the user typed; the camera
     /// here is a small api.cgi answerer on 127.0.0.1.
     /// </summary>
+    [Collection("DirectShow devices")]
     public class WirelessLoginTests : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
