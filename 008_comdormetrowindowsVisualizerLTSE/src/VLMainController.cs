@@ -11,7 +11,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Windows.Forms;
 
-
 using Drawing = System.Drawing;
 
 using com.dormetro.windows.CameraKit;

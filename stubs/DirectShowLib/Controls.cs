@@ -64,48 +64,54 @@ namespace DirectShowLib
     /// The properties of one device. Every property has the range 0..255, step 1, default 128; until it is set it reads
     /// its default value with the Auto flag.
     /// </summary>
-    internal class PropertyStore<TProperty>
+    internal class PropertyStore<TProperty, TFlags>
     {
         const int Minimum = 0;
         const int Maximum = 255;
         const int Step = 1;
         const int DefaultValue = 128;
-        const int AutoAndManual = 3;
-        const int Auto = 1;
 
-        private readonly Dictionary<TProperty, int[]> _values = new Dictionary<TProperty, int[]>();
+        private readonly TFlags _auto;
+        private readonly TFlags _autoAndManual;
+        private readonly Dictionary<TProperty, KeyValuePair<int, TFlags>> _values = new Dictionary<TProperty, KeyValuePair<int, TFlags>>();
 
-        public int GetRange(TProperty property, out int min, out int max, out int steppingDelta, out int defaultValue, out int capsFlags)
+        public PropertyStore(TFlags auto, TFlags autoAndManual)
+        {
+            _auto = auto;
+            _autoAndManual = autoAndManual;
+        }
+
+        public int GetRange(TProperty property, out int min, out int max, out int steppingDelta, out int defaultValue, out TFlags capsFlags)
         {
             min = Minimum;
             max = Maximum;
             steppingDelta = Step;
             defaultValue = DefaultValue;
-            capsFlags = AutoAndManual;
+            capsFlags = _autoAndManual;
             return 0;
         }
 
-        public int Set(TProperty property, int value, int flags)
+        public int Set(TProperty property, int value, TFlags flags)
         {
             lock (_values)
             {
-                _values[property] = new[] { value, flags };
+                _values[property] = new KeyValuePair<int, TFlags>(value, flags);
             }
             return 0;
         }
 
-        public int Get(TProperty property, out int value, out int flags)
+        public int Get(TProperty property, out int value, out TFlags flags)
         {
-            int[] stored;
+            KeyValuePair<int, TFlags> stored;
             lock (_values)
             {
                 if (!_values.TryGetValue(property, out stored))
                 {
-                    stored = new[] { DefaultValue, Auto };
+                    stored = new KeyValuePair<int, TFlags>(DefaultValue, _auto);
                 }
             }
-            value = stored[0];
-            flags = stored[1];
+            value = stored.Key;
+            flags = stored.Value;
             return 0;
         }
     }

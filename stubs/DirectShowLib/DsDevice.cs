@@ -29,9 +29,11 @@ namespace DirectShowLib
 
         public List<StreamFormat> Formats { get; }
 
-        internal readonly PropertyStore<VideoProcAmpProperty> ProcAmp = new PropertyStore<VideoProcAmpProperty>();
+        internal readonly PropertyStore<VideoProcAmpProperty, VideoProcAmpFlags> ProcAmp =
+            new PropertyStore<VideoProcAmpProperty, VideoProcAmpFlags>(VideoProcAmpFlags.Auto, VideoProcAmpFlags.Auto | VideoProcAmpFlags.Manual);
 
-        internal readonly PropertyStore<CameraControlProperty> CameraControl = new PropertyStore<CameraControlProperty>();
+        internal readonly PropertyStore<CameraControlProperty, CameraControlFlags> CameraControl =
+            new PropertyStore<CameraControlProperty, CameraControlFlags>(CameraControlFlags.Auto, CameraControlFlags.Auto | CameraControlFlags.Manual);
 
         public static DsDevice[] GetDevicesOfCat(Guid filterCategory)
         {

@@ -58,44 +58,32 @@ namespace DirectShowLib
 
         public int GetRange(VideoProcAmpProperty property, out int min, out int max, out int steppingDelta, out int defaultValue, out VideoProcAmpFlags flags)
         {
-            int capsFlags;
-            int hr = Device.ProcAmp.GetRange(property, out min, out max, out steppingDelta, out defaultValue, out capsFlags);
-            flags = (VideoProcAmpFlags)capsFlags;
-            return hr;
+            return Device.ProcAmp.GetRange(property, out min, out max, out steppingDelta, out defaultValue, out flags);
         }
 
         public int Set(VideoProcAmpProperty property, int value, VideoProcAmpFlags flags)
         {
-            return Device.ProcAmp.Set(property, value, (int)flags);
+            return Device.ProcAmp.Set(property, value, flags);
         }
 
         public int Get(VideoProcAmpProperty property, out int value, out VideoProcAmpFlags flags)
         {
-            int setFlags;
-            int hr = Device.ProcAmp.Get(property, out value, out setFlags);
-            flags = (VideoProcAmpFlags)setFlags;
-            return hr;
+            return Device.ProcAmp.Get(property, out value, out flags);
         }
 
         public int GetRange(CameraControlProperty property, out int min, out int max, out int steppingDelta, out int defaultValue, out CameraControlFlags flags)
         {
-            int capsFlags;
-            int hr = Device.CameraControl.GetRange(property, out min, out max, out steppingDelta, out defaultValue, out capsFlags);
-            flags = (CameraControlFlags)capsFlags;
-            return hr;
+            return Device.CameraControl.GetRange(property, out min, out max, out steppingDelta, out defaultValue, out flags);
         }
 
         public int Set(CameraControlProperty property, int value, CameraControlFlags flags)
         {
-            return Device.CameraControl.Set(property, value, (int)flags);
+            return Device.CameraControl.Set(property, value, flags);
         }
 
         public int Get(CameraControlProperty property, out int value, out CameraControlFlags flags)
         {
-            int setFlags;
-            int hr = Device.CameraControl.Get(property, out value, out setFlags);
-            flags = (CameraControlFlags)setFlags;
-            return hr;
+            return Device.CameraControl.Get(property, out value, out flags);
         }
     }
 

@@ -96,7 +96,7 @@ namespace Tmds.MDns
         private void OnAnswerReceived(object sender, MessageEventArgs e)
         {
             List<ResourceRecord> records = e.Message.Answers.Concat(e.Message.AdditionalRecords).ToList();
-            List<KeyValuePair<EventHandler<ServiceAnnouncementEventArgs>, ServiceAnnouncement>> raised = new List<KeyValuePair<EventHandler<ServiceAnnouncementEventArgs>, ServiceAnnouncement>>();
+            List<Action> raised = new List<Action>();
             lock (_lock)
             {
                 HashSet<Entry> touched = new HashSet<Entry>();
@@ -112,7 +112,7 @@ namespace Tmds.MDns
                             touched.Remove(entry);
                             if (entry.IsAdded)
                             {
-                                raised.Add(Pair(ServiceRemoved, entry.Announcement));
+                                raised.Add(() => Raise(ServiceRemoved, entry.Announcement));
                             }
                         }
                         continue;
@@ -171,21 +171,17 @@ namespace Tmds.MDns
                     }
                     else
                     {
-                        raised.Add(Pair(entry.IsAdded ? ServiceChanged : ServiceAdded, entry.Announcement));
+                        EventHandler<ServiceAnnouncementEventArgs> handler = entry.IsAdded ? ServiceChanged : ServiceAdded;
+                        raised.Add(() => Raise(handler, entry.Announcement));
                         entry.IsAdded = true;
                     }
                 }
             }
 
-            foreach (KeyValuePair<EventHandler<ServiceAnnouncementEventArgs>, ServiceAnnouncement> item in raised)
+            foreach (Action raise in raised)
             {
-                Raise(item.Key, item.Value);
+                raise();
             }
-        }
-
-        private static KeyValuePair<EventHandler<ServiceAnnouncementEventArgs>, ServiceAnnouncement> Pair(EventHandler<ServiceAnnouncementEventArgs> handler, ServiceAnnouncement announcement)
-        {
-            return new KeyValuePair<EventHandler<ServiceAnnouncementEventArgs>, ServiceAnnouncement>(handler, announcement);
         }
 
         private void Raise(EventHandler<ServiceAnnouncementEventArgs> handler, ServiceAnnouncement announcement)

@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using com.dormetro.windows.AppKit;
 using Xunit;
 
@@ -13,8 +9,6 @@ namespace com.dormetro.Tests.AppKit
 {
     public class ICUpdateToolTests : IDisposable
     {
-        private readonly HttpListener _server = new HttpListener();
-        private readonly string _url;
         private string _apiKey;
         private object _data;
         private string _downloadUrl;
@@ -23,13 +17,6 @@ namespace com.dormetro.Tests.AppKit
 
         public ICUpdateToolTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _url = string.Format("http://127.0.0.1:{0}/api/update/version?product_id=163", port);
-            _server.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-            _server.Start();
             ICUpdateTool.PostException = e => _exception = e;
             ICUpdateTool.ResponesUpdateInfo = (data, downloadUrl, webUrl) =>
             {
@@ -43,22 +30,20 @@ namespace com.dormetro.Tests.AppKit
         {
             ICUpdateTool.PostException = null;
             ICUpdateTool.ResponesUpdateInfo = null;
-            _server.Close();
         }
 
         private void CheckAgainst(int status, string body)
         {
-            Task.Run(() =>
+            using (var server = new LoopbackHttpServer(context =>
             {
-                var context = _server.GetContext();
                 _apiKey = context.Request.Headers["DORMETRO-API-KEY"];
-                var bytes = Encoding.UTF8.GetBytes(body);
                 context.Response.StatusCode = status;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            });
-            ICUpdateTool.ReadUpdateInfo(_url, "TEST_TOKEN");
-            Assert.True(_responded.Wait(20000));
+                return body;
+            }))
+            {
+                ICUpdateTool.ReadUpdateInfo(string.Format("http://127.0.0.1:{0}/api/update/version?product_id=163", server.Port), "TEST_TOKEN");
+                Assert.True(_responded.Wait(20000));
+            }
         }
 
         [Fact]

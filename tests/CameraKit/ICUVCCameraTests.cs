@@ -10,29 +10,8 @@ using Xunit;
 namespace com.dormetro.Tests.CameraKit
 {
     [Collection("DirectShow devices")]
-    public class ICUVCCameraTests : IDisposable
+    public class ICUVCCameraTests : DeviceTests
     {
-        private readonly List<DsDevice> _devices = new List<DsDevice>();
-
-        public void Dispose()
-        {
-            lock (DsDevice.VideoInputDevices)
-            {
-                _devices.ForEach(d => DsDevice.VideoInputDevices.Remove(d));
-            }
-        }
-
-        private DsDevice Plug(string devicePath, params DsDevice.StreamFormat[] formats)
-        {
-            DsDevice device = new DsDevice("Test Camera", devicePath, formats);
-            _devices.Add(device);
-            lock (DsDevice.VideoInputDevices)
-            {
-                DsDevice.VideoInputDevices.Add(device);
-            }
-            return device;
-        }
-
         private static string Describe(Dictionary<ICCamera.FormatKey, object> format)
         {
             return string.Format("{0} {1} {2}", format[ICCamera.FormatKey.Resolution], format[ICCamera.FormatKey.MediaType], format[ICCamera.FormatKey.FPS]);
@@ -41,7 +20,7 @@ namespace com.dormetro.Tests.CameraKit
         [Fact]
         public void SupportedFormatsAreSortedOnePerResolutionPreferringMjpeg()
         {
-            DsDevice device = Plug(@"\\?\usb#vid_046d&pid_0825&mi_00#7&1a2b3c&0&0000#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global",
+            DsDevice device = Plug("Test Camera", "vid_046d&pid_0825",
                 new DsDevice.StreamFormat(MediaSubType.YUY2, 640, 480, 30),
                 new DsDevice.StreamFormat(MediaSubType.YUY2, 1280, 720, 10),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1280, 720, 30),
@@ -73,7 +52,7 @@ namespace com.dormetro.Tests.CameraKit
         [Fact]
         public void SetBrightnessReachesTheDeviceAndPostsBrightnessChanged()
         {
-            DsDevice device = Plug(@"\\?\usb#vid_046d&pid_0825#2#{65e8773d-8f56-11d0-a3b9-00a0c9223196}",
+            DsDevice device = Plug("Test Camera", "vid_046d&pid_0825",
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
             ICCamera camera = new ICUVCCamera(device);
             camera.PrepareToWork();
@@ -107,7 +86,7 @@ namespace com.dormetro.Tests.CameraKit
         [Fact]
         public void SetAutoExposurePostsAutoExposureChanged()
         {
-            DsDevice device = Plug(@"\\?\usb#vid_046d&pid_0825#3#{65e8773d-8f56-11d0-a3b9-00a0c9223196}",
+            DsDevice device = Plug("Test Camera", "vid_046d&pid_0825",
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
             ICCamera camera = new ICUVCCamera(device);
             camera.PrepareToWork();
@@ -139,7 +118,7 @@ namespace com.dormetro.Tests.CameraKit
         [Fact]
         public void VendorCameraKeepsFormatsFrom640x480AndAddsA30FpsCopyOf60Fps()
         {
-            DsDevice device = Plug(@"\\?\usb#vid_1778&pid_0208&mi_00#7&2b3c4d&0&0000#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global",
+            DsDevice device = Plug("Test Camera", "vid_1778&pid_0208",
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1920, 1080, 60),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1280, 720, 30),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 360, 30),

@@ -12,10 +12,9 @@ namespace com.dormetro.Tests.CameraKitManager
     // The manager scans the devices that the DirectShowLib stand-in lists; mDNS and polling stay off, so nothing
     // reaches the network. Each test makes a new manager on its own thread, the thread it works on.
     [Collection("DirectShow devices")]
-    public class ICCamerasManagerTests : IDisposable
+    public class ICCamerasManagerTests : DeviceTests
     {
         private ICCamerasManager _manager;
-        private readonly List<DsDevice> _devices = new List<DsDevice>();
         private readonly List<ICCamera> _attached = new List<ICCamera>();
         private readonly List<ICCamera> _detached = new List<ICCamera>();
 
@@ -27,14 +26,11 @@ namespace com.dormetro.Tests.CameraKitManager
             NSNotificationCenter.defaultCenter.addNotificationObserver(ICCamerasManager.ICNotification.DeviceDetached, OnDetached);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             NSNotificationCenter.defaultCenter.removeNotificationObserver(ICCamerasManager.ICNotification.DeviceAttached, OnAttached);
             NSNotificationCenter.defaultCenter.removeNotificationObserver(ICCamerasManager.ICNotification.DeviceDetached, OnDetached);
-            lock (DsDevice.VideoInputDevices)
-            {
-                _devices.ForEach(device => DsDevice.VideoInputDevices.Remove(device));
-            }
+            base.Dispose();
             ICCamerasManager.IsSupportedUPNP = true;
             ICCamerasManager.IsSupportPolling = true;
         }
@@ -66,15 +62,9 @@ namespace com.dormetro.Tests.CameraKitManager
 
         private DsDevice AddDevice(string name, string vidPid)
         {
-            DsDevice device = new DsDevice(name, @"\\?\usb#" + vidPid + "&mi_00#7&2a1b3c&0&" + _devices.Count.ToString("x4") + "#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\\global",
+            return Plug(name, vidPid,
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1920, 1080, 30),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
-            _devices.Add(device);
-            lock (DsDevice.VideoInputDevices)
-            {
-                DsDevice.VideoInputDevices.Add(device);
-            }
-            return device;
         }
 
         private ICCamera CameraOf(DsDevice device)

@@ -11,32 +11,24 @@ namespace com.dormetro.Tests.CameraKitStream
 {
     // The DirectShowLib stand-in's running graph hands out blank frames of the capture format's size.
     [Collection("DirectShow devices")]
-    public class ICCameraStreamProxyTests : IDisposable
+    public class ICCameraStreamProxyTests : DeviceTests
     {
-        private readonly DsDevice _device = new DsDevice("Stream Camera", @"\\?\usb#vid_046d&pid_0826&mi_00#7&3c2b1a&0&0000#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global",
-            new DsDevice.StreamFormat(MediaSubType.MJPG, 1280, 720, 30),
-            new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
         private readonly List<string> _frames = new List<string>();
         private readonly ICUVCCamera _camera;
 
         public ICCameraStreamProxyTests()
         {
-            lock (DsDevice.VideoInputDevices)
-            {
-                DsDevice.VideoInputDevices.Add(_device);
-            }
-            _camera = new ICUVCCamera(_device);
+            _camera = new ICUVCCamera(Plug("Stream Camera", "vid_046d&pid_0826",
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 1280, 720, 30),
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30)));
             _camera.PrepareToWork();
             _camera.setFormat(_camera.supportedFormats().Single(f => f[ICCamera.FormatKey.Resolution].ToString() == "640x480"));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             ICCameraStreamProxy.sharedProxy.removeStreamObserverEX(_camera, Observe);
-            lock (DsDevice.VideoInputDevices)
-            {
-                DsDevice.VideoInputDevices.Remove(_device);
-            }
+            base.Dispose();
         }
 
         private void Observe(ICCamera camera, IntPtr pBitmap, int size, int width, int height)

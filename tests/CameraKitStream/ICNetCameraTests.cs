@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Net;
-using System.Text;
-using System.Threading;
 using com.dormetro.windows.CameraKit;
 using com.dormetro.windows.ToolKit;
 using Xunit;
@@ -13,27 +11,19 @@ namespace com.dormetro.Tests.CameraKitStream
     [Collection("DirectShow devices")]
     public class ICNetCameraTests : IDisposable
     {
-        private readonly HttpListener _listener = new HttpListener();
-        private readonly int _port;
+        private readonly LoopbackHttpServer _server = new LoopbackHttpServer(Answer);
         private ICNetCamera _camera;
         private Hashtable _posted;
 
         public ICNetCameraTests()
         {
-            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            _port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            _listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", _port));
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
             NSNotificationCenter.defaultCenter.addNotificationObserver("WirelessAuthentication", OnAuthentication);
         }
 
         public void Dispose()
         {
             NSNotificationCenter.defaultCenter.removeNotificationObserver("WirelessAuthentication", OnAuthentication);
-            _listener.Close();
+            _server.Dispose();
         }
 
         private void OnAuthentication(string name, object sender, object userInfo)
@@ -44,27 +34,12 @@ namespace com.dormetro.Tests.CameraKitStream
             }
         }
 
-        private void Serve()
+        private static string Answer(HttpListenerContext context)
         {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                bool ok = context.Request.QueryString["id"] == "Admin" && context.Request.QueryString["pwd"] == "secret";
-                string reply = context.Request.Url.AbsolutePath == "/api.cgi"
-                    ? "{\"login\":" + (ok ? "0" : "-1") + "}"
-                    : "{\"Status\":" + (ok ? "0" : "1") + ",\"Resolution\":\"1280x720\"}";
-                byte[] body = Encoding.ASCII.GetBytes(reply);
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
-            }
+            bool ok = context.Request.QueryString["id"] == "Admin" && context.Request.QueryString["pwd"] == "secret";
+            return context.Request.Url.AbsolutePath == "/api.cgi"
+                ? "{\"login\":" + (ok ? "0" : "-1") + "}"
+                : "{\"Status\":" + (ok ? "0" : "1") + ",\"Resolution\":\"1280x720\"}";
         }
 
         [Theory]
@@ -74,7 +49,7 @@ namespace com.dormetro.Tests.CameraKitStream
         public void WirelessAuthenticationChecksTheAccountOnTheCameraAndPostsTheResult(ICNetCamera.APIFormatType api, string password, bool expected)
         {
             ICNetCamera camera = _camera = new ICNetCamera("WS01", IPAddress.Loopback, ICCamera.WirelessDeviceMode.IPCamera, api, 1.5);
-            camera.GatewayPath = "127.0.0.1:" + _port;
+            camera.GatewayPath = "127.0.0.1:" + _server.Port;
             camera.NetDevicePassword = password;
             Assert.False(camera.isLoginStatus);
 

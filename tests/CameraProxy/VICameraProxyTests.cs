@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -12,29 +11,8 @@ namespace com.dormetro.Tests.CameraProxy
 {
     // The proxy reaches the camera kit by reflection; the cameras are devices of the DirectShowLib stand-in.
     [Collection("DirectShow devices")]
-    public class VICameraProxyTests : IDisposable
+    public class VICameraProxyTests : DeviceTests
     {
-        private readonly List<DsDevice> _devices = new List<DsDevice>();
-
-        public void Dispose()
-        {
-            lock (DsDevice.VideoInputDevices)
-            {
-                _devices.ForEach(device => DsDevice.VideoInputDevices.Remove(device));
-            }
-        }
-
-        private DsDevice Plug(string vidPid, params DsDevice.StreamFormat[] formats)
-        {
-            DsDevice device = new DsDevice("Proxy Camera", @"\\?\usb#" + vidPid + "&mi_00#7&4d3c2b&0&" + _devices.Count.ToString("x4") + @"#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global", formats);
-            _devices.Add(device);
-            lock (DsDevice.VideoInputDevices)
-            {
-                DsDevice.VideoInputDevices.Add(device);
-            }
-            return device;
-        }
-
         private static string Resolution(Dictionary<ICCamera.FormatKey, object> format)
         {
             return format[ICCamera.FormatKey.Resolution].ToString();
@@ -44,7 +22,7 @@ namespace com.dormetro.Tests.CameraProxy
         public void StartMonitorSetsTheSwitchesAndAttachesTheDevices()
         {
             // mDNS stays off so that the test sends nothing to the network.
-            DsDevice device = Plug("vid_1778&pid_0204", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
+            DsDevice device = Plug("Proxy Camera", "vid_1778&pid_0204", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
             ICCamerasManager.sharedManager.dispose();
             try
             {
@@ -65,7 +43,7 @@ namespace com.dormetro.Tests.CameraProxy
         [Fact]
         public void CustomFormatsKeepsTheFormatsWithinTheLimits()
         {
-            DsDevice device = Plug("vid_046d&pid_0827",
+            DsDevice device = Plug("Proxy Camera", "vid_046d&pid_0827",
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1920, 1080, 30),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1280, 720, 30),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1024, 768, 30),
@@ -84,7 +62,7 @@ namespace com.dormetro.Tests.CameraProxy
         [Fact]
         public void SupportedFiltersAreThoseTheAppOffersInItsOrder()
         {
-            ICCamera camera = new ICIPEVOCamera(Plug("vid_1778&pid_0fff", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30)));
+            ICCamera camera = new ICIPEVOCamera(Plug("Proxy Camera", "vid_1778&pid_0fff", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30)));
             List<ICCamera.FilterType> filters;
 
             VICameraProxy.SharedProxy.GetSupportedFilters(camera, out filters);
@@ -99,7 +77,7 @@ namespace com.dormetro.Tests.CameraProxy
         [Fact]
         public void ExposureViewModelReadsTheRangeAndWritesTheValueToTheCamera()
         {
-            DsDevice device = Plug("vid_1778&pid_0fff", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
+            DsDevice device = Plug("Proxy Camera", "vid_1778&pid_0fff", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
             ICCamera camera = new ICIPEVOCamera(device);
             camera.PrepareToWork();
             CCExpusureControllerViewModel viewModel = new CCExpusureControllerViewModel();

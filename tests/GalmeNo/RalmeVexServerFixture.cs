@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Security;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 
@@ -26,10 +25,7 @@ namespace com.dormetro.Tests.GalmeNo
 
         public RalmeVexServerFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = LoopbackHttpServer.FreePort();
 
             var dll = Directory.GetFiles(Path.Combine(SourceDirectory(), "..", "..", "stubs", "RalmeVexServer", "bin"), "RalmeVexServer.dll", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
 

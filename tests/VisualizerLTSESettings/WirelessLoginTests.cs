@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using com.dormetro.windows.CameraKit;
 using com.dormetro.windows.ToolKit;
 using com.dormetro.windows.VisualizerLTSE;
@@ -19,47 +16,18 @@ namespace com.dormetro.Tests.VisualizerLTSESettings
     [Collection("DirectShow devices")]
     public class WirelessLoginTests : IDisposable
     {
-        private readonly HttpListener _listener = new HttpListener();
-        private readonly int _port;
-
-        public WirelessLoginTests()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            _port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _listener.Prefixes.Add("http://127.0.0.1:" + _port + "/");
-            _listener.Start();
-            new Thread(Answer) { IsBackground = true }.Start();
-        }
-
-        private void Answer()
-        {
-            try
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context = _listener.GetContext();
-                    bool ok = context.Request.QueryString["id"] == "teacher" && context.Request.QueryString["pwd"] == "chalk";
-                    byte[] body = Encoding.UTF8.GetBytes(ok ? "{\"login\":0}" : "{\"login\":-1}");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }
-            catch (Exception)
-            {
-            }
-        }
+        private readonly LoopbackHttpServer _server = new LoopbackHttpServer(context =>
+            context.Request.QueryString["id"] == "teacher" && context.Request.QueryString["pwd"] == "chalk" ? "{\"login\":0}" : "{\"login\":-1}");
 
         public void Dispose()
         {
-            _listener.Close();
+            _server.Dispose();
         }
 
         [Fact]
         public void WrongPasswordStaysOpenAndTheRightOneLogsTheCameraIn()
         {
-            var camera = new ICNetCamera("Classroom", IPAddress.Loopback, ICCamera.WirelessDeviceMode.WS01, ICNetCamera.APIFormatType.apicgi, 1.0) { GatewayPath = "127.0.0.1:" + _port };
+            var camera = new ICNetCamera("Classroom", IPAddress.Loopback, ICCamera.WirelessDeviceMode.WS01, ICNetCamera.APIFormatType.apicgi, 1.0) { GatewayPath = "127.0.0.1:" + _server.Port };
             var login = new VLMessageBoxViewModel();
             login.InstallMessageViewModel(null, new Hashtable
             {

@@ -15,18 +15,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 
         public VLFocusViewModel()
         {
-            BackClick = new ICRelayCommand(BackAction);
-        }
-
-        private void BackAction(object parameter)
-        {
-            if (parameter != null)
-            {
-                if (PostBackEvent != null)
-                {
-                    PostBackEvent(parameter);
-                }
-            }
+            BackClick = new ICRelayCommand(parameter => { if (parameter != null) PostBackEvent?.Invoke(parameter); });
         }
 
         public delegate void PostBackEventDelegate(object sender);

@@ -41,7 +41,6 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                 throw new ArgumentNullException("sender");
             }
 
-            ActionCamera = camera;
             double min, max, delta;
             VLCameraProxy.SharedProxy.ZoomRatio(this, camera, out min, out max, out delta);
             if (max > 0)

@@ -1,6 +1,7 @@
 using com.dormetro.windows.ImageKit;
 using com.dormetro.windows.VisualizerLTSE.AdjustKit;
 using com.dormetro.windows.VisualizerLTSE.FunctionModeKit;
+using com.dormetro.windows.VisualizerLTSE.MagnifyKit;
 using com.dormetro.windows.VisualizerLTSE.ReadingAidsKit;
 using com.dormetro.windows.VisualizerLTSE.StreamView;
 using com.dormetro.windows.VisualizerLTSE.VLCameraKit;
@@ -38,8 +39,8 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
         public VLMainInterface()
         {
             InitializeComponent();
-            MagnifyView.GetStreamViewSource = GetStreamViewSource;
-            MenuView.MenuViewModel.PostFreezeStatusToMagnify = MagnifyView.FreezeAction;
+            MagnifyView.GetStreamViewSource = new VL_MagnifyView.GetStreamViewSourceDelegate(GetStreamViewSource);
+            MenuView.MenuViewModel.PostFreezeStatusToMagnify = new VLMenuViewModel.PostFreezeStatusDelegate(MagnifyView.FreezeAction);
 
             MenuView.MenuViewModel.PostFreezeStatus = new VLMenuViewModel.PostFreezeStatusDelegate(StreamController.FreezeAction);
             MenuView.MenuViewModel.PostMagnifyStatus = new VLMenuViewModel.PostFunctionActionStatusDelegate(ReceiveMagnifyStatus);
@@ -59,17 +60,17 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             VLFunctionViewModel functionViewModel = FunctionInterface.FunctionViewModel;
             if (functionViewModel.SnapshotMode != null)
             {
-                functionViewModel.SnapshotMode.GetStreamBitmap = getEyeVisibleBitmap;
+                functionViewModel.SnapshotMode.GetStreamBitmap = new VLFunctionModeController.GetBitmapDelegate(getEyeVisibleBitmap);
             }
             if (functionViewModel.RecordMode != null)
             {
-                functionViewModel.RecordMode.GetStreamViewSource = GetStreamViewSource;
-                functionViewModel.RecordMode.prepareRecordingVideo = prepareRecordingVideo;
-                functionViewModel.RecordMode.getImageForVideo = getEyeVisibleBitmapForVideo;
-                functionViewModel.RecordMode.finishRecordingVideo = finishRecordingVideo;
-                functionViewModel.RecordMode.showRecordResolutionTooBig = showRecordResolutionTooBig;
-                functionViewModel.RecordMode.setCameraFormat = MenuView.ResolutionController.ResolutionViewModel.SetCameraFormat;
-                functionViewModel.RecordMode.RequestRefreshMenu = RequestRefreshMenu;
+                functionViewModel.RecordMode.GetStreamViewSource = new VLFunctionModeController.GetStreamViewSourceDelegate(GetStreamViewSource);
+                functionViewModel.RecordMode.prepareRecordingVideo = new VLRecordMode.delegatePrepareRecordingVideo(prepareRecordingVideo);
+                functionViewModel.RecordMode.getImageForVideo = new VLRecordMode.delegetImageForVideo(getEyeVisibleBitmapForVideo);
+                functionViewModel.RecordMode.finishRecordingVideo = new VLRecordMode.delegateFinishRecordingVideo(finishRecordingVideo);
+                functionViewModel.RecordMode.showRecordResolutionTooBig = new VLFunctionModeController.delegateShowRecordResolutionTooBig(showRecordResolutionTooBig);
+                functionViewModel.RecordMode.setCameraFormat = new VLFunctionModeController.delegateSetCameraFormat(MenuView.ResolutionController.ResolutionViewModel.SetCameraFormat);
+                functionViewModel.RecordMode.RequestRefreshMenu = new VLFunctionModeController.PostRefreshMenuDelegate(RequestRefreshMenu);
             }
         }
 

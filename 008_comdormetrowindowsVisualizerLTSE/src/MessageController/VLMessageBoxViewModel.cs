@@ -107,6 +107,9 @@ namespace com.dormetro.windows.VisualizerLTSE.MessageController
             }
         }
 
+        /// <summary>
+        /// Apart from CloseMessage, so that the window type loads only when there is a window.
+        /// </summary>
         private void CloseWindow()
         {
             (messageWindow as VLMessageBoxWindow).Close();

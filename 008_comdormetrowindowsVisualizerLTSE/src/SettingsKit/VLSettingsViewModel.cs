@@ -122,7 +122,7 @@ namespace com.dormetro.windows.VisualizerLTSE.SettingsKit
             set
             {
                 SaveSetting(VLSettingsController.SettingsItem.KeepCameraSettings, value);
-                if (value) { NSNotificationCenter.defaultCenter.postNotification("KeepCameraSettingAction", this, null); }
+                if (value) { NSNotificationCenter.defaultCenter.postNotification(VLMainController.Notification.KeepCameraSettingAction, this, null); }
             }
         }
 

@@ -111,7 +111,7 @@ namespace com.dormetro.windows.CameraKit
             filters = new List<ICCamera.FilterType>();
             if (camera != null && camera.hasCapability(ICCamera.Capability.Filter))
             {
-                filters.AddRange(Enum.GetValues(typeof(ICCamera.FilterType)).Cast<ICCamera.FilterType>().OrderBy(x => x));
+                filters.AddRange(Enum.GetValues(typeof(ICCamera.FilterType)).Cast<ICCamera.FilterType>());
             }
         }
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Threading;
-using System.Windows;
 using com.dormetro.windows.ToolKit;
 
 namespace com.dormetro.windows.CameraKit {

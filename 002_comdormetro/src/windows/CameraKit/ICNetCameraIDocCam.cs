@@ -11,14 +11,8 @@ namespace com.dormetro.windows.CameraKit
             DeviceIPEndPoint = new IPEndPoint(ipAddress, port);
         }
 
-        /// <summary>
-        /// The camera of the iDocCam device that streams.
-        /// </summary>
-        public int CamNumber { get; private set; }
-
         public void useCamNum(int camNumber)
         {
-            CamNumber = camNumber;
             ICCameraStreamProxy.sharedProxy.restartStream(this);
         }
     }
