@@ -1,3 +1,4 @@
+using com.dormetro.windows.CameraKit;
 using com.dormetro.windows.ImageKit;
 using com.dormetro.windows.VisualizerLTSE.AdjustKit;
 using com.dormetro.windows.VisualizerLTSE.FunctionModeKit;
@@ -49,6 +50,26 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             MenuView.MirrorController.MirrorViewModel.PostMirrorStatus = new VLMirrorViewModel.PostMirrorStatusDelegate(ReceiveMirrorStatus);
             MenuView.RotateController.RotateViewModel.PostRotateStatus = new VLRotateViewModel.PostRotateStatusDelegate(ReceiveRotateStatus);
             MenuView.ZoomController.ZoomViewModel.PostZoomRatio = new VLZoomViewModel.PostZoomRatioDelegate(ChangeZoomRatio);
+            StreamController.PostStreamSource = new VLStreamViewController.PostStreamSourceDelegate(ReceiveStreamSource);
+            StreamController.PostFreezeEnded = new VLStreamViewController.PostFreezeEndedDelegate(ReceiveFreezeEnded);
+        }
+
+        /// <summary>
+        /// The mini-map and the magnifier show the bitmap that the stream view writes.
+        /// </summary>
+        private void ReceiveStreamSource(object sender, WriteableBitmap source)
+        {
+            zoomSmallWindow.setImage(source);
+            magnifierImage.Source = source;
+        }
+
+        /// <summary>
+        /// The stream view shows another camera: the menu's freeze button goes back to freeze, and
+        /// VLMainController's refresh that follows shows the whole menu again.
+        /// </summary>
+        private void ReceiveFreezeEnded(object sender, ICCamera camera)
+        {
+            MenuView.MenuViewModel.InitializeMenuViewModel(sender, camera, false);
         }
 
         /// <summary>

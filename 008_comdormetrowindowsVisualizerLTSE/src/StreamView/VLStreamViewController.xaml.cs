@@ -10,11 +10,16 @@ namespace com.dormetro.windows.VisualizerLTSE.StreamView
 {
     /// <summary>
     /// Shows the live image of one camera. Frames come bottom-up, so FlipTransform starts with
-    /// ScaleY -1; its size is the digital zoom ratio and its signs are the mirror.
+    /// ScaleY -1; its size is the digital zoom ratio and its signs are the mirror. Each new bitmap
+    /// goes out through PostStreamSource; another camera ends a freeze through PostFreezeEnded.
     /// </summary>
     public partial class VLStreamViewController : UserControl
     {
         public WriteableBitmap _captureWriteableBitmap;
+        public delegate void PostStreamSourceDelegate(object sender, WriteableBitmap source);
+        public PostStreamSourceDelegate PostStreamSource;
+        public delegate void PostFreezeEndedDelegate(object sender, ICCamera camera);
+        public PostFreezeEndedDelegate PostFreezeEnded;
 
         private ICCamera ActionCamera { get; set; }
         private bool IsFreezed { get; set; }
@@ -45,16 +50,25 @@ namespace com.dormetro.windows.VisualizerLTSE.StreamView
         /// </summary>
         public void addStreamObserver(object sender, ICCamera camera)
         {
+            bool isOtherCamera = camera != ActionCamera;
             RemoveStreamObserver(sender, ActionCamera);
             ActionCamera = camera;
             if (camera != null)
             {
                 ICCameraStreamProxy.sharedProxy.addStreamObserverEX(camera, ReceiveFrame);
+                if (isOtherCamera && IsFreezed)
+                {
+                    IsFreezed = false;
+                    if (PostFreezeEnded != null)
+                        PostFreezeEnded(this, camera);
+                }
             }
             else
             {
                 _captureWriteableBitmap = null;
                 VideoStreamImage.Source = null;
+                if (PostStreamSource != null)
+                    PostStreamSource(this, null);
             }
         }
 
@@ -112,6 +126,8 @@ namespace com.dormetro.windows.VisualizerLTSE.StreamView
                 {
                     _captureWriteableBitmap = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgr32, null);
                     VideoStreamImage.Source = _captureWriteableBitmap;
+                    if (PostStreamSource != null)
+                        PostStreamSource(this, _captureWriteableBitmap);
                 }
                 _captureWriteableBitmap.WritePixels(new Int32Rect(0, 0, width, height), frameBuffer, width * 4, 0);
             }
