@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using com.dormetro.windows.VisualizerLTSE.MainWindowController;
 using com.dormetro.windows.VisualizerLTSE.ReadingAidsKit;
 using Xunit;
 using AidsType = com.dormetro.windows.VisualizerLTSE.ReadingAidsKit.VLReadingAidsViewModel.ReadingAidsType;
@@ -48,6 +50,25 @@ namespace com.dormetro.Tests.VisualizerLTSECapture
             viewModel.SetReadingAidsMode(this, true);
             Assert.Equal(AidsType.DarkMask, viewModel.MaskType);
             Assert.Equal(16.0, viewModel.ViewHeightRatio);
+        }
+
+        [Fact]
+        public void ThreeClicksGiveHighlightDarkMaskAndOffAndTheMenuButtonFollows()
+        {
+            // As VLMainInterface joins them; each click of the menu button posts true to the aid.
+            // (VLMenuViewModel's click handler itself needs WPF, which Mono lacks.)
+            VLMenuViewModel menu = new VLMenuViewModel();
+            VLReadingAidsViewModel viewModel = new VLReadingAidsViewModel();
+            viewModel.PostReadingAidsStatus = menu.ReceiveReadingAidsStatus;
+            List<string> shown = new List<string>();
+
+            for (int i = 0; i < 3; i++)
+            {
+                viewModel.SetReadingAidsMode(menu, true);
+                shown.Add(viewModel.MaskType + " " + menu.IsReadingAidsAction);
+            }
+
+            Assert.Equal(new[] { "ReadingHighLight True", "DarkMask True", "None False" }, shown);
         }
     }
 }

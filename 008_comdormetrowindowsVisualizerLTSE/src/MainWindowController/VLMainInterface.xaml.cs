@@ -46,6 +46,7 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             MenuView.MenuViewModel.PostFreezeStatus = new VLMenuViewModel.PostFreezeStatusDelegate(StreamController.FreezeAction);
             MenuView.MenuViewModel.PostMagnifyStatus = new VLMenuViewModel.PostFunctionActionStatusDelegate(ReceiveMagnifyStatus);
             MenuView.MenuViewModel.PostReadingAidsStatus = new VLMenuViewModel.PostFunctionActionStatusDelegate(ReceiveReadingAidStatus);
+            ReadingAidsMask.ReadingAidsViewModel.PostReadingAidsStatus = new VLReadingAidsViewModel.PostReadingAidsStatusDelegate(MenuView.MenuViewModel.ReceiveReadingAidsStatus);
             MenuView.MenuViewModel.RequestResetEffect = new VLMenuViewModel.PostResetEffectDelegate(ReceiveResetEffect);
             MenuView.MirrorController.MirrorViewModel.PostMirrorStatus = new VLMirrorViewModel.PostMirrorStatusDelegate(ReceiveMirrorStatus);
             MenuView.RotateController.RotateViewModel.PostRotateStatus = new VLRotateViewModel.PostRotateStatusDelegate(ReceiveRotateStatus);

@@ -551,7 +551,9 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
                 MagnifyAction(this);
             if (ActionCamera != null)
             {
-                IsReadingAidsAction = !IsReadingAidsAction;
+                // A menu click steps the aid's cycle (highlight, dark mask, off), whose state comes
+                // back through ReceiveReadingAidsStatus; this view model's own calls turn it off.
+                IsReadingAidsAction = parameter is VLMenuButton || !IsReadingAidsAction;
             }
             else
             {
@@ -564,6 +566,14 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             if (parameter != null && (parameter is VLMenuButton || parameter is VLMenuViewModel))
                 if (PostReadingAidsStatus != null)
                     PostReadingAidsStatus(this, IsReadingAidsAction);
+        }
+        /// <summary>
+        /// The reading aid's own state: the button stays on while an aid is shown.
+        /// </summary>
+        public void ReceiveReadingAidsStatus(object sender, bool isAction)
+        {
+            IsReadingAidsAction = isAction;
+            OnPropertyChanged("IsReadingAidsAction");
         }
         /// <summary>
         /// Runs only for a VLMenuButton click with a camera set. For each supported capability it
