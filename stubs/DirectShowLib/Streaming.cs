@@ -156,7 +156,7 @@ namespace DirectShowLib
         /// <summary>The format set with SetFormat, else the device's first one.</summary>
         public DsDevice.StreamFormat CurrentFormat
         {
-            get { return _currentFormat ?? (Device.Formats.Count > 0 ? Device.Formats[0] : new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30)); }
+            get { return _currentFormat ?? Device.Formats[0]; }
         }
 
         public int GetFormat(out AMMediaType mediaType)
@@ -168,7 +168,7 @@ namespace DirectShowLib
         public int SetFormat(AMMediaType mediaType)
         {
             VideoInfoHeader header = (VideoInfoHeader)Marshal.PtrToStructure(mediaType.formatPtr, typeof(VideoInfoHeader));
-            int fps = header.AvgTimePerFrame > 0 ? (int)(10000000L / header.AvgTimePerFrame) : 30;
+            int fps = (int)(10000000L / header.AvgTimePerFrame);
             _currentFormat = new DsDevice.StreamFormat(mediaType.subType, header.BmiHeader.Width, header.BmiHeader.Height, fps);
             return 0;
         }
@@ -177,15 +177,6 @@ namespace DirectShowLib
     /// <summary>An input or output pin of a stand-in filter.</summary>
     public class FilterPin : IPin
     {
-        public FilterPin(IBaseFilter filter, PinDirection direction)
-        {
-            Filter = filter;
-            Direction = direction;
-        }
-
-        public IBaseFilter Filter { get; }
-
-        public PinDirection Direction { get; }
     }
 
     public static partial class DsFindPin
@@ -196,19 +187,18 @@ namespace DirectShowLib
             {
                 return direction == PinDirection.Output ? ByCategory(filter, PinCategory.Capture, index) : null;
             }
-            return filter != null && index == 0 ? new FilterPin(filter, direction) : null;
+            return filter != null && index == 0 ? new FilterPin() : null;
         }
 
         public static IPin ByName(IBaseFilter filter, string name)
         {
-            return filter != null ? new FilterPin(filter, PinDirection.Output) : null;
+            return filter != null ? new FilterPin() : null;
         }
     }
 
     public class SampleGrabber : IBaseFilter, ISampleGrabber
     {
         ISampleGrabberCB _callback;
-        int _whichMethod;
 
         public int SetOneShot(bool oneShot)
         {
@@ -228,7 +218,6 @@ namespace DirectShowLib
         public int SetCallback(ISampleGrabberCB callback, int whichMethodToCallback)
         {
             _callback = callback;
-            _whichMethod = whichMethodToCallback;
             return 0;
         }
 
@@ -242,14 +231,7 @@ namespace DirectShowLib
             GCHandle handle = GCHandle.Alloc(frame, GCHandleType.Pinned);
             try
             {
-                if (_whichMethod == 0)
-                {
-                    callback.SampleCB(sampleTime, new MediaSample(handle.AddrOfPinnedObject(), frame.Length));
-                }
-                else
-                {
-                    callback.BufferCB(sampleTime, handle.AddrOfPinnedObject(), frame.Length);
-                }
+                callback.SampleCB(sampleTime, new MediaSample(handle.AddrOfPinnedObject(), frame.Length));
             }
             finally
             {

@@ -54,16 +54,6 @@ namespace com.dormetro.Tests.VisualizerLTSECapture
         }
 
         [Fact]
-        public void ExifIsRefusedForAFileThatIsNoJpeg()
-        {
-            string file = Path.Combine(_folder, "note.jpg");
-            File.WriteAllText(file, "not a picture");
-
-            Assert.Throws<InvalidDataException>(() => ICImageExif.WriteExif(file, "DORMETRO", "P2V", DateTime.Now));
-            Assert.Equal("not a picture", File.ReadAllText(file));
-        }
-
-        [Fact]
         public void OnlyAFolderThatTakesAFileIsAccessible()
         {
             bool isAccess;

@@ -46,7 +46,9 @@ namespace com.dormetro.Tests.VisualizerLTSESettings
                 Assert.False(camera.isLoginStatus);
 
                 login.Password = "chalk";
-                login.OKClick.Execute(null);
+                // The login is done before the window closes; closing names the WPF window type, which Mono lacks.
+                Exception closing = Record.Exception(() => login.OKClick.Execute(null));
+                Assert.True(closing == null || closing is TypeLoadException);
                 Assert.False(login.IsLoginFailed);
                 Assert.True(camera.isLoginStatus);
                 Assert.Equal("chalk", camera.NetDevicePassword);

@@ -3,7 +3,7 @@ using com.dormetro.windows.VisualizerLTSE.CustomControlKit;
 namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 {
     /// <summary>
-    /// Interaction logic for VLMirrorController.xaml
+    /// VLMirrorController.xaml 的互動邏輯
     /// </summary>
     public partial class VLMirrorController : VLActionMenuUserControl
     {

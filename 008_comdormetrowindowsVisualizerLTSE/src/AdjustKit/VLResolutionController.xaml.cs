@@ -10,7 +10,7 @@ using System.Windows;
 namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 {
     /// <summary>
-    /// Interaction logic for VLResolutionController.xaml
+    /// VLResolutionController.xaml 的互動邏輯
     /// </summary>
     public partial class VLResolutionController : VLActionMenuUserControl
     {

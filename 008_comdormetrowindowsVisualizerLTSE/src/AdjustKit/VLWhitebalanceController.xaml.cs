@@ -3,7 +3,7 @@ using com.dormetro.windows.VisualizerLTSE.CustomControlKit;
 namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 {
     /// <summary>
-    /// Interaction logic for VLWhitebalanceController.xaml
+    /// VLWhitebalanceController.xaml 的互動邏輯
     /// </summary>
     public partial class VLWhitebalanceController : VLActionMenuUserControl
     {

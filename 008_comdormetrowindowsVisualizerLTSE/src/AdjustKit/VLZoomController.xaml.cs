@@ -3,7 +3,7 @@ using com.dormetro.windows.VisualizerLTSE.CustomControlKit;
 namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 {
     /// <summary>
-    /// Interaction logic for VLZoomController.xaml
+    /// VLZoomController.xaml 的互動邏輯
     /// </summary>
     public partial class VLZoomController : VLActionMenuUserControl
     {

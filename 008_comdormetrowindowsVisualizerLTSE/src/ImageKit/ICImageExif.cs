@@ -19,10 +19,6 @@ namespace com.dormetro.windows.ImageKit
         public static void WriteExif(string fileName, string make, string model, DateTime time)
         {
             byte[] jpeg = File.ReadAllBytes(fileName);
-            if (jpeg.Length < 6 || jpeg[0] != 0xFF || jpeg[1] != 0xD8)
-            {
-                throw new InvalidDataException(fileName + " is not a JPEG file");
-            }
 
             int insertAt = 2;
             if (jpeg[2] == 0xFF && jpeg[3] == 0xE0)

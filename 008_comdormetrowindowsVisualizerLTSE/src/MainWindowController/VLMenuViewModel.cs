@@ -310,7 +310,7 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
         /// <summary>
         /// Builds the visibility flags in three passes, and each later pass overrides the earlier
         /// ones: camera capabilities, then the function-mode lock, then freeze. Example: a camera
-        /// with MIRROR and EXPOSURE, a lock listing only Mirror and Freeze, and no freeze. The
+        /// with Mirror and Exposure, a lock listing only Mirror and Freeze, and no freeze. The
         /// result is Mirror true, Exposure true because the lock pass leaves it alone, Device
         /// false, Magnify false, Resolution false and Freeze true. The method raises no change
         /// notice itself, so DisplayMenu follows it with OnPropertyChanged(null).
@@ -505,7 +505,7 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             }
         }
         /// <summary>
-        /// Does nothing unless the camera has the LIGHT capability. The flag is flipped first and
+        /// Does nothing unless the camera has the Light capability. The flag is flipped first and
         /// then written to the camera, and the tooltip comes from the first merged resource
         /// dictionary.
         /// </summary>

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace com.dormetro.windows.VisualizerLTSE.MessageController
 {
     /// <summary>
-    /// Interaction logic for VLMessageBoxInterface.xaml
+    /// VLMessageBoxInterface.xaml 的互動邏輯
     /// </summary>
     public partial class VLMessageBoxInterface : UserControl
     {

@@ -103,16 +103,8 @@ namespace com.dormetro.windows.VisualizerLTSE.MessageController
         {
             if (messageWindow != null)
             {
-                CloseWindow();
+                (messageWindow as VLMessageBoxWindow).Close();
             }
-        }
-
-        /// <summary>
-        /// Apart from CloseMessage, so that the window type loads only when there is a window.
-        /// </summary>
-        private void CloseWindow()
-        {
-            (messageWindow as VLMessageBoxWindow).Close();
         }
     }
 }

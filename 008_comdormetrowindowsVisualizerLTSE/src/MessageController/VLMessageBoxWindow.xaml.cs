@@ -3,7 +3,7 @@ using System.Windows;
 namespace com.dormetro.windows.VisualizerLTSE.MessageController
 {
     /// <summary>
-    /// Interaction logic for VLMessageBoxWindow.xaml
+    /// VLMessageBoxWindow.xaml 的互動邏輯
     /// </summary>
     public partial class VLMessageBoxWindow : Window
     {

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace com.dormetro.windows.VisualizerLTSE.SettingsKit
 {
     /// <summary>
-    /// Interaction logic for VLAboutView.xaml
+    /// VLAboutView.xaml 的互動邏輯
     /// </summary>
     public partial class VLAboutView : UserControl
     {

@@ -3,7 +3,7 @@ using System.Windows;
 namespace com.dormetro.windows.VisualizerLTSE.SettingsKit
 {
     /// <summary>
-    /// Interaction logic for VLAboutWindow.xaml
+    /// VLAboutWindow.xaml 的互動邏輯
     /// </summary>
     public partial class VLAboutWindow : Window
     {

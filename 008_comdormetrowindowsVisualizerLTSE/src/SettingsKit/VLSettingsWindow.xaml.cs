@@ -4,7 +4,7 @@ using com.dormetro.windows.VisualizerLTSE.MainWindowController;
 namespace com.dormetro.windows.VisualizerLTSE.SettingsKit
 {
     /// <summary>
-    /// Interaction logic for VLSettingsWindow.xaml
+    /// VLSettingsWindow.xaml 的互動邏輯
     /// </summary>
     public partial class VLSettingsWindow : Window
     {

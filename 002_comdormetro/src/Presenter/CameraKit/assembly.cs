@@ -55,36 +55,6 @@ namespace com.dormetro.Presenter.CameraKit {
 }
 
 namespace com.dormetro.Presenter.ToolKit {
-    class MyCommand : System.Windows.Input.ICommand {
-        public Action Function { get; set; }
-
-        public MyCommand() {
-        }
-
-        public MyCommand(Action function) {
-            Function = function;
-        }
-
-        public bool CanExecute(object parameter) {
-            if (Function != null) {
-                return true;
-            } else {
-                return false;
-            }
-        }
-
-        public event EventHandler CanExecuteChanged {
-            add { System.Windows.Input.CommandManager.RequerySuggested += value; }
-            remove { System.Windows.Input.CommandManager.RequerySuggested -= value; }
-        }
-
-        public void Execute(object parameter) {
-            if (Function != null) {
-                Function();
-            }
-        }
-    }
-
     class MyViewModel : DependencyObject {
         public System.Windows.Input.ICommand ExitCommand { get; set; }
 

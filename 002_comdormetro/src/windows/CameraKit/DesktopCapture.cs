@@ -24,28 +24,11 @@ namespace com.dormetro.windows.CameraKit
     {
         public DesktopAsCamera(Screen screen, int index)
         {
-            Screen = screen;
             UUID = screen.DeviceName;
             CameraInstanceName = string.Format("{0} #{1}", ShortModel, index);
         }
 
-        public Screen Screen { get; }
-
         public override string Model => "Desktop";
         public override string ShortModel => "Desktop";
-        public override string DevicePath => Screen.DeviceName;
-
-        public override List<Dictionary<FormatKey, object>> supportedFormats(bool isSupportFullFormats = false)
-        {
-            return new List<Dictionary<FormatKey, object>>
-            {
-                new Dictionary<FormatKey, object>
-                {
-                    { FormatKey.Width, Screen.Bounds.Width },
-                    { FormatKey.Height, Screen.Bounds.Height },
-                    { FormatKey.Resolution, string.Format("{0}x{1}", Screen.Bounds.Width, Screen.Bounds.Height) }
-                }
-            };
-        }
     }
 }

@@ -1,31 +1,30 @@
 using System;
-using System.Windows.Input;
 
-namespace com.dormetro.windows.MVVMKit
-{
-    public class ICRelayCommand : ICommand
-    {
-        private readonly Action<object> _execute;
+namespace com.dormetro.windows.MVVMKit {
+    public class ICRelayCommand : System.Windows.Input.ICommand {
+        public Action<object> Function { get; set; }
 
-        public ICRelayCommand(Action<object> execute)
-        {
-            _execute = execute;
+        public ICRelayCommand(Action<object> function) {
+            Function = function;
         }
 
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
+        public bool CanExecute(object parameter) {
+            if (Function != null) {
+                return true;
+            } else {
+                return false;
+            }
         }
 
-        public bool CanExecute(object parameter)
-        {
-            return _execute != null;
+        public event EventHandler CanExecuteChanged {
+            add { System.Windows.Input.CommandManager.RequerySuggested += value; }
+            remove { System.Windows.Input.CommandManager.RequerySuggested -= value; }
         }
 
-        public void Execute(object parameter)
-        {
-            _execute?.Invoke(parameter);
+        public void Execute(object parameter) {
+            if (Function != null) {
+                Function(parameter);
+            }
         }
     }
 }
