@@ -126,8 +126,8 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
         /// <param name="userInfo"></param>
         private void ReciveAuthenticationResult(string notificationName, object sender, object userInfo)
         {
-            // Ignores results that are not a Hashtable or that belong to a camera other than the
-            // current one. A result for a camera the user has already left is dropped.
+            // Ignores results that are not a Hashtable. A failed result for a camera other than
+            // the current one is dropped; a login made in the message window chooses its camera.
             if (userInfo != null && userInfo is Hashtable)
             {
                 Hashtable infomation = userInfo as Hashtable;
@@ -135,6 +135,14 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                 if (infomation.ContainsKey("Camera"))
                 {
                     camera = infomation["Camera"] as ICCamera;
+                }
+                if (camera is ICNetCamera && this.ActionCamera != camera && (camera as ICNetCamera).isLoginStatus)
+                {
+                    // Switching logs the camera in again, so its result comes back here as the
+                    // current camera's.
+                    this._previousCamera = camera;
+                    rollbackToPreviousCam();
+                    return;
                 }
                 if (camera != null &&
                    this.ActionCamera == camera && notificationName == "WirelessAuthentication")
@@ -286,7 +294,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                                 {
                                     this.PostResetSelectedStatus.Invoke(this, this._previousCamera);
                                 }
-                                // Asks for the camera's account and password; once they are right, choosing the camera again logs it in.
+                                // Asks for the camera's account and password; once they are right, ReciveAuthenticationResult chooses the camera.
                                 VLMainController.SharedController.MessageAction(this, VLMainController.SharedController.ActionWindows[0], new Hashtable {
                                     { VLMainController.CommonString.MessageTitle, cameras[index].CameraInstanceName },
                                     { VLMainController.CommonString.MessageMode, MessageController.VLMessageBoxViewModel.MessageMode.Wireless },
