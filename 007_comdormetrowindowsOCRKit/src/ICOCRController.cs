@@ -290,11 +290,12 @@ namespace com.dormetro.windows.OCRKit
                         }
                         else
                         {
-                            result = result + source.Substring(stratIndex, source.Length - stratIndex);
+                            result = result + source.Substring(stratIndex, cell.Index + cell.Length - stratIndex);
                         }
 
                         stratIndex = cell.Index + cell.Length;
                     }
+                    result = result + source.Substring(stratIndex);
                 }
                 else
                 {

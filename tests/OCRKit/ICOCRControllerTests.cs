@@ -41,6 +41,8 @@ namespace com.dormetro.Tests.OCRKit
         [Theory]
         [InlineData("eng", "The camera\nreads text.\nNew part.\nand more.\n", "The camera reads text.\n\nNew part. and more.\n")]
         [InlineData("chi_tra", "相機\n讀取。\n你好\n", "相機讀取。\n\n你好\n")]
+        [InlineData("eng", "Hello\nworld", "Hello world")]
+        [InlineData("chi_tra", "\n第一行\n第二行\n", "\n第一行第二行\n")]
         public void CheckParagraphJoinsLines(string language, string source, string expected)
         {
             string result;
