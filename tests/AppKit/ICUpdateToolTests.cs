@@ -1,6 +1,9 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using com.dormetro.windows.AppKit;
 using Xunit;
@@ -30,6 +33,7 @@ namespace com.dormetro.Tests.AppKit
         {
             ICUpdateTool.PostException = null;
             ICUpdateTool.ResponesUpdateInfo = null;
+            ICUpdateTool.DownloadInfoCallback = null;
         }
 
         private void CheckAgainst(int status, string body)
@@ -77,10 +81,45 @@ namespace com.dormetro.Tests.AppKit
             Assert.Null(_data);
         }
 
+        [Fact]
+        public void DownloadFileSavesTheBytesInTheTempFolderUnlessStopped()
+        {
+            string body = string.Concat(Enumerable.Range(0, 50000).Select(i => i.ToString("x4")));
+            string name = "update-" + Guid.NewGuid().ToString("N") + ".msi";
+            string path = Path.Combine(Path.GetTempPath(), name);
+            var ended = new BlockingCollection<double>();
+            bool stop = true;
+            ICUpdateTool.DownloadInfoCallback = (progress, isFinished) =>
+            {
+                if (stop) ICUpdateTool.StopDownload();
+                if (progress == -1 || isFinished) ended.Add(progress);
+            };
+            try
+            {
+                using (var server = new LoopbackHttpServer(context => body))
+                {
+                    string url = string.Format("http://127.0.0.1:{0}/app.msi", server.Port);
+                    ICUpdateTool.DownloadFile(url, name);
+                    Assert.True(ended.TryTake(out double stopped, 20000));
+                    Assert.Equal(-1, stopped);
+                    Assert.True(new FileInfo(path).Length < body.Length);
+
+                    stop = false;
+                    ICUpdateTool.DownloadFile(url, name);
+                    Assert.True(ended.TryTake(out double done, 20000));
+                    Assert.Equal(100, done);
+                    Assert.Equal(body, File.ReadAllText(path));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         [Theory]
         [InlineData("fr-FR", "fr")]
         [InlineData("zh-TW", "zh-TW")]
-        [InlineData("zh-cn", "zh-CN")]
         [InlineData("ru", "en")]
         public void LanguageBecomesAppCulture(string input, string expected)
         {

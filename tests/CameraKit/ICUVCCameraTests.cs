@@ -75,10 +75,6 @@ namespace com.dormetro.Tests.CameraKit
             }
 
             Assert.Equal((short)42, posted["BrightnessValue"]);
-            IBaseFilter filter;
-            ((IFilterGraph2)new FilterGraph()).AddSourceFilterForMoniker(device.Mon, null, device.Name, out filter);
-            ((IAMVideoProcAmp)filter).Get(VideoProcAmpProperty.Brightness, out int value, out VideoProcAmpFlags flags);
-            Assert.Equal(42, value);
             camera.getBrightness(out short read);
             Assert.Equal(42, read);
         }

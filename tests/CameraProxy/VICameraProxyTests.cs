@@ -60,6 +60,23 @@ namespace com.dormetro.Tests.CameraProxy
         }
 
         [Fact]
+        public void DefaultMaximumAndMinimumFormatsComeFromTheCameraFormats()
+        {
+            ICCamera camera = new ICUVCCamera(Plug("Proxy Camera", "vid_046d&pid_0828",
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30),
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 1920, 1080, 30),
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 320, 180, 30)));
+            camera.PrepareToWork();
+            int[] sizes = new int[6];
+
+            VICameraProxy.SharedProxy.GetDefaultFormat(camera, out sizes[0], out sizes[1]);
+            VICameraProxy.SharedProxy.GetMaximumFormat(camera, out sizes[2], out sizes[3]);
+            VICameraProxy.SharedProxy.GetMinimumFormat(camera, out sizes[4], out sizes[5]);
+
+            Assert.Equal(new[] { 640, 480, 1920, 1080, 320, 180 }, sizes);
+        }
+
+        [Fact]
         public void SupportedFiltersAreThoseTheAppOffersInItsOrder()
         {
             ICCamera camera = new ICIPEVOCamera(Plug("Proxy Camera", "vid_1778&pid_0fff", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30)));

@@ -79,16 +79,6 @@ namespace com.dormetro.Tests.GalmeNo
         }
 
         [Fact]
-        public void ClearAuthorizationEndsTheLogin()
-        {
-            var manager = NewManager();
-            Authorize(manager, "alice");
-            manager.ClearAuthorization();
-            Assert.False(manager.IsAuthorized);
-            Assert.Equal("", manager.MySyncFolderID);
-        }
-
-        [Fact]
         public void UploadToDefaultFolderStoresTheFileInDormetroCreatedOnceThenFound()
         {
             var manager = NewManager();
@@ -163,6 +153,7 @@ namespace com.dormetro.Tests.GalmeNo
 
             manager.ClearAuthorization();
             Assert.Equal("", manager.UserToken);
+            Assert.Equal("", manager.MySyncFolderID);
 
             manager.UserToken = saved;
             Assert.True(manager.IsAuthorized);

@@ -100,5 +100,27 @@ namespace com.dormetro.Tests.VisualizerLTSEPanels
             Assert.Equal(0, camera.SetFormatCount);
             Assert.Null(new VLResolutionViewModel().InitializeResolutionViewModel(this, new KeepingCamera { Format = Format("640x480") }, formats));
         }
+
+        // A camera that is turned by 180 degrees by itself. (Turning the view or the camera from the panel keeps the
+        // choice per camera in VLCameraSettingsController, keyed by camera, which Mono cannot hash.)
+        private class TurnedCamera : KeepingCamera
+        {
+            public TurnedCamera() : base(ICCamera.Capability.ROTATE_180) { }
+
+            public override CommandReturnValue getRotate(out bool value) { value = true; return CommandReturnValue.Successed; }
+        }
+
+        [Fact]
+        public void RotatePanelShowsTheCameraTurnedByItself()
+        {
+            var rotate = new VLRotateViewModel();
+            var posted = new List<double>();
+            rotate.PostRotateStatus = (sender, angle) => posted.Add(angle);
+
+            rotate.InitializeRotateViewModel(this, new TurnedCamera());
+
+            Assert.True(rotate.IsDeviceRotate);
+            Assert.Equal(new double[] { 0 }, posted);
+        }
     }
 }

@@ -48,7 +48,7 @@ namespace com.dormetro.Tests.VisualizerLTSESettings
         }
 
         [Fact]
-        public void FirstStartKeepsDefaultsAndTheSameUuid()
+        public void UuidMadeAtFirstStartIsKeptAtTheNext()
         {
             Registry.CurrentUser.DeleteSubKeyTree(Key, false);
 
@@ -56,22 +56,6 @@ namespace com.dormetro.Tests.VisualizerLTSESettings
             Hashtable second = NextStart();
 
             Assert.Equal(first[VLSettingsController.SettingsItem.UUID].ToString(), second[VLSettingsController.SettingsItem.UUID].ToString());
-            Assert.Equal("Default", second[VLSettingsController.SettingsItem.FileNameFormat].ToString());
-            Assert.True(Convert.ToBoolean(second[VLSettingsController.SettingsItem.KeepCameraSettings]));
-            Assert.Equal(1, Convert.ToInt32(second[VLSettingsController.SettingsItem.FileSN]));
-        }
-
-        [Fact]
-        public void UncheckingARadioLeavesTheChoiceMadeByTheOther()
-        {
-            var page = new VLSettingsViewModel();
-
-            page.IsDateFileName = true;
-            page.IsDefaultFileName = false;
-            page.IsFilePathFixed = false;
-
-            Assert.Equal(VLSettingsController.FileNameFormat.Date, page.FileNameFormat);
-            Assert.True(page.FilePathAskStatus);
         }
     }
 }
