@@ -18,10 +18,9 @@ namespace com.dormetro.Tests.CameraKitStream
 
         public ICCameraStreamProxyTests()
         {
-            _camera = new ICUVCCamera(Plug("Stream Camera", "vid_046d&pid_0826",
+            _camera = PlugCamera("Stream Camera", "vid_046d&pid_0826",
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1280, 720, 30),
-                new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30)));
-            _camera.PrepareToWork();
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
             _camera.setFormat(_camera.supportedFormats().Single(f => f[ICCamera.FormatKey.Resolution].ToString() == "640x480"));
         }
 

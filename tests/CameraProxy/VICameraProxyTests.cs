@@ -43,13 +43,11 @@ namespace com.dormetro.Tests.CameraProxy
         [Fact]
         public void CustomFormatsKeepsTheFormatsWithinTheLimits()
         {
-            DsDevice device = Plug("Proxy Camera", "vid_046d&pid_0827",
+            ICCamera camera = PlugCamera("Proxy Camera", "vid_046d&pid_0827",
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1920, 1080, 30),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1280, 720, 30),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1024, 768, 30),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
-            ICCamera camera = new ICUVCCamera(device);
-            camera.PrepareToWork();
 
             List<Dictionary<ICCamera.FormatKey, object>> formats;
             VICameraProxy.SharedProxy.CustomFormats(camera, 1024, 768, 0, 0, out formats);
@@ -62,11 +60,10 @@ namespace com.dormetro.Tests.CameraProxy
         [Fact]
         public void DefaultMaximumAndMinimumFormatsComeFromTheCameraFormats()
         {
-            ICCamera camera = new ICUVCCamera(Plug("Proxy Camera", "vid_046d&pid_0828",
+            ICCamera camera = PlugCamera("Proxy Camera", "vid_046d&pid_0828",
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1920, 1080, 30),
-                new DsDevice.StreamFormat(MediaSubType.MJPG, 320, 180, 30)));
-            camera.PrepareToWork();
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 320, 180, 30));
             int[] sizes = new int[6];
 
             VICameraProxy.SharedProxy.GetDefaultFormat(camera, out sizes[0], out sizes[1]);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using com.dormetro.windows.CameraKit;
 using DirectShowLib;
 
 namespace com.dormetro.Tests
@@ -27,6 +28,14 @@ namespace com.dormetro.Tests
                 DsDevice.VideoInputDevices.Add(device);
             }
             return device;
+        }
+
+        // A USB camera on a plugged device, ready to work.
+        protected ICUVCCamera PlugCamera(string name, string vidPid, params DsDevice.StreamFormat[] formats)
+        {
+            ICUVCCamera camera = new ICUVCCamera(Plug(name, vidPid, formats));
+            camera.PrepareToWork();
+            return camera;
         }
     }
 }

@@ -14,11 +14,10 @@ namespace com.dormetro.Tests.VisualizerLTSEPanels
         [Fact]
         public void CameraSeenForTheFirstTimeStartsInItsLargestListedFormat()
         {
-            var camera = new ICUVCCamera(Plug("New Camera", "vid_046d&pid_0827",
+            var camera = PlugCamera("New Camera", "vid_046d&pid_0827",
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1280, 720, 30),
                 new DsDevice.StreamFormat(MediaSubType.MJPG, 1920, 1080, 30),
-                new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30)));
-            camera.PrepareToWork();
+                new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
             List<Dictionary<ICCamera.FormatKey, object>> formats;
             // The Resolution panel's list: formats of at least VLMainController's 1024x768.
             VICameraProxy.SharedProxy.CustomFormats(camera, 1024, 768, 0, 0, out formats);
