@@ -13,11 +13,11 @@ namespace CamControlSetupCustomAction
         [CustomAction]
         public static ActionResult InstallThirdPartyTool(Session session)
         {
-            string Installfolder = Registry.GetValue(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\DORMETRO\CamControl").Name, "InstallLocation", "").ToString();
+            string Installfolder = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\DORMETRO\CamControl", "InstallLocation", "").ToString();
             bool idFramework451Installed = false;
             try
             {
-                idFramework451Installed = Registry.GetValue(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full").Name, "Install", "").ToString() == "1";
+                idFramework451Installed = (int)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Release", 0) >= 378675;
             }
             catch (Exception)
             { }
