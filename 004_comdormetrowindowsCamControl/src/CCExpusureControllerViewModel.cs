@@ -52,11 +52,11 @@ namespace com.dormetro.windows.CamControl
                     // Written to the field rather than the property, so the default is not sent
                     // back to the camera through setExposure.
                     exposureValue = _defalue;
-                    // A null property name tells WPF that every property changed, which refreshes
-                    // the minimum, maximum and step bindings; those properties raise no
-                    // notification of their own.
-                    OnPropertyChanged(null);
                 }
+                // A null property name tells WPF that every property changed, which refreshes
+                // the enabled state and the minimum, maximum and step bindings; those properties
+                // raise no notification of their own.
+                OnPropertyChanged(null);
             }            
         }
         private double exposureValue = 0;

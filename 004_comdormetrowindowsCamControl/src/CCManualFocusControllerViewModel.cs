@@ -100,9 +100,11 @@ namespace com.dormetro.windows.CamControl {
             switch (mode) {
                 case ICCamera.AutoFocusMode.Single:
                     IsSingle = true;
+                    IsContinuous = false;
                     break;
                 case ICCamera.AutoFocusMode.Continuous:
                     IsContinuous = true;
+                    IsSingle = false;
                     break;
             }
 
@@ -137,9 +139,11 @@ namespace com.dormetro.windows.CamControl {
                     break;
                 case "DeviceSingleFocus":
                     IsSingle = true;
+                    IsContinuous = false;
                     break;
                 case "DeviceContinuousFocus":
                     IsContinuous = true;
+                    IsSingle = false;
                     break;
             }
 

@@ -107,6 +107,13 @@ namespace com.dormetro.Tests.CameraProxy
             short value;
             reader.getExposure(out value);
             Assert.Equal(12, value);
+
+            // A camera without exposure turns the slider off.
+            var changed = new List<string>();
+            viewModel.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            viewModel.InitializeExposureViewModel(new ICNetCamera("WS01", IPAddress.Loopback, ICCamera.WirelessDeviceMode.WS01, ICNetCamera.APIFormatType.apicgi, 1.0));
+            Assert.False(viewModel.IsExposureEnabled);
+            Assert.Equal(new string[] { null }, changed);
         }
     }
 }
