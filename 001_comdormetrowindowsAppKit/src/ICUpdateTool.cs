@@ -105,14 +105,17 @@ namespace com.dormetro.windows.AppKit
 
         private static string ReadStreamAsString(Stream input)
         {
-            using (var ms = new MemoryStream())
+            lock (_buffer)
             {
-                int read;
-                while ((read = input.Read(_buffer, 0, _buffer.Length)) > 0)
+                using (var ms = new MemoryStream())
                 {
-                    ms.Write(_buffer, 0, read);
+                    int read;
+                    while ((read = input.Read(_buffer, 0, _buffer.Length)) > 0)
+                    {
+                        ms.Write(_buffer, 0, read);
+                    }
+                    return System.Text.Encoding.UTF8.GetString(ms.ToArray(), 0, ms.ToArray().Count());
                 }
-                return System.Text.Encoding.UTF8.GetString(ms.ToArray(), 0, ms.ToArray().Count());
             }
         }
 
@@ -178,7 +181,7 @@ namespace com.dormetro.windows.AppKit
                             {
                                 mu = ins.Read(bArr, 0, bArr.Length);
                                 c += mu;
-                                var _progress = c / lenght * 100;
+                                var _progress = lenght > 0 ? c / lenght * 100 : 0;
                                 DownloadInfoCallback?.Invoke(_progress, false);
                                 if (mu > 0)
                                 {
@@ -208,6 +211,7 @@ namespace com.dormetro.windows.AppKit
                 }
                 catch (Exception exception)
                 {
+                    fileStream?.Dispose();
                     DownloadInfoCallback?.Invoke(-1, false);
                     PostException?.Invoke(exception.ToString());
                 }
@@ -281,7 +285,7 @@ namespace com.dormetro.windows.AppKit
             }
             catch (Exception exception)
             {
-                isSuccess = true;
+                isSuccess = false;
                 PostException?.Invoke(exception.ToString());
             }
         }
