@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using com.dormetro.windows.CameraKit;
 using com.dormetro.windows.ToolKit;
 using DirectShowLib;
@@ -77,6 +78,59 @@ namespace com.dormetro.Tests.CameraKit
             Assert.Equal((short)42, posted["BrightnessValue"]);
             camera.getBrightness(out short read);
             Assert.Equal(42, read);
+        }
+
+        // The filter of a device that supports no VideoProcAmp property: each read fails with E_PROP_ID_UNSUPPORTED.
+        private class NoProcAmpFilter : IBaseFilter, IAMVideoProcAmp
+        {
+            const int E_PROP_ID_UNSUPPORTED = unchecked((int)0x80070490);
+
+            public int GetRange(VideoProcAmpProperty property, out int min, out int max, out int steppingDelta, out int defaultValue, out VideoProcAmpFlags flags)
+            {
+                min = max = steppingDelta = defaultValue = 0;
+                flags = VideoProcAmpFlags.None;
+                return E_PROP_ID_UNSUPPORTED;
+            }
+
+            public int Set(VideoProcAmpProperty property, int value, VideoProcAmpFlags flags)
+            {
+                return E_PROP_ID_UNSUPPORTED;
+            }
+
+            public int Get(VideoProcAmpProperty property, out int value, out VideoProcAmpFlags flags)
+            {
+                value = 0;
+                flags = VideoProcAmpFlags.None;
+                return E_PROP_ID_UNSUPPORTED;
+            }
+        }
+
+        [Fact]
+        public void UnsupportedPropertyReadFailsAndIsNotReportedAsAChange()
+        {
+            ICUVCCamera camera = PlugCamera("Test Camera", "vid_046d&pid_0825", new DsDevice.StreamFormat(MediaSubType.MJPG, 640, 480, 30));
+            typeof(ICUVCCamera).GetField("_baseFilter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(camera, new NoProcAmpFilter());
+            List<object> posted = new List<object>();
+            NSNotificationCenter.NotificationObserver observer = (name, sender, userInfo) =>
+            {
+                if (sender == camera)
+                {
+                    posted.Add(((Hashtable)userInfo)["HueValue"]);
+                }
+            };
+            NSNotificationCenter.defaultCenter.addNotificationObserver("HueChanged", observer);
+            try
+            {
+                camera.UpdateSelfInfoSlow();
+            }
+            finally
+            {
+                NSNotificationCenter.defaultCenter.removeNotificationObserver("HueChanged", observer);
+            }
+
+            Assert.Empty(posted);
+            Assert.Equal(ICCamera.CommandReturnValue.Failed, camera.getHue(out short hue, ICCamera.PropertyValueType.Current));
+            Assert.Equal(0, hue);
         }
 
         [Fact]

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using com.dormetro.windows.CameraKit;
 using com.dormetro.windows.ToolKit;
 using DirectShowLib;
+using Tmds.MDns;
 using Xunit;
 
 namespace com.dormetro.Tests.CameraKitManager
@@ -147,6 +150,27 @@ namespace com.dormetro.Tests.CameraKitManager
                 Assert.DoesNotContain(CameraOf(kept), _detached);
                 Assert.Null(CameraOf(gone));
                 Assert.IsType<ICCameraP2VR>(CameraOf(kept));
+            });
+        }
+
+        [Fact]
+        public void RemovedWirelessServiceDetachesItsCameraWhenItAnnouncedIPv4AndIPv6()
+        {
+            ServiceAnnouncement announcement = new ServiceAnnouncement { Addresses = { IPAddress.Parse("127.0.0.2"), IPAddress.IPv6Loopback }, Txt = { "model=VZ-X" } };
+            typeof(ServiceAnnouncement).GetProperty("Instance").SetValue(announcement, "VZ-X_1234");
+            typeof(ServiceAnnouncement).GetProperty("NetworkInterface").SetValue(announcement, NetworkInterface.GetAllNetworkInterfaces()[0]);
+            Action<string> raise = handler => typeof(ICCamerasManager).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(_manager, new object[] { null, new ServiceAnnouncementEventArgs(announcement) });
+
+            RunManager(() =>
+            {
+                raise("MDnsServiceBrowser_ServiceAdded");
+                ICCamera camera = _manager.cameras.Single(x => x is ICNetCameraVZX);
+
+                raise("MDnsServiceBrowser_ServiceRemoved");
+
+                Assert.Contains(camera, _detached);
+                Assert.Empty(_manager.cameras);
             });
         }
 

@@ -14,17 +14,19 @@ using Xunit;
 namespace com.dormetro.Tests.CameraKitStream
 {
     // A wireless camera's HTTP API served on 127.0.0.1: "Admin"/"secret" is the only account it accepts. Its MJPEG
-    // stream sends a 320x240 frame every 20 ms until the kit hangs up; the frame is noise, so that like a camera's
-    // frame it outgrows one 16 KB read of the kit (which passes over a frame that starts and ends in one read).
+    // stream sends a 320x240 frame every 20 ms until the kit hangs up: noise, which outgrows one 16 KB read of the
+    // kit, or one grey, which fits in one read.
     [Collection("DirectShow devices")]
     public class ICNetCameraTests : IDisposable
     {
-        private readonly LoopbackHttpServer _server = new LoopbackHttpServer(Answer);
+        private readonly LoopbackHttpServer _server;
         private ICNetCamera _camera;
         private Hashtable _posted;
+        private bool _noise;
 
         public ICNetCameraTests()
         {
+            _server = new LoopbackHttpServer(Answer);
             NSNotificationCenter.defaultCenter.addNotificationObserver("WirelessAuthentication", OnAuthentication);
         }
 
@@ -42,7 +44,7 @@ namespace com.dormetro.Tests.CameraKitStream
             }
         }
 
-        private static string Answer(HttpListenerContext context)
+        private string Answer(HttpListenerContext context)
         {
             if (context.Request.QueryString["action"] == "stream")
             {
@@ -54,13 +56,13 @@ namespace com.dormetro.Tests.CameraKitStream
                 : "{\"Status\":" + (ok ? "0" : "1") + ",\"Resolution\":\"1280x720\"}";
         }
 
-        private static string Stream(Stream output)
+        private string Stream(Stream output)
         {
             Random random = new Random(1);
             Bitmap bitmap = new Bitmap(320, 240);
             for (int i = 0; i < 320 * 240; i++)
             {
-                bitmap.SetPixel(i % 320, i / 320, Color.FromArgb(random.Next(256), random.Next(256), random.Next(256)));
+                bitmap.SetPixel(i % 320, i / 320, _noise ? Color.FromArgb(random.Next(256), random.Next(256), random.Next(256)) : Color.Gray);
             }
             MemoryStream frame = new MemoryStream();
             byte[] head = Encoding.ASCII.GetBytes("--frame\r\nContent-Type: image/jpeg\r\n\r\n");
@@ -80,9 +82,12 @@ namespace com.dormetro.Tests.CameraKitStream
             }
         }
 
-        [Fact]
-        public void StreamFramesReachTheStreamObserver()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void StreamFramesReachTheStreamObserver(bool noise)
         {
+            _noise = noise;
             ICNetCamera camera = new ICNetCameraIDocCam("iDocCam", IPAddress.Loopback, ICCamera.WirelessDeviceMode.IPCamera, ICNetCamera.APIFormatType.ipevoipcam, 1.0, null, (ushort)_server.Port);
             TaskCompletionSource<string> frame = new TaskCompletionSource<string>();
             ICCameraStreamProxy.StreamObserverEX observer = (sender, bitmap, size, width, height) => frame.TrySetResult(width + "x" + height + " " + size);

@@ -1106,7 +1106,10 @@ namespace com.dormetro.windows.CameraKit
 
             if (isVZXCamera)
             {
-                DetachWirelessDevice(String.Join(", ", announcement.Addresses));
+                foreach (IPAddress address in announcement.Addresses)
+                {
+                    DetachWirelessDevice(address.ToString());
+                }
             }
         }
         #endregion
@@ -1297,8 +1300,8 @@ namespace com.dormetro.windows.CameraKit
                             {
                                 StreamReader streamReader = new StreamReader(response.GetResponseStream());
                                 String result = streamReader.ReadToEnd();
-                                var jsonObject = Newtonsoft.Json.Linq.JObject.Parse(result);
                                 response.Close();
+                                var jsonObject = Newtonsoft.Json.Linq.JObject.Parse(result);
                                 #region Add Logger Notification
                                 if (IsSupportLog)
                                 {
@@ -1364,6 +1367,11 @@ namespace com.dormetro.windows.CameraKit
 
                                     AttachWirelessDevice(addCamera);
                                 });
+                            }
+                            else
+                            {
+                                response.Close();
+                                _isCheckWirelessModelAction = false;
                             }
                         }
                         catch (Exception)

@@ -91,9 +91,8 @@ namespace com.dormetro.windows.CameraKit
 
                 try
                 {
-                    RegistryKey _USBRegistryKey = Registry.LocalMachine.OpenSubKey(
-                    "SYSTEM\\CurrentControlSet\\Enum\\USB\\" + id[1] + "\\" + id[2]);
-
+                    using (RegistryKey _USBRegistryKey = Registry.LocalMachine.OpenSubKey(
+                    "SYSTEM\\CurrentControlSet\\Enum\\USB\\" + id[1] + "\\" + id[2]))
                     if (_USBRegistryKey != null)
                     {
                         string[] list = _USBRegistryKey.GetValue("HardwareID") as string[];

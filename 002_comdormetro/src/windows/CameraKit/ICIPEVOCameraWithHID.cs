@@ -212,7 +212,8 @@ namespace com.dormetro.windows.CameraKit
                         }
                         else
                         {
-                            getExposure(out value, type);
+                            value = 0;
+                            return ICCamera.CommandReturnValue.Failed;
                         }
                     }
                     else

@@ -430,6 +430,7 @@ namespace com.dormetro.windows.CameraKit
                                 fps
                                 ));
                             avaliableFormats.Add(dicSize);
+                            DsUtils.FreeAMMediaType(mediaConfig);
                             continue;
                         }
                     }
@@ -454,7 +455,9 @@ namespace com.dormetro.windows.CameraKit
                         };
                         NSNotificationCenter.defaultCenter.postNotification("Logger", this, ht);
                     }
+                    DsUtils.FreeAMMediaType(mediaConfig);
                 }
+                Marshal.FreeCoTaskMem(scc);
 
                 avaliableFormats.Sort(delegate (Dictionary<ICCamera.FormatKey, object> x, Dictionary<ICCamera.FormatKey, object> y)
                 {
@@ -1009,7 +1012,7 @@ namespace com.dormetro.windows.CameraKit
                         hr = videoProcAmp.Get(property, out cameraValue, out procAmp);
                         if (hr != 0)
                         {
-                            value = (short)hr;
+                            return ICCamera.CommandReturnValue.Failed;
                         }
                         else
                         {
@@ -1072,7 +1075,8 @@ namespace com.dormetro.windows.CameraKit
                     hr = cameraControl.Get(property, out cameraValue, out tempFlags);
                     if (hr != 0)
                     {
-                        result = (short)hr;
+                        value = 0;
+                        return ICCamera.CommandReturnValue.Failed;
                     }
                     else
                     {

@@ -420,6 +420,8 @@ namespace com.dormetro.windows.CameraKit
 						smartTeeOutputPinCapture = DsFindPin.ByName(smartTee, "Capture");
 						
 						nullrenderer = (IBaseFilter) new NullRenderer();
+						hr = m_FilterGraph.AddFilter(nullrenderer, "Ds.NET NullRenderer");
+						DsError.ThrowExceptionForHR(hr);
 						nullRendererInputPin = DsFindPin.ByDirection(nullrenderer, PinDirection.Input, 0);
 						
 						if(filter != null)
@@ -458,6 +460,7 @@ namespace com.dormetro.windows.CameraKit
 							hash.Add("6", new StackTrace(connectGraphException));
 							NSNotificationCenter.defaultCenter.postNotification("Logger", this, hash);
 						}
+						return;
 					}
 					finally
 					{
@@ -767,15 +770,17 @@ namespace com.dormetro.windows.CameraKit
                     Bitmap bitmap = null;
                     while (!thisBW.CancellationPending)
                     {
+                        byte[] bufferData = ReadBuffer(m_NetworkStream);
+                        int startingNewImageIndex = m_isStreamingInImage ? this.FindByteArray(bufferData, endingImageIndex) : -1;
+                        if (bufferData.Length == 0)
                         {
-                            byte[] bufferData = ReadBuffer(m_NetworkStream);
-                            int startingNewImageIndex = this.FindByteArray(bufferData, endingImageIndex);
-                            if (bufferData.Length == 0)
-                            {
-                                this.m_isReBuildStreaming = true;
-                                e.Cancel = true;
-                                break;
-                            }
+                            this.m_isReBuildStreaming = true;
+                            e.Cancel = true;
+                            break;
+                        }
+                        // An end counts only after a start, and one read may hold whole frames: each is decoded before the rest is kept.
+                        do
+                        {
                             if (startingNewImageIndex > -1)
                             {
                                 startingNewImageIndex = startingNewImageIndex + endingImageIndex.Length;
@@ -785,6 +790,7 @@ namespace com.dormetro.windows.CameraKit
                                     WriteImageStream(imageBuffer); // 串流影像寫入
                                     try
                                     {
+                                        this.m_bufferStreaming.Position = 0;
                                         bitmap = (Bitmap)System.Drawing.Image.FromStream(this.m_bufferStreaming);
                                         getNetCameraStream(bitmap);
                                     }
@@ -804,6 +810,7 @@ namespace com.dormetro.windows.CameraKit
                                     WriteImageStream(endingImageIndex);
                                     try
                                     {
+                                        this.m_bufferStreaming.Position = 0;
                                         bitmap = (Bitmap)System.Drawing.Image.FromStream(this.m_bufferStreaming);
                                         getNetCameraStream(bitmap);
                                     }
@@ -817,9 +824,9 @@ namespace com.dormetro.windows.CameraKit
                                 bufferData = SubArray(bufferData, startingNew, bufferData.Length - startingNew);
                                 m_isStreamingInImage = true;
                             }
-                            if (m_isStreamingInImage) {
-                                WriteImageStream(bufferData); // 串流影像寫入
-                            }
+                        } while (m_isStreamingInImage && (startingNewImageIndex = this.FindByteArray(bufferData, endingImageIndex)) > -1);
+                        if (m_isStreamingInImage) {
+                            WriteImageStream(bufferData); // 串流影像寫入
                         }
                     }   //while-----end
                 }
