@@ -156,7 +156,7 @@ namespace com.dormetro.Tests.CameraKitManager
         [Fact]
         public void RemovedWirelessServiceDetachesItsCameraWhenItAnnouncedIPv4AndIPv6()
         {
-            ServiceAnnouncement announcement = new ServiceAnnouncement { Addresses = { IPAddress.Parse("127.0.0.2"), IPAddress.IPv6Loopback }, Txt = { "model=VZ-X" } };
+            ServiceAnnouncement announcement = new ServiceAnnouncement { Addresses = { IPAddress.Loopback, IPAddress.IPv6Loopback }, Txt = { "model=VZ-X" } };
             typeof(ServiceAnnouncement).GetProperty("Instance").SetValue(announcement, "VZ-X_1234");
             typeof(ServiceAnnouncement).GetProperty("NetworkInterface").SetValue(announcement, NetworkInterface.GetAllNetworkInterfaces()[0]);
             Action<string> raise = handler => typeof(ICCamerasManager).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
