@@ -81,7 +81,7 @@ namespace com.dormetro.windows.VisualizerLTSE
             {
                 VLMainWindow.myNLog = NLog.LogManager.GetLogger("-MainWindow-");
             }
-            VLMainWindow.myNLog.Debug(sender.ToString() + "\n" + e.ToString());
+            VLMainWindow.myNLog.Debug(sender.ToString() + "\n" + e.Exception.ToString());
         }
 
         protected override void OnStartup(System.Windows.StartupEventArgs e)
@@ -160,6 +160,7 @@ namespace com.dormetro.windows.VisualizerLTSE
                 {
                     countTasks++;
                 }
+                p.Dispose();
             }
             bool runOnSameProess = false;
             //Only one instance of the application may run.
@@ -175,6 +176,7 @@ namespace com.dormetro.windows.VisualizerLTSE
                 {
                     RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full");
                     string fv = Microsoft.Win32.Registry.GetValue(rk.Name, "Install", "").ToString();
+                    rk.Close();
                     isInstalled = runOnSameProess = (fv == "1");
                 }
                 catch (Exception)

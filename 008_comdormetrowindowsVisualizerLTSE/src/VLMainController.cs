@@ -495,11 +495,15 @@ namespace com.dormetro.windows.VisualizerLTSE
                 {
                     parent = ActionSettingsWindow[0];
                 }
-                (parent as UIElement).IsEnabled = false;
+                if (parent != null)
+                {
+                    (parent as UIElement).IsEnabled = false;
+                }
             }
 
             messageWindow.Closed += MessageWindow_Closed;
             messageWindow.Show();
+            MessageParent = parent;
             if (parent != null)
             {
                 double left = 0;
@@ -510,7 +514,6 @@ namespace com.dormetro.windows.VisualizerLTSE
                 messageWindow.Left = left;
                 messageWindow.Top = top;
                 messageWindow.Topmost = true;
-                MessageParent = parent;
             }
 
         }
@@ -560,7 +563,10 @@ namespace com.dormetro.windows.VisualizerLTSE
 
         private void MessageWindow_Closed(object sender, EventArgs e)
         {
-            (MessageParent as UIElement).IsEnabled = true;
+            if (MessageParent != null)
+            {
+                (MessageParent as UIElement).IsEnabled = true;
+            }
         }
 
         #endregion

@@ -142,12 +142,13 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                     camera.getExposure(out val, ICCamera.PropertyValueType.Default);
                     defaultValue = (short)(val - avgE);
 
-                    // The camera is put into auto exposure whenever it supports it, so each
-                    // initialization starts from that mode.
+                    // The camera is put into auto exposure whenever it supports it, and the bound
+                    // state follows, so each initialization starts from that mode.
                     IsSupportedAutoExposure = camera.hasCapability(ICCamera.Capability.AutoExposure);
                     if (IsSupportedAutoExposure)
                     {
                         camera.setAutoExposure(true);
+                        m_IsAutoExposure = true;
                     }
 
                     // A value kept in the shared settings takes priority over the camera's

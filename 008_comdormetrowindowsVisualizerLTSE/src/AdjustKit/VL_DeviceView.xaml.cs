@@ -102,7 +102,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                                 if (Cameras.Count > 0)
                                 {
                                     int lastBtnIndex = Cameras.Count - 1;
-                                    if (lastBtnIndex >= 0)
+                                    if (lastBtnIndex >= 0 && isDeletedSelectedBtn)
                                     {
                                         ICRadioButton cameraBtn = DevicesWrapPanel.Children[lastBtnIndex] as ICRadioButton;
                                         cameraBtn.IsChecked = true;

@@ -193,7 +193,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                     }
                 }
             }
-            catch (Exception) { isSaved = false; }
+            catch (Exception) { isSaved = false; (data as Bitmap)?.Dispose(); }
             if(isSaved)
             {
                 save_FileSN();
@@ -433,7 +433,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                                             }
                                             break;
                                         case FormatRatioMode.SixteenToNine:
-                                            if (temp_ratio > Math.Round((double)5 / (double)4, 1) || temp_ratio > Math.Round((double)4 / (double)3, 1))
+                                            if (temp_ratio > Math.Round((double)5 / (double)4, 1) && temp_ratio > Math.Round((double)4 / (double)3, 1))
                                             {
                                                 change = true;
                                             }

@@ -40,14 +40,17 @@ namespace com.dormetro.windows.VisualizerLTSE.MagnifyKit
         public void InitializeMagnify(object sender, ICCamera camera, double zoomRatio, VLCameraSettingsController.MirrorType mirrorType, double angle, double sourceWidth, double sourceHeight)
         {
             this.Width = sourceWidth / MagnifyRatio;
+            this.Height = sourceHeight / MagnifyRatio;
             if (camera != null)
             {
                 if (SourceWidth != sourceWidth || SourceHeight != sourceHeight)
                 {
                     SourceWidth = sourceWidth;
                     ViewBoxMaxOffsetX = sourceWidth - Width - this.ViewBorder.BorderThickness.Left * 2;
+                    MaxViewOffsetX = (sourceWidth * MagnifyRatio - Width) / 2;
                     SourceHeight = sourceHeight;
                     ViewBoxMaxOffsetY = sourceHeight - Height - this.ViewBorder.BorderThickness.Top * 2;
+                    MaxViewOffsetY = (sourceHeight * MagnifyRatio - Height) / 2;
                 }
 
                 if (IsFreezed)
@@ -149,9 +152,9 @@ namespace com.dormetro.windows.VisualizerLTSE.MagnifyKit
             this.Margin = new Thickness(left, top, 0, 0);
 
             double viewCenterOffsetX = (((SourceWidth / 2) - mousePointX) * MagnifyRatio);
-            this.viewX = Math.Abs(viewCenterOffsetX * MaxViewOffsetX) / ((SourceWidth *MagnifyRatio) / 2);
+            this.viewX = (viewCenterOffsetX * MaxViewOffsetX) / ((SourceWidth *MagnifyRatio) / 2);
             double viewCenterOffsetY = (((SourceHeight / 2) - mousePointY) * MagnifyRatio);
-            this.viewY = Math.Abs(viewCenterOffsetY * MaxViewOffsetY) / ((SourceHeight * MagnifyRatio) / 2);
+            this.viewY = (viewCenterOffsetY * MaxViewOffsetY) / ((SourceHeight * MagnifyRatio) / 2);
             this.StreamView.translationTransform.X = (this.viewX + (this.zoomOffsetX * MagnifyRatio));
             this.StreamView.translationTransform.Y = (this.viewY + (this.zoomOffsetY * MagnifyRatio));
         }

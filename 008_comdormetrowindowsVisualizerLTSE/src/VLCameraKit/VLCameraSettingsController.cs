@@ -483,6 +483,7 @@ namespace com.dormetro.windows.VisualizerLTSE.VLCameraKit
 							}
 						}
 					}
+					registry.Close();
 				}
 			}
 		}
@@ -581,7 +582,7 @@ namespace com.dormetro.windows.VisualizerLTSE.VLCameraKit
 					{
 						SaveCameraSettings(ActionCamera, CameraSettingsItem.AutoWhiteBalance, cameraSetting[CameraSettingsItem.AutoWhiteBalance]);
 
-						if (cameraSetting.ContainsKey(CameraSettingsItem.WhiteBalanceValue) && Convert.ToBoolean(cameraSetting[CameraSettingsItem.AutoWhiteBalance]))
+						if (cameraSetting.ContainsKey(CameraSettingsItem.WhiteBalanceValue) && !Convert.ToBoolean(cameraSetting[CameraSettingsItem.AutoWhiteBalance]))
 						{
 							SaveCameraSettings(ActionCamera, CameraSettingsItem.WhiteBalanceValue, cameraSetting[CameraSettingsItem.WhiteBalanceValue]);
 						}
@@ -797,6 +798,7 @@ namespace com.dormetro.windows.VisualizerLTSE.VLCameraKit
 									break;
 							}
 						}
+						registry.Close();
 					}
 				}
 			}
