@@ -114,6 +114,10 @@ namespace com.dormetro.Presenter.CameraKit {
                     startUSBHandler();
 
                     m_IsMonitoring = true;
+                    if (scanNetCameraTimer == null) {
+                        scanNetCameraTimer = new System.Timers.Timer(1000 * 10); //interval 10s
+                        init();
+                    }
                     if (!scanNetCameraTimer.Enabled) {
                         System.Threading.Thread.Sleep(1000);
                         scanNetCameraTimer.Start();
@@ -227,6 +231,8 @@ namespace com.dormetro.Presenter.CameraKit {
         }
 
         private void AddUSBRemovalHandler() {
+            if (watcherRemove != null)
+                watcherRemove.Dispose();
             watcherRemove = new ManagementEventWatcher();
             watcherRemove.EventArrived += new EventArrivedEventHandler(USBRemoved);
             watcherRemove.Query = new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 3");
@@ -234,6 +240,8 @@ namespace com.dormetro.Presenter.CameraKit {
         }
 
         void AddUSBInsertionHandler() {
+            if (watcherAttach != null)
+                watcherAttach.Dispose();
             watcherAttach = new ManagementEventWatcher();
             watcherAttach.EventArrived += new EventArrivedEventHandler(USBAdded);
             watcherAttach.Query = new WqlEventQuery("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 2");
@@ -375,7 +383,7 @@ namespace com.dormetro.Presenter.CameraKit {
                 foreach (DsDevice dsdevice in dsdevices) {
                     if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 0) {
                         if (CurrentDevicePath.Contains(dsdevice.DevicePath)) {
-                            return;
+                            continue;
                         } else {
                             CurrentDevicePath.Add(dsdevice.DevicePath);
                         }
@@ -465,7 +473,9 @@ namespace com.dormetro.Presenter.CameraKit {
                                     }
                                     if (!isDuplicated) {
                                         netCamera.CameraInstanceName = netCamera.shortModel + " #1";
-                                        attachDevice(netCamera);
+                                        Application.Current.Dispatcher.Invoke(new Action(() => {
+                                            attachDevice(netCamera);
+                                        }));
                                     } else {
                                         if (isSupportLog) {
                                             Hashtable ehlog = new Hashtable();
@@ -529,7 +539,9 @@ namespace com.dormetro.Presenter.CameraKit {
         private void detachNetCameraDevice() {
             for (int j = 0; j < m_CameraList.Count; j++) {
                 if (m_CameraList[j].CameraInstanceName == gatewayName + " #1") {
-                    detachDevice(m_CameraList[j]);
+                    Application.Current.Dispatcher.Invoke(new Action(() => {
+                        detachDevice(m_CameraList[j]);
+                    }));
                     this.gatewayName = "";
                     if ((scanNetCameraTimer != null) && (!scanNetCameraTimer.Enabled)) {
                         System.Threading.Thread.Sleep(1000);

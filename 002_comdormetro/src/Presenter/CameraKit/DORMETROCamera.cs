@@ -89,20 +89,22 @@ namespace com.dormetro.Presenter.CameraKit
                 string KeyStr = @"SYSTEM\CurrentControlSet\Enum\USB\" + DeviceSource[1] + @"\" + DeviceSource[2];
 
                 RegistryKey LocalMachine = Registry.LocalMachine;
-                RegistryKey MyRegKey = LocalMachine.OpenSubKey(KeyStr);
-                if (MyRegKey != null)
+                using (RegistryKey MyRegKey = LocalMachine.OpenSubKey(KeyStr))
                 {
-                    RecordArray = (string[])MyRegKey.GetValue("HardwareID");
-
-                    if (RecordArray != null)
+                    if (MyRegKey != null)
                     {
-                        DeviceSource = RecordArray[0].Split('&');
-                        if (DeviceSource != null)
-                            if (DeviceSource.Length > 3)
-                            {
-                                ver = DeviceSource[2].Substring(4, DeviceSource[2].Length - 4);
-                                return CommandReturnValue.Succeeded;
-                            }
+                        RecordArray = (string[])MyRegKey.GetValue("HardwareID");
+
+                        if (RecordArray != null)
+                        {
+                            DeviceSource = RecordArray[0].Split('&');
+                            if (DeviceSource != null)
+                                if (DeviceSource.Length > 3)
+                                {
+                                    ver = DeviceSource[2].Substring(4, DeviceSource[2].Length - 4);
+                                    return CommandReturnValue.Succeeded;
+                                }
+                        }
                     }
                 }
             }

@@ -30,39 +30,43 @@ namespace com.dormetro.Presenter.CameraKit
             if (GatewayPath != null && isSupportCommand)
             {
                 request = String.Format("http://{0}/api.cgi", GatewayPath);
-                var responesResult = UrlRequest(request);
-                if (responesResult != null)
+                using (var responesResult = UrlRequest(request))
                 {
-                  if(responesResult.StatusCode == HttpStatusCode.OK)
-                   {
-                       request = String.Format("http://{0}/images/cmenu10.png", GatewayPath);
-                       responesResult = UrlRequest(request);
-                       if (responesResult != null)
+                    if (responesResult != null)
+                    {
+                      if(responesResult.StatusCode == HttpStatusCode.OK)
                        {
-                           if (responesResult.StatusCode == HttpStatusCode.OK)
+                           request = String.Format("http://{0}/images/cmenu10.png", GatewayPath);
+                           using (var responesResult1 = UrlRequest(request))
                            {
-                               return true;
+                               if (responesResult1 != null)
+                               {
+                                   if (responesResult1.StatusCode == HttpStatusCode.OK)
+                                   {
+                                       return true;
+                                   }
+                                   else
+                                   {
+                                       return false;
+                                   }
+                               }
+                               else
+                               {
+                                   return false;
+                               }
                            }
-                           else
-                           {
-                               return false;
-                           }
-                       }
-                       else
-                       {
-                           return false;
-                       }
-                 
+                     
+                        }
+                        else
+                        {
+                            return false;
+                        }
+
                     }
                     else
                     {
                         return false;
                     }
-
-                }
-                else
-                {
-                    return false;
                 }
 
             }
@@ -81,39 +85,43 @@ namespace com.dormetro.Presenter.CameraKit
                 { 
                     case APIFormatType.apicgi:
                         request = String.Format("http://{0}/images/info.png", GatewayPath);
-                        var responesResult = UrlRequest(request);
-                        if (responesResult != null)
+                        using (var responesResult = UrlRequest(request))
                         {
-                            if (responesResult.StatusCode == HttpStatusCode.OK)
+                            if (responesResult != null)
                             {
-                                return true;
+                                if (responesResult.StatusCode == HttpStatusCode.OK)
+                                {
+                                    return true;
+                                }
+                                else
+                                {
+                                    return false;
+                                }
                             }
                             else
                             {
                                 return false;
                             }
-                        }
-                        else
-                        {
-                            return false;
                         }
                     case APIFormatType.ipevoapicgi:
                         request = String.Format("http://{0}/ipevoapi.cgi", GatewayPath);
-                        var responesResult1 = UrlRequest(request);
-                        if (responesResult1 != null)
+                        using (var responesResult1 = UrlRequest(request))
                         {
-                            if (responesResult1.StatusCode == HttpStatusCode.OK)
+                            if (responesResult1 != null)
                             {
-                                return true;
+                                if (responesResult1.StatusCode == HttpStatusCode.OK)
+                                {
+                                    return true;
+                                }
+                                else
+                                {
+                                    return false;
+                                }
                             }
                             else
                             {
                                 return false;
                             }
-                        }
-                        else
-                        {
-                            return false;
                         }
                     default:
                         return false;
@@ -165,7 +173,7 @@ namespace com.dormetro.Presenter.CameraKit
 
                                     if (int.Parse(responseObj["Status"].ToString()) == 1)
                                     {
-                                        APIVersion = double.Parse(responseObj["API Version"].ToString());
+                                        APIVersion = (double)responseObj["API Version"];
                                     }
                                 }
                             }
@@ -292,6 +300,11 @@ namespace com.dormetro.Presenter.CameraKit
         bool isStopCheckFrame = false;
         private void fpsBackgroundWork_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {   
+            if (fpsBackgroundWork.CancellationPending)
+            {
+                e.Cancel = true;
+                return;
+            }
             nextCheckTime = DateTime.Now;
             TimeSpan ts= DateTime.Now - lastDateTime;
             if (ts.TotalSeconds >= 1)
@@ -334,7 +347,7 @@ namespace com.dormetro.Presenter.CameraKit
         {
             if (isStopCheckFrame == false)
             {
-                if (!fpsBackgroundWork.IsBusy && isSupportCommand)
+                if (!fpsBackgroundWork.IsBusy && isSupportCommand && !e.Cancelled)
                 {
                     fpsBackgroundWork.RunWorkerAsync();
                 }
@@ -705,9 +718,9 @@ namespace com.dormetro.Presenter.CameraKit
                                                 {
                                                     VideoResolutionFormat firstFormat = allResolutionList[0];
                                                     allResolutionList.RemoveAt(0);
-                                                    for (int i = 0; i < allResolutionList.Count; i++)
+                                                    for (int i = 0; i <= allResolutionList.Count; i++)
                                                     {
-                                                        if (allResolutionList[i].width > firstFormat.width)
+                                                        if (i == allResolutionList.Count || allResolutionList[i].width > firstFormat.width)
                                                         {
                                                             allResolutionList.Insert(i, firstFormat);
                                                             break;
@@ -745,9 +758,9 @@ namespace com.dormetro.Presenter.CameraKit
                                                 {
                                                     VideoResolutionFormat firstFormat = allResolutionList[0];
                                                     allResolutionList.RemoveAt(0);
-                                                    for (int i = 0; i < allResolutionList.Count; i++)
+                                                    for (int i = 0; i <= allResolutionList.Count; i++)
                                                     {
-                                                        if (allResolutionList[i].width > firstFormat.width)
+                                                        if (i == allResolutionList.Count || allResolutionList[i].width > firstFormat.width)
                                                         {
                                                             allResolutionList.Insert(i, firstFormat);
                                                             break;
@@ -1033,71 +1046,86 @@ namespace com.dormetro.Presenter.CameraKit
         bool m_login = false;
         void ResponesCallback_Login(IAsyncResult asynchronousResult)
         {
-            HttpWebRequest _httpRequester = asynchronousResult.AsyncState as HttpWebRequest;
-
-            HttpWebResponse _Response = _httpRequester.EndGetResponse(asynchronousResult) as HttpWebResponse;
-
-            if (_Response.StatusCode == HttpStatusCode.OK)
+            try
             {
-                Stream val = _Response.GetResponseStream();
-                StreamReader value = new StreamReader(val);
+                HttpWebRequest _httpRequester = asynchronousResult.AsyncState as HttpWebRequest;
 
-                String valueString = value.ReadToEnd();
-                var responseObj = JObject.Parse(valueString);
-                m_login = int.Parse(responseObj["login"].ToString()) == 0;
-                isCheck = false;
+                using (HttpWebResponse _Response = _httpRequester.EndGetResponse(asynchronousResult) as HttpWebResponse)
+                {
+                    if (_Response.StatusCode == HttpStatusCode.OK)
+                    {
+                        Stream val = _Response.GetResponseStream();
+                        StreamReader value = new StreamReader(val);
+
+                        String valueString = value.ReadToEnd();
+                        var responseObj = JObject.Parse(valueString);
+                        m_login = int.Parse(responseObj["login"].ToString()) == 0;
+                        isCheck = false;
+                    }
+                }
             }
-
+            catch (WebException)
+            {
+            }
         }
 
         void ResponesCallback_SetFormat(IAsyncResult asynchronousResult)
         {
             if (isSupportCommand)
             {
-                HttpWebRequest _httpRequester = asynchronousResult.AsyncState as HttpWebRequest;
-
-                HttpWebResponse _Response = _httpRequester.EndGetResponse(asynchronousResult) as HttpWebResponse;
-
-                if (_Response.StatusCode == HttpStatusCode.OK)
+                try
                 {
-                    Stream val = _Response.GetResponseStream();
-                    StreamReader value = new StreamReader(val);
+                    HttpWebRequest _httpRequester = asynchronousResult.AsyncState as HttpWebRequest;
 
-                    String valueString = value.ReadToEnd();
-                    var responseObj = JObject.Parse(valueString);
-
-                    switch (APIFormat)
+                    using (HttpWebResponse _Response = _httpRequester.EndGetResponse(asynchronousResult) as HttpWebResponse)
                     {
-                        case APIFormatType.apicgi:
-                            int getlogin = int.Parse(responseObj["login"].ToString());
-                            JArray responseParameters = (JArray)responseObj["RESOLUTION"];
-                            if (responseParameters[0]["resolution"].ToString().CompareTo("-1") != 0)
+                        if (_Response.StatusCode == HttpStatusCode.OK)
+                        {
+                            Stream val = _Response.GetResponseStream();
+                            StreamReader value = new StreamReader(val);
+
+                            String valueString = value.ReadToEnd();
+                            var responseObj = JObject.Parse(valueString);
+
+                            switch (APIFormat)
                             {
-                                current_Format = now_setFormat;
+                                case APIFormatType.apicgi:
+                                    int getlogin = int.Parse(responseObj["login"].ToString());
+                                    JArray responseParameters = (JArray)responseObj["RESOLUTION"];
+                                    if (responseParameters[0]["resolution"].ToString().CompareTo("-1") != 0)
+                                    {
+                                        current_Format = now_setFormat;
+                                    }
+                                    break;
+                                case APIFormatType.ipevoapicgi:
+                                    if (int.Parse(responseObj["Status"].ToString()) == 0)
+                                    {
+                                        current_Format = now_setFormat;
+
+                                    }
+                                    break;
                             }
-                            break;
-                        case APIFormatType.ipevoapicgi:
-                            if (int.Parse(responseObj["Status"].ToString()) == 0)
+
+                            m_videoFormat = current_Format;
+                            if (refreshNetCameraResolutionDelegate != null)
                             {
-                                current_Format = now_setFormat;
-
+                                refreshNetCameraResolutionDelegate(m_videoFormat);
                             }
-                            break;
-                    }
 
-                    m_videoFormat = current_Format;
-                    if (refreshNetCameraResolutionDelegate != null)
-                    {
-                        refreshNetCameraResolutionDelegate(m_videoFormat);
-                    }
-                  
 
-                    if (reloadStreamDelegate != null)
-                    {
-                        reloadStreamDelegate();
+                            if (reloadStreamDelegate != null)
+                            {
+                                reloadStreamDelegate();
+                            }
+                        }
                     }
+                }
+                catch (WebException)
+                {
+                }
+                finally
+                {
                     if (pollingTimers != null) { if (!pollingTimers.Enabled) { pollingTimers.Start(); } }
-
                 }
             }
         }

@@ -176,6 +176,10 @@ namespace com.dormetro.Presenter.CameraKit
             VideoInfoHeader v;
             IAMStreamConfig videoStreamConfig = pRaw as IAMStreamConfig;
             int iCount = 0, iSize = 0;
+            if (videoStreamConfig == null)
+            {
+                return new List<VideoResolutionFormat>();
+            }
 
             videoStreamConfig.GetNumberOfCapabilities(out iCount, out iSize);
 
@@ -198,10 +202,11 @@ namespace com.dormetro.Presenter.CameraKit
                         formatItem.height = v.BmiHeader.Height;
                         formatItem.mediaType = pmtConfig.subType;
                         //i got the FPS
-                        formatItem.fps = (int)(10000000 / v.AvgTimePerFrame);
+                        formatItem.fps = v.AvgTimePerFrame == 0 ? 0 : (int)(10000000 / v.AvgTimePerFrame);
                         formats.Add(formatItem);
                     }
                 }
+                DsUtils.FreeAMMediaType(pmtConfig);
             }
             formats.Sort(delegate(VideoResolutionFormat x, VideoResolutionFormat y)
             {
@@ -281,17 +286,19 @@ namespace com.dormetro.Presenter.CameraKit
         /// Return device value.
         /// </summary>
         /// <param name="prop">Property type.</param>
+        /// <param name="hr">The device's result code, 0 on success.</param>
         /// <returns>Return System.Int32, specific value.</returns>
-        private int VideoProcAmpGetValue(VideoProcAmpProperty prop)
+        private int VideoProcAmpGetValue(VideoProcAmpProperty prop, out int hr)
         {
+            hr = 0;
             IAMVideoProcAmp videoProcAmp = capFilter as IAMVideoProcAmp;
             if (videoProcAmp != null)
             {
                 int value;
                 VideoProcAmpFlags outFlag;
-                int hr = videoProcAmp.Get(prop, out value, out outFlag);
+                hr = videoProcAmp.Get(prop, out value, out outFlag);
                 if (hr != 0)
-                    return hr;
+                    return 0;
                 else
                     return value;
             }
@@ -369,7 +376,10 @@ namespace com.dormetro.Presenter.CameraKit
 
             if (type == PropertyValueType.Current)
             {
-                value = (short)VideoProcAmpGetValue(propertyEnum);
+                int hr;
+                value = (short)VideoProcAmpGetValue(propertyEnum, out hr);
+                if (hr != 0)
+                    return CommandReturnValue.Failed;
             }
             else
             {
@@ -621,7 +631,10 @@ namespace com.dormetro.Presenter.CameraKit
             if (type == PropertyValueType.Current)
             {
                 //Get the value
-                focusDistance = (short)(this.CameraControlGetValue(CameraControlProperty.Focus));
+                int hr;
+                focusDistance = (short)(this.CameraControlGetValue(CameraControlProperty.Focus, out hr));
+                if (hr != 0)
+                    return CommandReturnValue.Failed;
             }
             else
             {
@@ -653,6 +666,10 @@ namespace com.dormetro.Presenter.CameraKit
             else if (type == PropertyValueType.Default)
             {
                 return defaultValue;
+            }
+            else if (type == PropertyValueType.Delta)
+            {
+                return stepDelta;
             }
 
             return defaultValue;
@@ -698,17 +715,19 @@ namespace com.dormetro.Presenter.CameraKit
         ///  Getting the current device setting control values
         /// </summary>
         /// <param name="prop">Device Settings Option</param>
-        /// <returns>Return the current control value, or the error code if it could not be read</returns>
-        private int CameraControlGetValue(CameraControlProperty prop)
+        /// <param name="hr">The device's result code, 0 on success</param>
+        /// <returns>Return the current control value, or 0 if it could not be read</returns>
+        private int CameraControlGetValue(CameraControlProperty prop, out int hr)
         {
+            hr = 0;
             IAMCameraControl cameraControl = this.capFilter as IAMCameraControl;
             if (cameraControl != null)
             {
                 int value;
                 CameraControlFlags outFlag;
-                int hr = cameraControl.Get(prop, out value, out outFlag);
+                hr = cameraControl.Get(prop, out value, out outFlag);
                 if (hr != 0)
-                    return hr;
+                    return 0;
                 else
                     return value;
             }
