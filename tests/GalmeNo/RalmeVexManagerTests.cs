@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using GalmeNo;
 using GalmeNo.Helpers;
 using GalmeNo.RalmeVex;
@@ -131,6 +133,77 @@ namespace com.dormetro.Tests.GalmeNo
             Assert.Equal(0, Wait(done).Status);
             Assert.Equal(progress.Last().Item3, progress.Last().Item2);
             Assert.Single(server.Lines(l => l == $"stored alice /MySync/DORMETRO/direct.bin 10000 {sha256}"));
+        }
+
+        // Runs one API call and gives its reply; a failed result fails the test.
+        private static XElement Call(Action<RalmeVexAPI.SuccessResult, RalmeVexAPI.FailedResult> call)
+        {
+            var done = new TaskCompletionSource<XElement>();
+            call(root => done.TrySetResult(root), result => done.TrySetException(new Exception(result.Status + " " + result.Message)));
+            return Wait(done);
+        }
+
+        [Fact]
+        public void BinaryUploadInitResumeAndFinishStoreTheFile()
+        {
+            var api = new RalmeVexAPI(new RalmeVexManager.Configuration(RalmeVexServerFixture.SID, RalmeVexServerFixture.ProgKey, server.Gateway));
+            var login = Call((ok, failed) => api.AcquireTokenTT(server.Gateway.Replace("/gateway", ""), "dora", RalmeVexServerFixture.Password, ok, failed));
+            string token = login.Element("token").Value, webRelay = login.Element("webrelay").Value;
+            var mySync = Call((ok, failed) => api.GetMySyncFolderTT(login.Element("inforelay").Value, token, "dora", ok, failed)).Element("id").Value;
+            var path = TempFile(1100000, out var sha256);
+            var progress = new List<Tuple<string, long, long>>();
+
+            var transactionID = Call((ok, failed) => api.InitBinaryUpload(path, "binary.bin", mySync, webRelay, token, CancellationToken.None, null, ok, failed)).Element("transid").Value;
+            for (long offset = 0; offset < 1100000; offset = progress.Last().Item2)
+            {
+                Call((ok, failed) => api.ResumeBinaryUpload(path, "binary.bin", mySync, webRelay, token, transactionID, offset, CancellationToken.None, (tx, sent, total) => progress.Add(Tuple.Create(tx, sent, total)), ok, failed));
+            }
+            Call((ok, failed) => api.FinishBinaryUpload(path, "binary.bin", mySync, webRelay, token, transactionID, CancellationToken.None, null, ok, failed));
+
+            Assert.Equal(new long[] { 1024000, 1100000 }, progress.Select(p => p.Item2));
+            Assert.Single(server.Lines(l => l == $"stored dora /MySync/binary.bin 1100000 {sha256}"));
+        }
+
+        // A one-thread context, as a UI thread has: what is posted to it runs on its thread, one at a time.
+        private sealed class OneThreadContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
+            public OneThreadContext()
+            {
+                new Thread(() => {
+                    SetSynchronizationContext(this);
+                    foreach (var action in queue.GetConsumingEnumerable()) { action(); }
+                }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                queue.Add(() => d(state));
+            }
+        }
+
+        [Fact]
+        public void RequestInFlightLeavesTheCallingThreadFree()
+        {
+            var received = new ManualResetEventSlim();
+            var answer = new ManualResetEventSlim();
+            using (var slowServer = new LoopbackHttpServer(context => {
+                new StreamReader(context.Request.InputStream).ReadToEnd();
+                received.Set();
+                answer.Wait(TimeSpan.FromSeconds(20));
+                return "<response><status>0</status></response>";
+            }))
+            {
+                var ui = new OneThreadContext();
+                ui.Post(_ => new RalmeVexAPI(new RalmeVexManager.Configuration(RalmeVexServerFixture.SID, RalmeVexServerFixture.ProgKey, server.Gateway)).ExecuteAPIRequest(new Uri($"http://127.0.0.1:{slowServer.Port}/"), new XDocument(new XElement("browse"))), null);
+                Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
+                var free = new ManualResetEventSlim();
+                ui.Post(_ => free.Set(), null);
+                bool wasFree = free.Wait(TimeSpan.FromSeconds(3));
+                answer.Set();
+                Assert.True(wasFree, "the calling thread waited for the response");
+            }
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 /*
  * Holds a user's account and password as an immutable value, and links a cancellation source to an
  * outgoing HTTP request. The constructor creates the source and writes its token's string form
- * into a request header. Cancel then sets the flag and releases the source.
+ * into a request header; the sender passes Token to the send, so Cancel aborts the request in
+ * flight. Cancel then sets the flag and releases the source.
  */
 using System;
 using System.Net.Http;
@@ -44,6 +45,7 @@ namespace GalmeNo.RalmeVex
     {
         private System.Threading.CancellationTokenSource _cancellationTokenSource;
         public bool IsCancelled { get; private set; } = false;
+        public System.Threading.CancellationToken Token { get; }
 
         public Cancellable(HttpRequestMessage request)
         {
@@ -53,6 +55,7 @@ namespace GalmeNo.RalmeVex
             }
 
             _cancellationTokenSource = new System.Threading.CancellationTokenSource();
+            Token = _cancellationTokenSource.Token;
             request.Headers.Add("X-Cancellation-Token", _cancellationTokenSource.Token.ToString());
         }
 

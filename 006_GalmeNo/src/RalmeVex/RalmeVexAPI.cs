@@ -40,7 +40,7 @@ namespace GalmeNo.RalmeVex
             {
                 requestStream.Write(requestData, 0, requestData.Length);
             }
-            using (HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse())
+            using (HttpWebResponse httpWebResponse = (HttpWebResponse)await request.GetResponseAsync())
             {
                 using (Stream responseStream = httpWebResponse.GetResponseStream())
                 {
@@ -90,7 +90,7 @@ namespace GalmeNo.RalmeVex
                 {
                     await requestStream.WriteAsync(requestData, 0, requestData.Length);
                 }
-                using (HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse())
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)await request.GetResponseAsync())
                 {
                     using (Stream responseStream = httpWebResponse.GetResponseStream())
                     {
@@ -257,7 +257,7 @@ namespace GalmeNo.RalmeVex
                 // FileStream을 사용하여 파일을 스트림처럼 읽기
                 using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
-                    using (Stream requestStream = request.GetRequestStream())
+                    using (Stream requestStream = await request.GetRequestStreamAsync())
                     {
                         // 요청 스트림에 데이터 쓰기
                         long bytesSent = 0;
@@ -302,7 +302,7 @@ namespace GalmeNo.RalmeVex
                 }
 
                 // 응답 처리
-                using (HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse())
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)await request.GetResponseAsync())
                 {
                     using (StreamReader reader = new StreamReader(httpWebResponse.GetResponseStream()))
                     {
@@ -401,7 +401,7 @@ namespace GalmeNo.RalmeVex
                             bytesSent += bytesToWrite;
                             if (offset < fileSizeLong)
                             {
-                                progressCallback?.Invoke("", bytesSent, ContentLength);
+                                progressCallback?.Invoke("", bytesSent, fileSizeLong);
                             }
 
 
@@ -431,7 +431,7 @@ namespace GalmeNo.RalmeVex
 
                                         if (offset >= fileSizeLong)
                                         {
-                                            progressCallback?.Invoke("", bytesSent, ContentLength);
+                                            progressCallback?.Invoke("", bytesSent, fileSizeLong);
                                              successResult(root);
                                             return;
                                         }
@@ -464,7 +464,7 @@ namespace GalmeNo.RalmeVex
             try
             {
 
-                Task.Delay(1000);
+                await Task.Delay(1000);
 
                 string boundary = DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString();
 
@@ -486,7 +486,7 @@ namespace GalmeNo.RalmeVex
                 request.Headers.Add("Cookie", sidString);
                 request.Headers.Add("Authorization", authorizationFormat);
 
-                using (Stream requestStream = request.GetRequestStream())
+                using (Stream requestStream = await request.GetRequestStreamAsync())
                 {
                     long bytesSent = 0;
                     long totalBytes = bodyData.Length;
@@ -507,7 +507,7 @@ namespace GalmeNo.RalmeVex
                 }
 
                 // 응답 처리
-                using (HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse())
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)await request.GetResponseAsync())
                 {
                     using (Stream responseStream = httpWebResponse.GetResponseStream())
                     {
@@ -1028,25 +1028,74 @@ namespace GalmeNo.RalmeVex
             UploadFile(filePath, fileName, apiUrlString, token, parentID, cancellationToken, progressCallback, successResult, failedResult);
         }
 
+        // 바이너리 업로드 요청: 파라미터는 쿼리로만 보내고, body는 이어 올릴 조각(chunkData)이다.
+        async void ExecuteBinaryUploadRequest(string urlString, byte[] chunkData, CancellationToken cancellationToken, SuccessResult successResult, FailedResult failedResult)
+        {
+            try
+            {
+                HttpWebRequest request = MakeAuthorizationPostRequest(urlString);
+                if (chunkData != null)
+                {
+                    request.ContentLength = chunkData.Length;
+                    using (Stream requestStream = await request.GetRequestStreamAsync())
+                    {
+                        await requestStream.WriteAsync(chunkData, 0, chunkData.Length, cancellationToken);
+                    }
+                }
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)await request.GetResponseAsync())
+                {
+                    using (StreamReader reader = new StreamReader(httpWebResponse.GetResponseStream()))
+                    {
+                        XElement root = XDocument.Parse(reader.ReadToEnd()).Root;
+                        var resultCode = root.ElementStatusCode();
+                        if (resultCode != RalmeVexAPIStatus.Success)
+                        {
+                            failedResult(resultCode.ToResult());
+                            return;
+                        }
+                        successResult(root);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+            }
+        }
+
         public void InitBinaryUpload(string filePath, string fileName, string parentID, string webRelay, string token, CancellationToken cancellationToken, UploadProgressDelegate progressCallback, SuccessResult successResult, FailedResult failedResult)
         {
             string apiUrlString = webRelay + "/webrelay/initbinaryupload";
-            UploadFile(filePath, fileName, apiUrlString, token, parentID, cancellationToken, progressCallback, successResult, failedResult);
+            string encodedName = (fileName ?? Path.GetFileName(filePath)).ToBase64().UrlEncode();
+            ExecuteBinaryUploadRequest($"{apiUrlString.BecomeUri().AbsoluteUri}?dis={Configuration.SID}&tk={token}&na={encodedName}&pa={parentID}&sg=SYSTEM.RESERVED&fs={new FileInfo(filePath).Length}", null, cancellationToken, successResult, failedResult);
 
         }
 
-        public void ResumeBinaryUpload(string filePath, string fileName, string parentID, string webRelay, string token, CancellationToken cancellationToken, UploadProgressDelegate progressCallback, SuccessResult successResult, FailedResult failedResult)
+        // offset(InitBinaryUpload의 offset 또는 직전 진행 통지의 값)부터 최대 1000K의 조각 하나를 올린다.
+        public void ResumeBinaryUpload(string filePath, string fileName, string parentID, string webRelay, string token, string transactionID, long offset, CancellationToken cancellationToken, UploadProgressDelegate progressCallback, SuccessResult successResult, FailedResult failedResult)
         {
             string apiUrlString = webRelay + "/webrelay/resumebinaryupload";
-            UploadFile(filePath, fileName, apiUrlString, token, parentID, cancellationToken, progressCallback, successResult, failedResult);
+            byte[] chunkData;
+            long fileSizeLong;
+            using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+            {
+                fileSizeLong = fileStream.Length;
+                chunkData = new byte[Math.Min(1024 * 1000, fileSizeLong - offset)];
+                fileStream.Position = offset;
+                fileStream.Read(chunkData, 0, chunkData.Length);
+            }
+            ExecuteBinaryUploadRequest($"{apiUrlString.BecomeUri().AbsoluteUri}?dis={Configuration.SID}&tk={token}&tx={transactionID}", chunkData, cancellationToken, (root) => {
+                progressCallback?.Invoke(transactionID, offset + chunkData.Length, fileSizeLong);
+                successResult(root);
+            }, failedResult);
 
 
         }
 
-        public void FinishBinaryUpload(string filePath, string fileName, string parentID, string webRelay, string token, CancellationToken cancellationToken, UploadProgressDelegate progressCallback, SuccessResult successResult, FailedResult failedResult)
+        public void FinishBinaryUpload(string filePath, string fileName, string parentID, string webRelay, string token, string transactionID, CancellationToken cancellationToken, UploadProgressDelegate progressCallback, SuccessResult successResult, FailedResult failedResult)
         {
             string apiUrlString = webRelay + "/webrelay/finishbinaryupload";
-            UploadFile(filePath, fileName, apiUrlString, token, parentID, cancellationToken, progressCallback, successResult, failedResult);
+            ExecuteBinaryUploadRequest($"{apiUrlString.BecomeUri().AbsoluteUri}?dis={Configuration.SID}&tk={token}&tx={transactionID}", null, cancellationToken, successResult, failedResult);
 
         }
 

@@ -2,7 +2,7 @@
  * Builds the XML request bodies for the storage service, with one static method per operation.
  * Each method returns a new XDocument whose root element names the operation. Every body carries
  * the user ID, and all but the gateway and token bodies also carry an access token the caller
- * already holds. Folder names are Base64-encoded before they go into a body.
+ * already holds. Folder names are Base64-encoded from their UTF-8 bytes before they go into a body.
  */
 using System;
 using System.Text;
@@ -114,7 +114,7 @@ namespace GalmeNo.RalmeVex
                     new XElement("token", token),
                     new XElement("userid", userID),
                     new XElement("parent", parentID),
-                    new XElement("find", Convert.ToBase64String(Encoding.Default.GetBytes(name))),
+                    new XElement("find", Convert.ToBase64String(Encoding.UTF8.GetBytes(name))),
                     new XElement("type", "system.folder")
                 )
             );
@@ -129,7 +129,7 @@ namespace GalmeNo.RalmeVex
                     new XElement("userid", userID),
                     new XElement("parent", parentID),
                     new XElement("isencrypted", "0"),
-                    new XElement("display", Convert.ToBase64String(Encoding.Default.GetBytes(name)))
+                    new XElement("display", Convert.ToBase64String(Encoding.UTF8.GetBytes(name)))
                 )
             );
         }

@@ -132,10 +132,10 @@ namespace GalmeNo.RalmeVex
 								}
 							},
 							(apiResult) => {
-								if (apiResult.Status == 218) {
+								if (apiResult.Status == 218 && !cts.IsCancellationRequested) {
 									this.MySyncFolderID = "";
 									this.DefaultFolderID = ""; // 不確定直接遞迴會不會有問題？保險起見先清空
-									UploadToDefaultFolder(filePath, fileName, completion, uploadProgress, transactionID);
+									cts.Token.Register(UploadToDefaultFolder(filePath, fileName, completion, uploadProgress, transactionID).Cancel);
 								}
 								else {
 									completion(apiResult);
@@ -176,10 +176,10 @@ namespace GalmeNo.RalmeVex
 							}
 						},
 						(result2) => {
-							if (result2.Status == 218) {
+							if (result2.Status == 218 && !cts.IsCancellationRequested) {
 								this.MySyncFolderID = "";
 								this.DefaultFolderID = ""; // 不確定直接遞迴會不會有問題？保險起見先清空                              
-								this.UploadToDefaultFolderDirect(filePath, fileName, completion, uploadProgress);
+								cts.Token.Register(this.UploadToDefaultFolderDirect(filePath, fileName, completion, uploadProgress).Cancel);
 							}
 							else {
 								completion(result2);
