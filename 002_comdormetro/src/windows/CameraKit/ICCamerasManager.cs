@@ -1344,7 +1344,7 @@ namespace com.dormetro.windows.CameraKit
                                         }
                                         #endregion
 
-                                        apiVersion = Convert.ToDouble(jsonObject["API Version"].ToString(), CultureInfo.InvariantCulture);
+                                        apiVersion = (double)jsonObject["API Version"];
                                     }
 
                                     if (apiVersion > 1.4)

@@ -417,7 +417,7 @@ namespace com.dormetro.windows.CameraKit
                             dicSize.Add(ICCamera.FormatKey.MediaType, mt);
                             dicSize.Add(ICCamera.FormatKey.MediaTypeGuid, mediaConfig.subType);
 
-                            int fps = (int)(10000000 / videoInfoHeader.AvgTimePerFrame);
+                            int fps = videoInfoHeader.AvgTimePerFrame == 0 ? 0 : (int)(10000000 / videoInfoHeader.AvgTimePerFrame);
                             dicSize.Add(ICCamera.FormatKey.AvgTimePerFrame, videoInfoHeader.AvgTimePerFrame);
                             dicSize.Add(ICCamera.FormatKey.FPS, fps);
 
