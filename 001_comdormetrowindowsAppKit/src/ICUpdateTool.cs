@@ -132,6 +132,7 @@ namespace com.dormetro.windows.AppKit
             {
                 _isStopDownload = false;
                 var fileStream = default(FileStream);
+                var webRes = default(HttpWebResponse);
                 var saveFaildir = string.Empty;
                 var savePath = string.Empty;
                 saveFaildir = Path.GetTempPath();
@@ -163,7 +164,7 @@ namespace com.dormetro.windows.AppKit
                     await Task.Run(() =>
                     {
                         var webReq = (HttpWebRequest)WebRequest.Create(url);
-                        var webRes = (HttpWebResponse)webReq.GetResponse();
+                        webRes = (HttpWebResponse)webReq.GetResponse();
 
                         //If header web is OK
                         if (webRes.StatusCode == HttpStatusCode.OK)
@@ -212,6 +213,7 @@ namespace com.dormetro.windows.AppKit
                 catch (Exception exception)
                 {
                     fileStream?.Dispose();
+                    webRes?.Close();
                     DownloadInfoCallback?.Invoke(-1, false);
                     PostException?.Invoke(exception.ToString());
                 }
