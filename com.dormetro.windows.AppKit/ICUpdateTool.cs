@@ -114,7 +114,7 @@ namespace com.dormetro.windows.AppKit
                     {
                         ms.Write(_buffer, 0, read);
                     }
-                    return System.Text.Encoding.UTF8.GetString(ms.ToArray(), 0, ms.ToArray().Count());
+                    return System.Text.Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
         }
@@ -133,10 +133,8 @@ namespace com.dormetro.windows.AppKit
                 _isStopDownload = false;
                 var fileStream = default(FileStream);
                 var webRes = default(HttpWebResponse);
-                var saveFaildir = string.Empty;
-                var savePath = string.Empty;
-                saveFaildir = Path.GetTempPath();
-                savePath = saveFaildir + fileName;
+                var saveFaildir = Path.GetTempPath();
+                var savePath = saveFaildir + fileName;
 
                 //Create folder
                 try
