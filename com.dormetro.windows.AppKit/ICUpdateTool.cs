@@ -91,9 +91,9 @@ namespace com.dormetro.windows.AppKit
                 }
                 response = null;
             }
-            catch (Exception r)
+            catch (Exception exception)
             {
-                PostException?.Invoke(r.ToString());
+                PostException?.Invoke(exception.ToString());
                 ResponesUpdateInfo?.Invoke(null, string.Empty, string.Empty);
             }
             if (request != null)
@@ -133,13 +133,13 @@ namespace com.dormetro.windows.AppKit
                 _isStopDownload = false;
                 var fileStream = default(FileStream);
                 var webRes = default(HttpWebResponse);
-                var saveFaildir = Path.GetTempPath();
-                var savePath = saveFaildir + fileName;
+                var saveDir = Path.GetTempPath();
+                var savePath = saveDir + fileName;
 
                 //Create folder
                 try
                 {
-                    if (!IsInsideFolder(savePath, saveFaildir))
+                    if (!IsInsideFolder(savePath, saveDir))
                     {
                         DownloadInfoCallback?.Invoke(-1, false);
                         return;
@@ -168,26 +168,26 @@ namespace com.dormetro.windows.AppKit
                         if (webRes.StatusCode == HttpStatusCode.OK)
                         {
                             double lenght = (int)webRes.ContentLength;  //file length
-                            double c = 0;
+                            double received = 0;
 
                             //Get stream of file download
                             var ins = webRes.GetResponseStream();
                             byte[] bArr = new byte[1024 * 8];
                             fileStream = new FileStream(savePath, FileMode.Create, FileAccess.Write);
-                            var mu = 0;
+                            var read = 0;
 
                             do
                             {
-                                mu = ins.Read(bArr, 0, bArr.Length);
-                                c += mu;
-                                var _progress = lenght > 0 ? c / lenght * 100 : 0;
-                                DownloadInfoCallback?.Invoke(_progress, false);
-                                if (mu > 0)
+                                read = ins.Read(bArr, 0, bArr.Length);
+                                received += read;
+                                var progress = lenght > 0 ? received / lenght * 100 : 0;
+                                DownloadInfoCallback?.Invoke(progress, false);
+                                if (read > 0)
                                 {
-                                    fileStream.Write(bArr, 0, mu);
+                                    fileStream.Write(bArr, 0, read);
                                 }
                             }
-                            while (mu > 0 && !_isStopDownload);
+                            while (read > 0 && !_isStopDownload);
 
                             fileStream.Close();
                             if (fileStream != null)
