@@ -11,7 +11,7 @@ namespace com.dormetro.windows.AppKit
             var machine = System.Environment.MachineName;
             var dir = System.Environment.CurrentDirectory.Replace('\\', '-');
             var unique_string = machine + "-" + dir + "-" + name;
-            var b = false;
+            var isFirstInstance = false;
             try
             {
 #pragma warning disable RECS0026 // Possible unassigned object created by 'new'
@@ -20,10 +20,10 @@ namespace com.dormetro.windows.AppKit
             }
             catch
             {
-                b = true;
+                isFirstInstance = true;
             }
 
-            if (b)
+            if (isFirstInstance)
             {
                 hnd = new EventWaitHandle(false, EventResetMode.AutoReset, unique_string);
                 ThreadPool.RegisterWaitForSingleObject(hnd, WaitOrTimerCallback, app, -1, false);
