@@ -46,8 +46,7 @@ namespace CamControlSetupCustomAction
         [CustomAction]
         public static ActionResult RemoveFiles(Session session)
         {
-            string name = appName;
-            string str = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), string.Format(@"{0}.lnk", name));
+            string str = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), string.Format(@"{0}.lnk", appName));
             try
             {
                 if (File.Exists(str))
