@@ -46,12 +46,12 @@ namespace CamControlSetupCustomAction
         [CustomAction]
         public static ActionResult RemoveFiles(Session session)
         {
-            string str = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), string.Format(@"{0}.lnk", appName));
+            string shortcutPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), string.Format(@"{0}.lnk", appName));
             try
             {
-                if (File.Exists(str))
+                if (File.Exists(shortcutPath))
                 {
-                    File.Delete(str);
+                    File.Delete(shortcutPath);
                 }
             }
             catch
