@@ -46,13 +46,12 @@ namespace CamControlSetupCustomAction
         [CustomAction]
         public static ActionResult RemoveFiles(Session session)
         {
-            string name = appName;
-            string str = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), string.Format(@"{0}.lnk", name));
+            string shortcutPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), string.Format(@"{0}.lnk", appName));
             try
             {
-                if (File.Exists(str))
+                if (File.Exists(shortcutPath))
                 {
-                    File.Delete(str);
+                    File.Delete(shortcutPath);
                 }
             }
             catch
