@@ -76,10 +76,10 @@ namespace com.dormetro.windows.CamControl
             if (ActionCamera != null && userInfo != null)
             {
                 Hashtable hashtable = userInfo as Hashtable;
-                ICCamera deviceID = hashtable["Camera"] as ICCamera;
-                // Casting to object forces a reference comparison, so only notifications for this
+                ICCamera camera = hashtable["Camera"] as ICCamera;
+                // A reference comparison, so only notifications for this
                 // exact camera instance get through.
-                if ((object)deviceID == (object)ActionCamera)
+                if (camera == ActionCamera)
                 {
                     // Convert.ToInt32 accepts whatever boxed numeric type the sender used.
                     int updatedValue = Convert.ToInt32(hashtable["ExposureValue"]);
