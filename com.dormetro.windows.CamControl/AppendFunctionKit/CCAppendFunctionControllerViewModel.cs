@@ -1,6 +1,6 @@
 /*
  * Connects a camera's light and focus controls to bindable commands and flags. The constructor
- * subscribes one handler to two device notifications, and InitializeZoomViewModel then supplies
+ * subscribes one handler to two device notifications, and InitializeAppendFunctionViewModel then supplies
  * the camera, reads its capabilities and refreshes every binding. Incoming notifications are acted
  * on only when they name that same camera. The finalizer removes both subscriptions.
  */
@@ -31,12 +31,12 @@ namespace com.dormetro.windows.CamControl.AppendFunctionKit {
             NSNotificationCenter.defaultCenter.addNotificationObserver("LightStatusChanged", ReceiveDeviceValueChanged);
             NSNotificationCenter.defaultCenter.addNotificationObserver("DeviceFocusButtonPress", ReceiveDeviceValueChanged);
 
-            this.LightButtonClick   =  new ICRelayCommand((p) => this.LightStatusChanged(p));
+            this.LightButtonClick   =  new ICRelayCommand((p) => this.LightAction(p));
             this.FocusButtonClick   =  new ICRelayCommand((p) => this.FocusAction(p));
         }
 
         private ICCamera ActionCamera { get; set; }
-        public void InitializeZoomViewModel(ICCamera camera)
+        public void InitializeAppendFunctionViewModel(ICCamera camera)
         {
             this.ActionCamera = camera;
             // With a null camera, the enabled flags keep their earlier values, which start as
@@ -83,7 +83,7 @@ namespace com.dormetro.windows.CamControl.AppendFunctionKit {
         }
         #endregion
         #region Control Methods
-        private void LightStatusChanged(object parameter)
+        private void LightAction(object parameter)
         {
             if(this.ActionCamera != null) {
                 // IsLightAction is not changed here. For example, with the light off, this calls

@@ -46,7 +46,7 @@ namespace com.dormetro.Tests.CamControl
         {
             var camera = new ButtonCamera();
             object buttons = Activator.CreateInstance(typeof(CCExpusureControllerViewModel).Assembly.GetType("com.dormetro.windows.CamControl.AppendFunctionKit.CCAppendFunctionControllerViewModel"));
-            buttons.GetType().GetMethod("InitializeZoomViewModel").Invoke(buttons, new object[] { camera });
+            buttons.GetType().GetMethod("InitializeAppendFunctionViewModel").Invoke(buttons, new object[] { camera });
             Func<string, ICommand> button = name => (ICommand)buttons.GetType().GetProperty(name).GetValue(buttons);
 
             button("LightButtonClick").Execute(null);
