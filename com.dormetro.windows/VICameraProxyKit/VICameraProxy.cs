@@ -163,7 +163,7 @@ namespace com.dormetro.windows.VICameraProxyKit
             MethodInfo method = ICCameraProxy.SharedProxy.GetType().GetMethod("GetDefaultFormat",
                 BindingFlags.NonPublic | BindingFlags.Instance);
 
-            List<Dictionary<ICCamera.FormatKey, object>> formats = (List<Dictionary<ICCamera.FormatKey, object>>)camera.supportedFormats(false);
+            List<Dictionary<ICCamera.FormatKey, object>> formats = camera.supportedFormats(false);
             object[] parameters = new object[3] { camera, formats, null };
 
             method.Invoke(ICCameraProxy.SharedProxy, parameters);
@@ -187,7 +187,7 @@ namespace com.dormetro.windows.VICameraProxyKit
             MethodInfo method = ICCameraProxy.SharedProxy.GetType().GetMethod("GetMaximumFormat",
                 BindingFlags.NonPublic | BindingFlags.Instance);
 
-            List<Dictionary<ICCamera.FormatKey, object>> formats = (List<Dictionary<ICCamera.FormatKey, object>>)camera.supportedFormats(false);
+            List<Dictionary<ICCamera.FormatKey, object>> formats = camera.supportedFormats(false);
             object[] parameters = new object[3] { camera, formats, null };
 
             method.Invoke(ICCameraProxy.SharedProxy, parameters);
@@ -211,7 +211,7 @@ namespace com.dormetro.windows.VICameraProxyKit
             MethodInfo method = ICCameraProxy.SharedProxy.GetType().GetMethod("GetMinimumFormat",
                 BindingFlags.NonPublic | BindingFlags.Instance);
 
-            List<Dictionary<ICCamera.FormatKey, object>> formats = (List<Dictionary<ICCamera.FormatKey, object>>)camera.supportedFormats(false);
+            List<Dictionary<ICCamera.FormatKey, object>> formats = camera.supportedFormats(false);
             object[] parameters = new object[3] { camera, formats, null };
 
             method.Invoke(ICCameraProxy.SharedProxy, parameters);
