@@ -152,7 +152,6 @@ namespace com.dormetro.windows.OCRKit
                     {
                         if (cell.Index + cell.Length + 1 < source.Length && cell.Index > 0)
                         {
-                            string character = string.Empty;
                             Regex regexFlag = null;
                             Regex alphabet = null;
                             switch (ocrLanguage)
