@@ -565,10 +565,6 @@ namespace GalmeNo.RalmeVex
             string apiUrlString_finishbinaryupload = webRelay + "/webrelay/finishbinaryupload";
             string offset = null;
 
-            // 인증 문자열 진행
-            string sidString = "sid=" + Configuration.SID;
-            string authorizationString = AuthorizationUtil.makeAuthorizeString(Configuration.ProgKey);
-
             string encodedName = fileName.ToBase64().UrlEncode();
 
             string uploadTransactionID;
@@ -709,10 +705,6 @@ namespace GalmeNo.RalmeVex
             string apiUrlString_resumebinaryupload = webRelay + "/webrelay/resumebinaryupload";
             string apiUrlString_finishbinaryupload = webRelay + "/webrelay/finishbinaryupload";
             string offset = null;
-
-            // 인증 문자열 진행
-            string sidString = "sid=" + Configuration.SID;
-            string authorizationString = AuthorizationUtil.makeAuthorizeString(Configuration.ProgKey);
 
             string encodedName = fileName.ToBase64().UrlEncode();
             string uploadTransactionID;
@@ -866,10 +858,6 @@ namespace GalmeNo.RalmeVex
             string apiUrlString_resumebinaryupload = webRelay + "/webrelay/resumebinaryupload";
             string apiUrlString_finishbinaryupload = webRelay + "/webrelay/finishbinaryupload";
             string offset = null;
-
-            // 인증 문자열 진행
-            string sidString = "sid=" + Configuration.SID;
-            string authorizationString = AuthorizationUtil.makeAuthorizeString(Configuration.ProgKey);
 
             string encodedName = fileName.ToBase64().UrlEncode();
 

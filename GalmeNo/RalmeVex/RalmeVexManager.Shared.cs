@@ -30,10 +30,7 @@ namespace GalmeNo.RalmeVex
 			set {
 				if(value != null && value.Length > 0) {
 					try {
-						var txtData = value;
-						var data = Convert.FromBase64String(txtData);
-						byte[] protectedData = new byte[data.Length];
-						data.CopyTo(protectedData, 0);
+						var protectedData = Convert.FromBase64String(value);
 						var unprotectedData = System.Security.Cryptography.ProtectedData.Unprotect(protectedData, entropy, System.Security.Cryptography.DataProtectionScope.CurrentUser);
 						tokenResponse = new Responses.AcquireTokenResponse(System.Text.Encoding.UTF8.GetString(unprotectedData));
 					}
