@@ -116,7 +116,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -329,7 +329,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -455,7 +455,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -534,7 +534,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -691,7 +691,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -844,7 +844,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -1005,7 +1005,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -1047,7 +1047,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 

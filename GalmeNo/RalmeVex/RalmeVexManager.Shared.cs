@@ -125,11 +125,11 @@ namespace GalmeNo.RalmeVex
 									completion(element.ElementStatusCode().ToResult());
 								}
 								catch (Exception e) {
-									completion(new CloudAPIResult() { Status = 999, Message = e.Message });
+									completion(new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 								}
 							},
 							(apiResult) => {
-								if (apiResult.Status == 218 && !cts.IsCancellationRequested) {
+								if (apiResult.Status == (int)RalmeVexAPIStatus.ParentDoesNotExist && !cts.IsCancellationRequested) {
 									this.MySyncFolderID = "";
 									this.DefaultFolderID = ""; // 不確定直接遞迴會不會有問題？保險起見先清空
 									cts.Token.Register(UploadToDefaultFolder(filePath, fileName, completion, uploadProgress, transactionID).Cancel);
@@ -169,11 +169,11 @@ namespace GalmeNo.RalmeVex
 								completion(element.ElementStatusCode().ToResult());
 							}
 							catch (Exception e) {
-								completion(new CloudAPIResult() { Status = 999, Message = e.Message });
+								completion(new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 							}
 						},
 						(result2) => {
-							if (result2.Status == 218 && !cts.IsCancellationRequested) {
+							if (result2.Status == (int)RalmeVexAPIStatus.ParentDoesNotExist && !cts.IsCancellationRequested) {
 								this.MySyncFolderID = "";
 								this.DefaultFolderID = ""; // 不確定直接遞迴會不會有問題？保險起見先清空                              
 								cts.Token.Register(this.UploadToDefaultFolderDirect(filePath, fileName, completion, uploadProgress).Cancel);
@@ -214,7 +214,7 @@ namespace GalmeNo.RalmeVex
 						callback(xElement.ElementStatusCode().ToResult());
 					}
 					catch (Exception e) {
-						callback(new CloudAPIResult() { Status = 999, Message = e.Message });
+						callback(new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 					}
 				}, (result) => {
 					callback(result);
@@ -231,7 +231,7 @@ namespace GalmeNo.RalmeVex
 					callback(xElement.ElementStatusCode().ToResult());
 				}
 				catch (Exception e) {
-					callback(new CloudAPIResult() { Status = 999, Message = e.Message });
+					callback(new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 				}
 			}, (result) => {
 				callback(result);
@@ -294,7 +294,7 @@ namespace GalmeNo.RalmeVex
 						callback(folderResponse.StatusCode.ToResult());
 					}
 					catch (Exception e) {
-						callback(new CloudAPIResult() { Status = 999, Message = e.Message });
+						callback(new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 					}
 				}, (result) => {
 					callback(result);
@@ -324,7 +324,7 @@ namespace GalmeNo.RalmeVex
 							callback(subfolderResponse.FolderID, RalmeVexAPIStatus.Success.ToResult());
 						}
 						catch (Exception e) {
-							callback(null, new CloudAPIResult() { Status = 999, Message = e.Message });
+							callback(null, new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 						}
 					}, (result) => {
 						callback(null, result);
@@ -354,7 +354,7 @@ namespace GalmeNo.RalmeVex
 							callback(folderResponse.FolderID, RalmeVexAPIStatus.Success.ToResult());
 						}
 						catch (Exception e) {
-							callback(null, new CloudAPIResult() { Status = 999, Message = e.Message });
+							callback(null, new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 						}
 					}, (result) => {
 						callback(null, result);
