@@ -1,4 +1,4 @@
-// Stand-in for the cloud storage server that GalmeNo (006) talks to: https on 127.0.0.1 with a
+// Stand-in for the cloud storage server that GalmeNo talks to: https on 127.0.0.1 with a
 // self-signed certificate made at start; accounts from the arguments, folders and files in memory.
 // Usage: dotnet RalmeVexServer.dll <port> <sid> <progKey> <userid>:<password> [...]
 using System.Net;
