@@ -116,7 +116,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -329,7 +329,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -455,7 +455,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -534,7 +534,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -564,10 +564,6 @@ namespace GalmeNo.RalmeVex
             string apiUrlString_resumebinaryupload = webRelay + "/webrelay/resumebinaryupload";
             string apiUrlString_finishbinaryupload = webRelay + "/webrelay/finishbinaryupload";
             string offset = null;
-
-            // 인증 문자열 진행
-            string sidString = "sid=" + Configuration.SID;
-            string authorizationString = AuthorizationUtil.makeAuthorizeString(Configuration.ProgKey);
 
             string encodedName = fileName.ToBase64().UrlEncode();
 
@@ -695,7 +691,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -709,10 +705,6 @@ namespace GalmeNo.RalmeVex
             string apiUrlString_resumebinaryupload = webRelay + "/webrelay/resumebinaryupload";
             string apiUrlString_finishbinaryupload = webRelay + "/webrelay/finishbinaryupload";
             string offset = null;
-
-            // 인증 문자열 진행
-            string sidString = "sid=" + Configuration.SID;
-            string authorizationString = AuthorizationUtil.makeAuthorizeString(Configuration.ProgKey);
 
             string encodedName = fileName.ToBase64().UrlEncode();
             string uploadTransactionID;
@@ -852,7 +844,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -866,10 +858,6 @@ namespace GalmeNo.RalmeVex
             string apiUrlString_resumebinaryupload = webRelay + "/webrelay/resumebinaryupload";
             string apiUrlString_finishbinaryupload = webRelay + "/webrelay/finishbinaryupload";
             string offset = null;
-
-            // 인증 문자열 진행
-            string sidString = "sid=" + Configuration.SID;
-            string authorizationString = AuthorizationUtil.makeAuthorizeString(Configuration.ProgKey);
 
             string encodedName = fileName.ToBase64().UrlEncode();
 
@@ -1017,7 +1005,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 
@@ -1059,7 +1047,7 @@ namespace GalmeNo.RalmeVex
             }
             catch (Exception ex)
             {
-                failedResult(new CloudAPIResult { Status = 999, Message = ex.Message });
+                failedResult(new CloudAPIResult { Status = (int)RalmeVexAPIStatus.Others, Message = ex.Message });
             }
         }
 

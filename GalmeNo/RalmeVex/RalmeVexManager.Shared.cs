@@ -30,10 +30,7 @@ namespace GalmeNo.RalmeVex
 			set {
 				if(value != null && value.Length > 0) {
 					try {
-						var txtData = value;
-						var data = Convert.FromBase64String(txtData);
-						byte[] protectedData = new byte[data.Length];
-						data.CopyTo(protectedData, 0);
+						var protectedData = Convert.FromBase64String(value);
 						var unprotectedData = System.Security.Cryptography.ProtectedData.Unprotect(protectedData, entropy, System.Security.Cryptography.DataProtectionScope.CurrentUser);
 						tokenResponse = new Responses.AcquireTokenResponse(System.Text.Encoding.UTF8.GetString(unprotectedData));
 					}
@@ -128,11 +125,11 @@ namespace GalmeNo.RalmeVex
 									completion(element.ElementStatusCode().ToResult());
 								}
 								catch (Exception e) {
-									completion(new CloudAPIResult() { Status = 999, Message = e.Message });
+									completion(new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 								}
 							},
 							(apiResult) => {
-								if (apiResult.Status == 218 && !cts.IsCancellationRequested) {
+								if (apiResult.Status == (int)RalmeVexAPIStatus.ParentDoesNotExist && !cts.IsCancellationRequested) {
 									this.MySyncFolderID = "";
 									this.DefaultFolderID = ""; // 不確定直接遞迴會不會有問題？保險起見先清空
 									cts.Token.Register(UploadToDefaultFolder(filePath, fileName, completion, uploadProgress, transactionID).Cancel);
@@ -172,11 +169,11 @@ namespace GalmeNo.RalmeVex
 								completion(element.ElementStatusCode().ToResult());
 							}
 							catch (Exception e) {
-								completion(new CloudAPIResult() { Status = 999, Message = e.Message });
+								completion(new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 							}
 						},
 						(result2) => {
-							if (result2.Status == 218 && !cts.IsCancellationRequested) {
+							if (result2.Status == (int)RalmeVexAPIStatus.ParentDoesNotExist && !cts.IsCancellationRequested) {
 								this.MySyncFolderID = "";
 								this.DefaultFolderID = ""; // 不確定直接遞迴會不會有問題？保險起見先清空                              
 								cts.Token.Register(this.UploadToDefaultFolderDirect(filePath, fileName, completion, uploadProgress).Cancel);
@@ -217,7 +214,7 @@ namespace GalmeNo.RalmeVex
 						callback(xElement.ElementStatusCode().ToResult());
 					}
 					catch (Exception e) {
-						callback(new CloudAPIResult() { Status = 999, Message = e.Message });
+						callback(new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 					}
 				}, (result) => {
 					callback(result);
@@ -234,7 +231,7 @@ namespace GalmeNo.RalmeVex
 					callback(xElement.ElementStatusCode().ToResult());
 				}
 				catch (Exception e) {
-					callback(new CloudAPIResult() { Status = 999, Message = e.Message });
+					callback(new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 				}
 			}, (result) => {
 				callback(result);
@@ -297,7 +294,7 @@ namespace GalmeNo.RalmeVex
 						callback(folderResponse.StatusCode.ToResult());
 					}
 					catch (Exception e) {
-						callback(new CloudAPIResult() { Status = 999, Message = e.Message });
+						callback(new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 					}
 				}, (result) => {
 					callback(result);
@@ -327,7 +324,7 @@ namespace GalmeNo.RalmeVex
 							callback(subfolderResponse.FolderID, RalmeVexAPIStatus.Success.ToResult());
 						}
 						catch (Exception e) {
-							callback(null, new CloudAPIResult() { Status = 999, Message = e.Message });
+							callback(null, new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 						}
 					}, (result) => {
 						callback(null, result);
@@ -357,7 +354,7 @@ namespace GalmeNo.RalmeVex
 							callback(folderResponse.FolderID, RalmeVexAPIStatus.Success.ToResult());
 						}
 						catch (Exception e) {
-							callback(null, new CloudAPIResult() { Status = 999, Message = e.Message });
+							callback(null, new CloudAPIResult() { Status = (int)RalmeVexAPIStatus.Others, Message = e.Message });
 						}
 					}, (result) => {
 						callback(null, result);
