@@ -17,7 +17,7 @@ namespace com.dormetro.windows.CameraKit
             _devicePathByte = Encoding.Default.GetBytes(Device.DevicePath);
             String version;
             getFirmwareVersion(out version);
-            SupportCapability[Capability.Audio] = System.Convert.ToInt32(version) >= 2011 ? true : false;
+            SupportCapability[Capability.Audio] = System.Convert.ToInt32(version) >= 2011;
 
         }
         public override string Model => "DORMETRO VZ-X USB Camera";

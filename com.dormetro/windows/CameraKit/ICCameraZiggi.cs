@@ -33,7 +33,7 @@ namespace com.dormetro.windows.CameraKit {
             List<Dictionary<FormatKey, object>> supportedFormats = new List<Dictionary<FormatKey, object>>();
             for (int i = 0; i < baseSupportedFormats.Count; i++) {
                 // Not YUY2 and Width >= 640
-                if ((!((MediaType)baseSupportedFormats[i][FormatKey.MediaType] == MediaType.YUY2)) && Convert.ToInt32(baseSupportedFormats[i][FormatKey.Width]) >= 640) {
+                if ((MediaType)baseSupportedFormats[i][FormatKey.MediaType] != MediaType.YUY2 && Convert.ToInt32(baseSupportedFormats[i][FormatKey.Width]) >= 640) {
                     supportedFormats.Add(baseSupportedFormats[i]);
                 }
             }

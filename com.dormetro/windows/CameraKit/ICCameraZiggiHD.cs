@@ -34,7 +34,7 @@ namespace com.dormetro.windows.CameraKit {
             List<Dictionary<FormatKey, object>> supportedFormats = new List<Dictionary<FormatKey, object>>();
             for (int i = 0; i < baseSupportedFormats.Count; i++) {
                 // Width > 1600 or not YUY2
-                if (Convert.ToInt32(baseSupportedFormats[i][FormatKey.Width]) > 1600 || (!((MediaType)baseSupportedFormats[i][FormatKey.MediaType] == MediaType.YUY2))) {
+                if (Convert.ToInt32(baseSupportedFormats[i][FormatKey.Width]) > 1600 || (MediaType)baseSupportedFormats[i][FormatKey.MediaType] != MediaType.YUY2) {
                     supportedFormats.Add(baseSupportedFormats[i]);
                 }
             }

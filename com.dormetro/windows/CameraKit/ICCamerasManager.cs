@@ -872,7 +872,7 @@ namespace com.dormetro.windows.CameraKit
                         List<string> devicePaths = GetDevicePaths(devices);
                         foreach (ICCamera tempCamera in _cameraList.ToList())
                         {
-                            if (tempCamera is ICUVCCamera && !devicePaths.Contains((tempCamera as ICUVCCamera).UUID))
+                            if (tempCamera is ICUVCCamera && !devicePaths.Contains(tempCamera.UUID))
                             {
                                 DetachDevice(tempCamera);
                             }
@@ -985,7 +985,7 @@ namespace com.dormetro.windows.CameraKit
 
                 for (int i = 0; i < _cameraList.Count; i++)
                 {
-                    if ((_cameraList[i] is ICNetCamera) && ((_cameraList[i] as ICNetCamera).Model == connNotifyData.profileName))
+                    if ((_cameraList[i] is ICNetCamera) && (_cameraList[i].Model == connNotifyData.profileName))
                     {
                         detachDeviceIPAddress = (_cameraList[i] as ICNetCamera).deviceIPAddress;
                         isCheckStatus = true;
@@ -1030,7 +1030,7 @@ namespace com.dormetro.windows.CameraKit
             printService('+', e.Announcement);
             ServiceAnnouncement announcement = e.Announcement;
 
-            ICCamera.WirelessDeviceMode model = ICCamera.WirelessDeviceMode.None;
+            ICCamera.WirelessDeviceMode mode = ICCamera.WirelessDeviceMode.None;
             bool isExisting = false;
             foreach (ICCamera x in cameras)
             {
@@ -1055,7 +1055,6 @@ namespace com.dormetro.windows.CameraKit
             else if (announcement.Instance.Contains("iDocCam") || (announcement.Instance.ToUpper().Contains("WHITEBOARD_") && announcement.Instance.ToUpper().IndexOf("WHITEBOARD_") == 0))
             {
                 IPAddress deviceAddress = announcement.Addresses[0];
-                ICCamera.WirelessDeviceMode mode = model;
                 ICNetCameraIDocCam addCamera = new ICNetCameraIDocCam(announcement.Instance, deviceAddress, mode, ICNetCamera.APIFormatType.ipevoipcam, 1.0f, announcement.Txt, announcement.Port);
                 AttachWirelessDevice(addCamera);
             }
@@ -1597,7 +1596,7 @@ namespace com.dormetro.windows.CameraKit
                     if (!String.IsNullOrEmpty(result))
                     {
                         var jsonObject = JObject.Parse(result);
-                        if (int.Parse(jsonObject["Status"].ToString        ()) == 0)
+                        if (int.Parse(jsonObject["Status"].ToString()) == 0)
                         {
                             System.Windows.Application.Current.Dispatcher.Invoke(() =>
                             {

@@ -119,10 +119,10 @@ namespace com.dormetro.windows.CameraKit
         {
             switch (type) 
 	    {
-                	case ICCamera.PropertyValueType.Minimum: value = (short)1; break;
-                	case ICCamera.PropertyValueType.Maximum: value = (short)15; break;
-                	case ICCamera.PropertyValueType.Default: value = (short)8; break;
-                	case ICCamera.PropertyValueType.Delta: value = (short)1; break;
+                	case ICCamera.PropertyValueType.Minimum: value = 1; break;
+                	case ICCamera.PropertyValueType.Maximum: value = 15; break;
+                	case ICCamera.PropertyValueType.Default: value = 8; break;
+                	case ICCamera.PropertyValueType.Delta: value = 1; break;
                 	default: value = 0; break;
             }
 

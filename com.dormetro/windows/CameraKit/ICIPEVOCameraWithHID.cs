@@ -94,7 +94,7 @@ namespace com.dormetro.windows.CameraKit
                         {
                             setAutoExposure(true);
                         }
-                        int exposureValue = int.Parse(args.data[2].ToString());
+                        int exposureValue = args.data[2];
                         info.Add("ExposureValue", exposureValue);
                         NSNotificationCenter.defaultCenter.postNotification("ExposureChanged", this, info);
                         break;
@@ -180,11 +180,10 @@ namespace com.dormetro.windows.CameraKit
 
             Thread.Sleep(200);
 
-            short tempValue = value;
             byte[] data = new byte[5] { 0x02, 0x06, 0x06, 0x00, 0x00 };
-            if (tempValue >= 1 && tempValue <= 15)
+            if (value >= 1 && value <= 15)
             {
-                data[2] = (byte)tempValue;
+                data[2] = (byte)value;
             }
             SendUSBData(data);
             return ICCamera.CommandReturnValue.Successed;

@@ -144,13 +144,12 @@ namespace com.dormetro.windows.CameraKit
         {
             if (isSupportCommand)
             {
-                        String request = web_cmd;
             HttpWebResponse responses = null;
             try
             {
                 if (!String.IsNullOrEmpty(web_cmd))
                 {
-                    HttpWebRequest _request = (HttpWebRequest)HttpWebRequest.Create(request);
+                    HttpWebRequest _request = (HttpWebRequest)HttpWebRequest.Create(web_cmd);
                     _request.Method = "GET";
                     _request.Timeout = 30000;
                     responses = (HttpWebResponse)_request.GetResponse();

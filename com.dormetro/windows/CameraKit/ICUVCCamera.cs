@@ -779,9 +779,7 @@ namespace com.dormetro.windows.CameraKit
 
         public override ICCamera.CommandReturnValue getExposure(out short value, PropertyValueType type)
         {
-            short tempValue = 0;
-            GetCameraControlValue(CameraControlProperty.Exposure, out tempValue, type);
-            value = tempValue;
+            GetCameraControlValue(CameraControlProperty.Exposure, out value, type);
             return ICCamera.CommandReturnValue.Successed;
         }
 
