@@ -161,15 +161,15 @@ namespace com.dormetro.windows.CameraKit
             {
                     if (ICCamerasManager.IsSupportLog == true)
                     {
-                        Hashtable TPpack = new Hashtable();
-                        TPpack.Add("0", "NetCamera.cs; url cmd: " + HidePassword(web_cmd));
-                        TPpack.Add("1", new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileName());
-                        TPpack.Add("2", new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileLineNumber());
-                        TPpack.Add("3", new System.Diagnostics.StackTrace(true).GetFrame(0).GetMethod().Name);
-                        TPpack.Add("4", new System.Diagnostics.StackTrace(true).GetFrame(1).GetMethod().Name);
-                        TPpack.Add("5", ex.Message);
-                        TPpack.Add("6", new System.Diagnostics.StackTrace(ex));
-                        NSNotificationCenter.defaultCenter.postNotification("Logger", this, TPpack);
+                        Hashtable log = new Hashtable();
+                        log.Add("0", "NetCamera.cs; url cmd: " + HidePassword(web_cmd));
+                        log.Add("1", new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileName());
+                        log.Add("2", new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileLineNumber());
+                        log.Add("3", new System.Diagnostics.StackTrace(true).GetFrame(0).GetMethod().Name);
+                        log.Add("4", new System.Diagnostics.StackTrace(true).GetFrame(1).GetMethod().Name);
+                        log.Add("5", ex.Message);
+                        log.Add("6", new System.Diagnostics.StackTrace(ex));
+                        NSNotificationCenter.defaultCenter.postNotification("Logger", this, log);
 
                     }
                 return responses;

@@ -137,11 +137,11 @@ namespace com.dormetro.windows.CameraKit
                 return;
             isDoingUpdateSelfInfoSlow = true;
             DateTime time = DateTime.Now;
-            double milliseconds = (time - _lastDateTime).TotalSeconds;
-            if (milliseconds >= 1)
+            double seconds = (time - _lastDateTime).TotalSeconds;
+            if (seconds >= 1)
             {
                 _lastDateTime = time;
-                double FPS = Math.Floor(CameraFrames / milliseconds * 10) / 10;
+                double FPS = Math.Floor(CameraFrames / seconds * 10) / 10;
 
                 if (_postFPSData.Count > 0)
                 {
@@ -898,7 +898,7 @@ namespace com.dormetro.windows.CameraKit
         }
         public override ICCamera.CommandReturnValue setFrequency(ICCamera.PowerlineFrequency value)
         {
-            const int BacklightCompensation = 13;
+            const int PowerlineFrequencyProperty = 13;
             int valueToSet = 0;
             int valueSave = 0;
             if (value == ICCamera.PowerlineFrequency._50Hz)
@@ -912,7 +912,7 @@ namespace com.dormetro.windows.CameraKit
                 valueSave = 1;
             }
 
-            SetVideoPropertyValue(((VideoProcAmpProperty)BacklightCompensation), valueToSet);
+            SetVideoPropertyValue(((VideoProcAmpProperty)PowerlineFrequencyProperty), valueToSet);
             Hashtable info = new Hashtable {
                 { "Camera",this},
                 { "PowerlineFrequencyMode", valueSave }
@@ -927,10 +927,10 @@ namespace com.dormetro.windows.CameraKit
                 value = ICCamera.PowerlineFrequency._60Hz;
                 return ICCamera.CommandReturnValue.Successed;
             }
-            const int BacklightCompensation = 13;
+            const int PowerlineFrequencyProperty = 13;
             value = ICCamera.PowerlineFrequency._60Hz;
             short valueReceived;
-            GetVideoPropertyValue(((VideoProcAmpProperty)BacklightCompensation), out valueReceived, type);
+            GetVideoPropertyValue(((VideoProcAmpProperty)PowerlineFrequencyProperty), out valueReceived, type);
             switch (valueReceived)
             {
                 case 0:

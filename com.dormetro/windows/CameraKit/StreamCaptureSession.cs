@@ -274,9 +274,9 @@ namespace com.dormetro.windows.CameraKit
 					// the pin of NullRenderer's input pin
 					IPin nullRendererInputPin = null;
 					// 20180816 used to connect CaptureFilter's output pin to LAV Filter to SampleGrabber's input pin
-					IPin sgInputPinForLAV = null;
+					IPin lavInputPin = null;
 					// 20180816 used to connect CaptureFilter's output pin to LAV Filter to SampleGrabber's input pin - second pin
-					IPin sgInputPinForSecondPinLAV = null;
+					IPin lavOutputPin = null;
 					// 20180816 used to connect CaptureFilter's output pin to SmartTee Filter's input pin
 					IPin smartTeeInputPin = null;
 					// 20180816 used to connect CaptureFilter's output pin to the SmartTee Filter's CAPTURE output pin
@@ -427,12 +427,12 @@ namespace com.dormetro.windows.CameraKit
 						if(filter != null)
 						{
 							// 20180816 Lav Filter's input is captureFilter, and output is the SampleGrabber
-							sgInputPinForLAV = DsFindPin.ByDirection(filter, PinDirection.Input, 0);
+							lavInputPin = DsFindPin.ByDirection(filter, PinDirection.Input, 0);
 							// 20180816 Lav Filter's input is captureFilter, and output is the SampleGrabber
-							sgInputPinForSecondPinLAV = DsFindPin.ByDirection(filter, PinDirection.Output, 0);
-							hr = m_FilterGraph.Connect(pRaw, sgInputPinForLAV);
+							lavOutputPin = DsFindPin.ByDirection(filter, PinDirection.Output, 0);
+							hr = m_FilterGraph.Connect(pRaw, lavInputPin);
 
-							hr = m_FilterGraph.Connect(sgInputPinForSecondPinLAV, smartTeeInputPin);
+							hr = m_FilterGraph.Connect(lavOutputPin, smartTeeInputPin);
 							hr = m_FilterGraph.Connect(smartTeeOutputPinCapture, sgInputPin);
 						}
 						else
@@ -502,15 +502,15 @@ namespace com.dormetro.windows.CameraKit
 							ReleaseComObject(sgInputPin);
 							sgInputPin = null;
 						}
-						if(sgInputPinForLAV != null)
+						if(lavInputPin != null)
 						{
-							ReleaseComObject(sgInputPinForLAV);
-							sgInputPinForLAV = null;
+							ReleaseComObject(lavInputPin);
+							lavInputPin = null;
 						}
-						if(sgInputPinForSecondPinLAV != null)
+						if(lavOutputPin != null)
 						{
-							ReleaseComObject(sgInputPinForSecondPinLAV);
-							sgInputPinForSecondPinLAV = null;
+							ReleaseComObject(lavOutputPin);
+							lavOutputPin = null;
 						}
 
 						if(smartTeeInputPin != null)
@@ -730,8 +730,8 @@ namespace com.dormetro.windows.CameraKit
             string page = "/?action=stream";
             this.m_Socket = new Socket(dau.DeviceIPEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             m_Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
-            byte[] startingImageIndex = new byte[] { 0xFF, 0xD8 };
-            byte[] endingImageIndex = new byte[] { 0xFF, 0xD9 };
+            byte[] imageStartMarker = new byte[] { 0xFF, 0xD8 };
+            byte[] imageEndMarker = new byte[] { 0xFF, 0xD9 };
             System.ComponentModel.BackgroundWorker thisBW = sender as System.ComponentModel.BackgroundWorker;
             try
             {
@@ -771,7 +771,7 @@ namespace com.dormetro.windows.CameraKit
                     while (!thisBW.CancellationPending)
                     {
                         byte[] bufferData = ReadBuffer(m_NetworkStream);
-                        int startingNewImageIndex = m_isStreamingInImage ? this.FindByteArray(bufferData, endingImageIndex) : -1;
+                        int imageEndIndex = m_isStreamingInImage ? this.FindByteArray(bufferData, imageEndMarker) : -1;
                         if (bufferData.Length == 0)
                         {
                             this.m_isReBuildStreaming = true;
@@ -781,12 +781,12 @@ namespace com.dormetro.windows.CameraKit
                         // An end counts only after a start, and one read may hold whole frames: each is decoded before the rest is kept.
                         do
                         {
-                            if (startingNewImageIndex > -1)
+                            if (imageEndIndex > -1)
                             {
-                                startingNewImageIndex = startingNewImageIndex + endingImageIndex.Length;
+                                imageEndIndex = imageEndIndex + imageEndMarker.Length;
                                 if (m_isStreamingInImage)
                                 {
-                                    byte[] imageBuffer = SubArray(bufferData, 0, startingNewImageIndex);
+                                    byte[] imageBuffer = SubArray(bufferData, 0, imageEndIndex);
                                     WriteImageStream(imageBuffer); // 串流影像寫入
                                     try
                                     {
@@ -800,14 +800,14 @@ namespace com.dormetro.windows.CameraKit
                                     }
                                     m_isStreamingInImage = false;
                                 }
-                                bufferData = SubArray(bufferData, startingNewImageIndex, bufferData.Length - startingNewImageIndex);
+                                bufferData = SubArray(bufferData, imageEndIndex, bufferData.Length - imageEndIndex);
                             }
-                            int startingNew = this.FindByteArray(bufferData, startingImageIndex); // 影像開始位置
-                            if (startingNew > -1)
+                            int imageStartIndex = this.FindByteArray(bufferData, imageStartMarker); // 影像開始位置
+                            if (imageStartIndex > -1)
                             {
                                 if (m_isStreamingInImage)
                                 {
-                                    WriteImageStream(endingImageIndex);
+                                    WriteImageStream(imageEndMarker);
                                     try
                                     {
                                         this.m_bufferStreaming.Position = 0;
@@ -821,10 +821,10 @@ namespace com.dormetro.windows.CameraKit
                                 }
                                 this.m_bufferStreaming.Flush();
                                 this.m_bufferStreaming = new MemoryStream();
-                                bufferData = SubArray(bufferData, startingNew, bufferData.Length - startingNew);
+                                bufferData = SubArray(bufferData, imageStartIndex, bufferData.Length - imageStartIndex);
                                 m_isStreamingInImage = true;
                             }
-                        } while (m_isStreamingInImage && (startingNewImageIndex = this.FindByteArray(bufferData, endingImageIndex)) > -1);
+                        } while (m_isStreamingInImage && (imageEndIndex = this.FindByteArray(bufferData, imageEndMarker)) > -1);
                         if (m_isStreamingInImage) {
                             WriteImageStream(bufferData); // 串流影像寫入
                         }
