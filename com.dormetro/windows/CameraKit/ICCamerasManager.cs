@@ -123,7 +123,7 @@ namespace com.dormetro.windows.CameraKit
 
             public const string SelectNextCamera = "SELECT_NEXT_CAMERA";
 
-            //[DDLSD-601] Add wb termination
+            // Add wb termination
             public const string Unpair_iDocCamWebRTC = "Unpair_iDocCamWebRTC";
             public const string CamFovTypeChange = "CamFovTypeChange";
             protected ICNotification()
