@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading. Tasks;
-using System. Net;
-using System. IO;
+using System.Threading.Tasks;
+using System.Net;
+using System.IO;
 using Newtonsoft.Json.Linq; 
 
 namespace com.dormetro.Presenter.CameraKit
