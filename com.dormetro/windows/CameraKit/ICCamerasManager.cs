@@ -644,14 +644,14 @@ namespace com.dormetro.windows.CameraKit
             try
             {
                 _watcherDeviceChanged = new ManagementEventWatcher("SELECT * FROM Win32_DeviceChangeEvent WHERE EventType = 2 or EventType = 3");
-                _watcherDeviceChanged.EventArrived += WatcherAttach_DeviceChangeEvent;
+                _watcherDeviceChanged.EventArrived += WatcherDeviceChanged_EventArrived;
                 _watcherDeviceChanged.Start();
             }
             catch (Exception)
             {
             }
         }
-        private void WatcherAttach_DeviceChangeEvent(object sender, EventArrivedEventArgs e)
+        private void WatcherDeviceChanged_EventArrived(object sender, EventArrivedEventArgs e)
         {
             string eventType = e.NewEvent["EventType"].ToString();
             if (eventType == "2")
