@@ -4,7 +4,7 @@ using com.dormetro.windows.VisualizerLTSE.CustomControlKit;
 namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 {
     /// <summary>
-    /// Interaction logic for VL_ExposureController.xaml
+    /// Interaction logic for VLExposureController.xaml
     /// </summary>
     public partial class VLExposureController : VLActionMenuUserControl
     {
@@ -18,9 +18,9 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 
         private void ReceivePropertyChanged(object sender, string propertyName, object data)
         {
-            if (sender == (object)ExposureViewModel)
+            if (sender == ExposureViewModel)
             {
-                this.Dispatcher.InvokeAsync((System.Action)(() =>
+                this.Dispatcher.InvokeAsync(() =>
                 {
                     switch (propertyName)
                     {
@@ -28,7 +28,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                             IsAction = (bool)data;
                             break;
                     }
-                }));
+                });
             }
 
         }

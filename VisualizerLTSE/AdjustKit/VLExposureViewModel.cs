@@ -397,10 +397,10 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
         public void refreshTooltip()
         {
             if (IsAutoExposure)
-                ((owner as VLExposureController).LockButton as FrameworkElement).ToolTip =
+                (owner as VLExposureController).LockButton.ToolTip =
                             System.Windows.Application.Current.Resources.MergedDictionaries[0]["lang_EXP_unlocked_tooltip"].ToString();
             else
-                ((owner as VLExposureController).LockButton as FrameworkElement).ToolTip =
+                (owner as VLExposureController).LockButton.ToolTip =
                             System.Windows.Application.Current.Resources.MergedDictionaries[0]["lang_EXP_locked_tooltip"].ToString();
 
             ExposureToolTip = System.Windows.Application.Current.Resources.MergedDictionaries[0]["lang_Increase_exposure"].ToString().Replace("{0}", ExposureValue);

@@ -80,7 +80,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit {
         private void ReceiveDeviceValueChanged(string notificationName, object sender, object userInfo) {
             if(ActionCamera != null && userInfo != null) {
                 Hashtable data = userInfo as Hashtable;
-                if (data["Camera"] as ICCamera == ActionCamera && this != null) {
+                if (data["Camera"] as ICCamera == ActionCamera) {
                     FiltersWrapPanel.Dispatcher.InvokeAsync(() => {
                         switch (notificationName) {
                             case "FilterChanged":

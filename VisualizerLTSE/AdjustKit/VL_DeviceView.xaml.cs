@@ -148,7 +148,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
 
         private void ReceiveResetSelectedStatus(object sender, object data)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
              {
                  if (data == null)
                  {
@@ -176,7 +176,7 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                          }
                      }
                  }
-             }));
+             });
         }
 
         private void do_change_iDocCam_cam_num(string notificationName, object sender, object userInfo)
@@ -185,7 +185,6 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
             {
                 try
                 {
-                    Hashtable hashtable = info as Hashtable;
                     ICCamera camera = (info as Hashtable)["Camera"] as ICCamera;
                     int camNumber = int.Parse((info as Hashtable)["camNumber"].ToString());
                     for (int i = 0; i < DevicesWrapPanel.Children.Count; ++i)
@@ -213,7 +212,6 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
             {
                 try
                 {
-                    Hashtable hashtable = info as Hashtable;
                     ICCamera camera = (info as Hashtable)["Camera"] as ICCamera;
                     for (int i = 0; i < DevicesWrapPanel.Children.Count; ++i)
                     {

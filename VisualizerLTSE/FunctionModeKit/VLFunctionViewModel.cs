@@ -29,9 +29,9 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
         /// </summary>
         public VLFunctionViewModel()
         {
-            SnapshotClick = new ICRelayCommand(new Action<Object>(Snapshot));
-            RecordClick = new ICRelayCommand(new Action<Object>(Record));
-            RecordPauseClick = new ICRelayCommand(new Action<Object>(RecordPause));
+            SnapshotClick = new ICRelayCommand(Snapshot);
+            RecordClick = new ICRelayCommand(Record);
+            RecordPauseClick = new ICRelayCommand(RecordPause);
 
             NSNotificationCenter.defaultCenter.addNotificationObserver("DeviceDetached", new NSNotificationCenter.NotificationObserver(deviceDatachHappens));
             NSNotificationCenter.defaultCenter.addNotificationObserver("DeviceFocusBegin", new NSNotificationCenter.NotificationObserver(deviceFocusHappens));

@@ -98,8 +98,6 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                 List<VLMenuButton.MenuType> support_menu = base.SupportedMenu;
                 if (IsPreparingPrimary || IsPrimaryAction)
                 {
-                    support_menu.Contains(VLMenuButton.MenuType.Mirror);
-                    support_menu.Contains(VLMenuButton.MenuType.Rotate);
                     if (support_menu.Contains(VLMenuButton.MenuType.Zoom))
                     {
                         support_menu.Remove(VLMenuButton.MenuType.Zoom);
@@ -195,12 +193,11 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                             int Width = Convert.ToInt32(dic[ICCamera.FormatKey.Width]);
                             // This 30 matches the 33 ms frame timer in StartEncode.
                             int FPS = 30;
-                            mf_vg = new VideoGenerator((int)Height,(int) Width, FPS, 5000);
+                            mf_vg = new VideoGenerator(Height, Width, FPS, 5000);
                             mf_vg.isLive = false;
                             mf_vg.recordMsgDictionary = new Dictionary<VideoGenerator.image2videoSourceType, int>();
                             mf_vg.recordMsgDictionary.Add(VideoGenerator.image2videoSourceType.SOURCE_TYPE_FRAME_BUFFER, FPS);
-                            String sourceName = outputString;
-                            mf_vg.InitializSinkWriter_thread(sourceName);
+                            mf_vg.InitializSinkWriter_thread(outputString);
                             mf_vg.setAudioSource("input0");
                             // The pause total is reset so a new file does not inherit the offset
                             // from an earlier recording.

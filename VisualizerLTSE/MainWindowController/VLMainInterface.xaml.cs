@@ -159,8 +159,8 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             double visible_X = (visibleRect.X + visibleRect.Width / 2);
             double visible_Y = (visibleRect.Y + visibleRect.Height / 2);
             //顯示放大鏡容器中心點
-            double canvas_X = (double)(magnifierContainer.ActualWidth / 2);
-            double canvas_Y = (double)(magnifierContainer.ActualHeight / 2);
+            double canvas_X = magnifierContainer.ActualWidth / 2;
+            double canvas_Y = magnifierContainer.ActualHeight / 2;
 
             double totalOffsetW = (canvas_X - visible_X);
             double totalOffsetH = (canvas_Y - visible_Y);
@@ -188,12 +188,12 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
                 //設定放大鏡可視範圍
                 double w = this.container.ActualWidth;
                 double h = this.container.ActualHeight;
-                double magnifier_W = (double)(w / 3);
-                double magnifier_H = (double)(h / 3);
+                double magnifier_W = w / 3;
+                double magnifier_H = h / 3;
                 RectangleGeometry rectg = new RectangleGeometry();
                 rectg.Rect = new Rect(
-                    (double)(this.magnifierContainer.ActualWidth / 2 - (w / 3) / 2) //x
-                    , (double)(this.magnifierContainer.ActualHeight / 2 - (h / 3) / 2), //y
+                    this.magnifierContainer.ActualWidth / 2 - (w / 3) / 2 //x
+                    , this.magnifierContainer.ActualHeight / 2 - (h / 3) / 2, //y
                     magnifier_W, magnifier_H);
                 magnifierContainer.Clip = rectg;
                 setMagnifierClipBorder(rectg.Rect);
@@ -217,16 +217,15 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             sT.ScaleY = 3;
             for (int i = 0; transG != null && i < transG.Children.Count; i++)
             {
-                if (transG.Children[i] as RotateTransform is RotateTransform)
+                if (transG.Children[i] is RotateTransform)
                 {
                     Tg.Children.Add(transG.Children[i] as RotateTransform);
                 }
-                if (transG.Children[i] as ScaleTransform is ScaleTransform)
+                if (transG.Children[i] is ScaleTransform)
                 {
                     sT.ScaleX *= (transG.Children[i] as ScaleTransform).ScaleX;
                     sT.ScaleY *= (transG.Children[i] as ScaleTransform).ScaleY;
                 }
-                TranslateTransform transT = transG.Children[i] as TranslateTransform;
             }
             Tg.Children.Add(sT);
 
@@ -257,18 +256,17 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             sT.ScaleY = 1;
             for (int i = 0; transG != null && i < transG.Children.Count; i++)
             {
-                if (transG.Children[i] as RotateTransform is RotateTransform)
+                if (transG.Children[i] is RotateTransform)
                 {
                     Tg.Children.Add(transG.Children[i] as RotateTransform);
                 }
-                if (transG.Children[i] as ScaleTransform is ScaleTransform)
+                if (transG.Children[i] is ScaleTransform)
                 {
                     if ((transG.Children[i] as ScaleTransform).ScaleX >= 1) sT.ScaleX = 1;
                     else if ((transG.Children[i] as ScaleTransform).ScaleX <= -1) sT.ScaleX = -1;
                     if ((transG.Children[i] as ScaleTransform).ScaleY >= 1) sT.ScaleY = 1;
                     else if ((transG.Children[i] as ScaleTransform).ScaleY <= -1) sT.ScaleY = -1;
                 }
-                TranslateTransform transT = transG.Children[i] as TranslateTransform;
             }
             Tg.Children.Add(sT);
 
@@ -369,10 +367,10 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             double tmpzoomValue = m_zoomValue;
             //申請鏡像反轉未套用之前需要抓到鏡像值
             //得到 Transformation Matrix =>
-            TransformGroup transG = StreamController.getRawImageRenderTransform() as TransformGroup;
+            TransformGroup transG = StreamController.getRawImageRenderTransform();
             for (int i = 0; transG != null && i < transG.Children.Count; i++)
             {
-                if (transG.Children[i] as ScaleTransform is ScaleTransform)
+                if (transG.Children[i] is ScaleTransform)
                 {
                     tmpzoomValue = (transG.Children[i] as ScaleTransform).ScaleX;
                     break;
@@ -392,10 +390,10 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             double offsetX = 0;
             double offsetY = 0;
 
-            TransformGroup transG2 = StreamController.getRawImageRenderTransform() as TransformGroup;
+            TransformGroup transG2 = StreamController.getRawImageRenderTransform();
             for (int i = 0; transG2 != null && i < transG2.Children.Count; i++)
             {
-                if (transG2.Children[i] as TranslateTransform is TranslateTransform)
+                if (transG2.Children[i] is TranslateTransform)
                 {
                     (transG2.Children[i] as TranslateTransform).X += x;
                     (transG2.Children[i] as TranslateTransform).Y += y;
@@ -467,10 +465,10 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             double gCropHeight = cropRect.Height;
 
             //得到 Transformation Matrix =>
-            TransformGroup transG = StreamController.getRawImageRenderTransform() as TransformGroup;
+            TransformGroup transG = StreamController.getRawImageRenderTransform();
             for (int i = 0; transG != null && i < transG.Children.Count; i++)
             {
-                if (transG.Children[i] as ScaleTransform is ScaleTransform)
+                if (transG.Children[i] is ScaleTransform)
                 {
                     tmpzoomValue = (transG.Children[i] as ScaleTransform).ScaleX;
                     break;
@@ -482,10 +480,10 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             double movedValueX = ((viewerX - selectedCenterX) / zoomSmallWindow.getTotalW() * gCropWidth * Math.Abs(tmpzoomValue));
             double movedValueY = ((viewerY - selectedCenterY) / zoomSmallWindow.getTotalH() * gCropHeight * Math.Abs(tmpzoomValue));
 
-            TransformGroup transG2 = StreamController.getRawImageRenderTransform() as TransformGroup;
+            TransformGroup transG2 = StreamController.getRawImageRenderTransform();
             for (int i = 0; transG2 != null && i < transG2.Children.Count; i++)
             {
-                if (transG2.Children[i] as TranslateTransform is TranslateTransform)
+                if (transG2.Children[i] is TranslateTransform)
                 {
 
                     (transG2.Children[i] as TranslateTransform).X = movedValueX;
@@ -548,11 +546,11 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
 
                 for (int i = 0; trans_group != null && i < trans_group.Children.Count; i++)
                 {
-                    if (trans_group.Children[i] as RotateTransform is RotateTransform)
+                    if (trans_group.Children[i] is RotateTransform)
                     {
                         rt = (RotateTransform)trans_group.Children[i];
                     }
-                    if (trans_group.Children[i] as ScaleTransform is ScaleTransform)
+                    if (trans_group.Children[i] is ScaleTransform)
                     {
                         if ((trans_group.Children[i] as ScaleTransform).ScaleX >= 1) sT.ScaleX = 1;
                         else if ((trans_group.Children[i] as ScaleTransform).ScaleX <= -1) sT.ScaleX = -1;
@@ -627,11 +625,11 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
 
                 for (int i = 0; trans_group != null && i < trans_group.Children.Count; i++)
                 {
-                    if (trans_group.Children[i] as RotateTransform is RotateTransform)
+                    if (trans_group.Children[i] is RotateTransform)
                     {
                         rt = (RotateTransform)trans_group.Children[i];
                     }
-                    if (trans_group.Children[i] as ScaleTransform is ScaleTransform)
+                    if (trans_group.Children[i] is ScaleTransform)
                     {
                         if ((trans_group.Children[i] as ScaleTransform).ScaleX >= 1) sT.ScaleX = 1;
                         else if ((trans_group.Children[i] as ScaleTransform).ScaleX <= -1) sT.ScaleX = -1;

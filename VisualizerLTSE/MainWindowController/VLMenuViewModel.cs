@@ -175,27 +175,27 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             #region MenuList
             // The nine sub-menu commands below share SwitchMenu, which reads the Menu value of the
             // VLMenuButton passed as the parameter to pick the panel.
-            MenuClick = new ICRelayCommand(new Action<object>(DisplayMenu));
+            MenuClick = new ICRelayCommand(DisplayMenu);
             #endregion
             #region Sub Menu
-            DeviceClick = new ICRelayCommand(new Action<object>(SwitchMenu));
-            MirrorClick = new ICRelayCommand(new Action<object>(SwitchMenu));
-            RotateClick = new ICRelayCommand(new Action<object>(SwitchMenu));
-            ZoomClick = new ICRelayCommand(new Action<object>(SwitchMenu));
-            ExposureClick = new ICRelayCommand(new Action<object>(SwitchMenu));
-            WhitebalanceClick = new ICRelayCommand(new Action<object>(SwitchMenu));
-            ResolutionClick = new ICRelayCommand(new Action<object>(SwitchMenu));
-            FocusClick = new ICRelayCommand(new Action<object>(SwitchMenu));
-            FilterClick = new ICRelayCommand(new Action<object>(SwitchMenu));
+            DeviceClick = new ICRelayCommand(SwitchMenu);
+            MirrorClick = new ICRelayCommand(SwitchMenu);
+            RotateClick = new ICRelayCommand(SwitchMenu);
+            ZoomClick = new ICRelayCommand(SwitchMenu);
+            ExposureClick = new ICRelayCommand(SwitchMenu);
+            WhitebalanceClick = new ICRelayCommand(SwitchMenu);
+            ResolutionClick = new ICRelayCommand(SwitchMenu);
+            FocusClick = new ICRelayCommand(SwitchMenu);
+            FilterClick = new ICRelayCommand(SwitchMenu);
             #endregion
             #region Media Action
-            FreezeClick = new ICRelayCommand(new Action<object>(FreezeAction));
-            LightClick = new ICRelayCommand(new Action<object>(LightAction));
-            MagnifyClick = new ICRelayCommand(new Action<object>(MagnifyAction));
-            ReadingAidsClick = new ICRelayCommand(new Action<object>(ReadingAidsAction));
+            FreezeClick = new ICRelayCommand(FreezeAction);
+            LightClick = new ICRelayCommand(LightAction);
+            MagnifyClick = new ICRelayCommand(MagnifyAction);
+            ReadingAidsClick = new ICRelayCommand(ReadingAidsAction);
             #endregion
             #region Reset
-            ResetClick = new ICRelayCommand(new Action<object>(ResetAction));
+            ResetClick = new ICRelayCommand(ResetAction);
             #endregion
             // Keeps IsLightAction in step when the LED is switched elsewhere. The matching removal
             // is in the finalizer.

@@ -174,10 +174,10 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
                     }
                     // Screen.FromHandle picks the monitor holding most of the window. Its Bounds
                     // are in device pixels and cover the whole monitor, taskbar area included.
-                    var toolbarLeft = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper((Window)window).Handle).Bounds.X / dpiFactorX;
-                    var toolbarTop = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper((Window)window).Handle).Bounds.Y / dpiFactorX;
-                    var toolbarWidth = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper((Window)window).Handle).Bounds.Width / dpiFactorX;
-                    var toolbarHeight = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper((Window)window).Handle).Bounds.Height / dpiFactorX;
+                    var toolbarLeft = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.X / dpiFactorX;
+                    var toolbarTop = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.Y / dpiFactorX;
+                    var toolbarWidth = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.Width / dpiFactorX;
+                    var toolbarHeight = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.Height / dpiFactorX;
                     window.Left = toolbarLeft;
                     window.Top = toolbarTop;
                     window.Width = toolbarWidth;

@@ -87,8 +87,7 @@ namespace com.dormetro.windows.VisualizerLTSE.VLToolKit {
 		/// </summary>
 		public Properties.Resources GetResourceInstance()
         {
-            Properties.Resources resInstance = new Properties.Resources();
-            return resInstance;
+            return new Properties.Resources();
         }
         
         private static System.Windows.Data.ObjectDataProvider objectDataProvider;
@@ -98,7 +97,7 @@ namespace com.dormetro.windows.VisualizerLTSE.VLToolKit {
         /// </summary>
         public static System.Windows.Data.ObjectDataProvider ResourceProvider {
             get {
-                if((object)objectDataProvider == null) {
+                if(objectDataProvider == null) {
                     objectDataProvider = (System.Windows.Data.ObjectDataProvider)System.Windows.Application.Current.FindResource("Resources");
                 }
                 return objectDataProvider;
