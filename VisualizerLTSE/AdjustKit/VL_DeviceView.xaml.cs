@@ -122,9 +122,9 @@ namespace com.dormetro.windows.VisualizerLTSE.AdjustKit
                                 else
                                 {
                                     DeviceViewModel.IsSupportedSoftware_PowerFrequency = false;
-                                    Hashtable cc = new Hashtable();
-                                    cc["Camera"] = null;
-                                    NSNotificationCenter.defaultCenter.postNotification("InitializeInterface", this, cc);
+                                    Hashtable data = new Hashtable();
+                                    data["Camera"] = null;
+                                    NSNotificationCenter.defaultCenter.postNotification("InitializeInterface", this, data);
 
                                 }
                             }

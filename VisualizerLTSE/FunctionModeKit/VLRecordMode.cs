@@ -25,7 +25,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
     {
         public Object owner;
 
-        MF_VideoRecording.VideoGenerator mf_vg;
+        MF_VideoRecording.VideoGenerator videoGenerator;
         System.Windows.Threading.DispatcherTimer _timer;
         System.Windows.Threading.DispatcherTimer recordingTimer;
         /// <summary>
@@ -193,16 +193,16 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                             int Width = Convert.ToInt32(dic[ICCamera.FormatKey.Width]);
                             // This 30 matches the 33 ms frame timer in StartEncode.
                             int FPS = 30;
-                            mf_vg = new VideoGenerator(Height, Width, FPS, 5000);
-                            mf_vg.isLive = false;
-                            mf_vg.recordMsgDictionary = new Dictionary<VideoGenerator.image2videoSourceType, int>();
-                            mf_vg.recordMsgDictionary.Add(VideoGenerator.image2videoSourceType.SOURCE_TYPE_FRAME_BUFFER, FPS);
-                            mf_vg.InitializSinkWriter_thread(outputString);
-                            mf_vg.setAudioSource("input0");
+                            videoGenerator = new VideoGenerator(Height, Width, FPS, 5000);
+                            videoGenerator.isLive = false;
+                            videoGenerator.recordMsgDictionary = new Dictionary<VideoGenerator.image2videoSourceType, int>();
+                            videoGenerator.recordMsgDictionary.Add(VideoGenerator.image2videoSourceType.SOURCE_TYPE_FRAME_BUFFER, FPS);
+                            videoGenerator.InitializSinkWriter_thread(outputString);
+                            videoGenerator.setAudioSource("input0");
                             // The pause total is reset so a new file does not inherit the offset
                             // from an earlier recording.
                             totalPauseTime = 0;
-                            mf_vg.setPause(false, totalPauseTime);
+                            videoGenerator.setPause(false, totalPauseTime);
                             isWritingFrame = false;
                             StartEncode();
                         }
@@ -234,9 +234,9 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                 {"IsAction", false}
             };
             PostFunctionaInfo("FunctionInfo", this, status_message);
-            if (mf_vg != null)
+            if (videoGenerator != null)
             {
-                mf_vg.close_recording();
+                videoGenerator.close_recording();
                 SaveVideo();
             }
         }
@@ -244,7 +244,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
         {
             // Pause and resume are ignored unless a recording is running; after a stop, _timer is
             // null.
-            if (mf_vg != null && _timer != null)
+            if (videoGenerator != null && _timer != null)
             {
                 DateTime tmpTime = System.DateTime.Now;
                 if (isAction)
@@ -262,7 +262,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                     }
                     // While paused, no frames are written and the elapsed counter is frozen, so
                     // the posted time excludes the paused span.
-                    mf_vg.setPause(true, totalPauseTime);
+                    videoGenerator.setPause(true, totalPauseTime);
 
                 }
                 else
@@ -275,7 +275,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                     totalPauseTime = totalPauseTime + tmpTime.Ticks;
                     // The generator gets the running total of paused ticks, not just the last
                     // pause.
-                    mf_vg.setPause(false, totalPauseTime);
+                    videoGenerator.setPause(false, totalPauseTime);
                     if (_timer != null)
                     {
                         _timer.Start();
@@ -289,7 +289,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
         }
         private void StartEncode()
         {
-            if (mf_vg != null)
+            if (videoGenerator != null)
             {
                 DateTime presenTime = System.DateTime.Now;
                 this.PostSecond = 0;
@@ -360,7 +360,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                         // The supplied image is cloned and wrapped in a WriteableBitmap, and its
                         // back buffer pointer is passed to the generator.
                         WriteableBitmap wb = new WriteableBitmap(getImageForVideo().Clone());
-                        mf_vg.WriteFrame(wb.BackBuffer);
+                        videoGenerator.WriteFrame(wb.BackBuffer);
                     }
                     this.isWritingFrame = false;
                 }

@@ -229,21 +229,21 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
             }
             Tg.Children.Add(sT);
 
-            TranslateTransform tG = new TranslateTransform();
+            TranslateTransform translation = new TranslateTransform();
             if (translationByZoomRegion != null)
             {
-                tG.X = translationByZoomRegion.X * 3;
-                tG.Y = translationByZoomRegion.Y * 3;
+                translation.X = translationByZoomRegion.X * 3;
+                translation.Y = translationByZoomRegion.Y * 3;
             }
 
             //有放大和zoomRegion選區才做平移
             if(magnifierTranslation != null)
             {
-                tG.X += magnifierTranslation.X;
-                tG.Y += magnifierTranslation.Y;
+                translation.X += magnifierTranslation.X;
+                translation.Y += magnifierTranslation.Y;
             }
 
-            Tg.Children.Add(tG);
+            Tg.Children.Add(translation);
             magnifierImage.RenderTransform = Tg;
         }
         public void applyScaleTransFormTo_zoomSmallWidow()

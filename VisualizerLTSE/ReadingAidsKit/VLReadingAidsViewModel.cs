@@ -83,7 +83,7 @@ namespace com.dormetro.windows.VisualizerLTSE.ReadingAidsKit
         {
             if(isAction)
             {
-                double tmpRatio = 0.0;
+                double presetIndex = 0.0;
                 // Highlight has four presets (0 to 3) and the mask has three (0 to 2).
                 int maxCount = HighLightCount;
 
@@ -99,7 +99,7 @@ namespace com.dormetro.windows.VisualizerLTSE.ReadingAidsKit
                         HighLightIndex++;
                     }
                     HighLightIndex %= maxCount;
-                    tmpRatio = HighLightIndex; 
+                    presetIndex = HighLightIndex; 
                 }
                 else
                 {
@@ -110,13 +110,13 @@ namespace com.dormetro.windows.VisualizerLTSE.ReadingAidsKit
                         // -1, then (-1 + 4) % 4 = 3.
                         HighLightIndex = (HighLightIndex + maxCount) % maxCount;
                     }
-                    tmpRatio = HighLightIndex;
+                    presetIndex = HighLightIndex;
                 }
 
                 switch (MaskType)
                 {
                     case ReadingAidsType.ReadingHighLight:
-                        switch(tmpRatio)
+                        switch(presetIndex)
                         {
                             case 0:
                                 ViewHeightRatio = 0.0;
@@ -133,7 +133,7 @@ namespace com.dormetro.windows.VisualizerLTSE.ReadingAidsKit
                         }
                         break;
                     case ReadingAidsType.DarkMask:
-                        switch (tmpRatio)
+                        switch (presetIndex)
                         {
                             case 0:
                                 ViewHeightRatio = MaskRatio0;

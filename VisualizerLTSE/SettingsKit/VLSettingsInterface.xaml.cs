@@ -61,17 +61,17 @@ namespace com.dormetro.windows.VisualizerLTSE.SettingsKit
 
         public void refreshFileSequenceNum()
         {
-            int iTemp = 1;
+            int fileSN = 1;
             try
             {
-                iTemp = Convert.ToInt32(VLSettingsController.SharedSettings.AppSettingsHashtable[VLSettingsController.SettingsItem.FileSN]);
+                fileSN = Convert.ToInt32(VLSettingsController.SharedSettings.AppSettingsHashtable[VLSettingsController.SettingsItem.FileSN]);
             }
             catch (Exception)
             {
                 VLSettingsController.SharedSettings.AppSettingsHashtable[VLSettingsController.SettingsItem.FileSN] = 0;
-                iTemp = Convert.ToInt32(VLSettingsController.SharedSettings.AppSettingsHashtable[VLSettingsController.SettingsItem.FileSN]);
+                fileSN = Convert.ToInt32(VLSettingsController.SharedSettings.AppSettingsHashtable[VLSettingsController.SettingsItem.FileSN]);
             }
-            this.CustomFileNameSequenceNum.Text = string.Format("{0}", iTemp).PadLeft(5, '0');
+            this.CustomFileNameSequenceNum.Text = string.Format("{0}", fileSN).PadLeft(5, '0');
         }
     }
 }
