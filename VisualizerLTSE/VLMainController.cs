@@ -69,7 +69,7 @@ namespace com.dormetro.windows.VisualizerLTSE
         public List<VLSettingsWindow> ActionSettingsWindow { get; private set; } = new List<VLSettingsWindow>();
         public List<VLAboutWindow> ActionAboutWindow { get; private set; } = new List<VLAboutWindow>();
 
-        private readonly System.Timers.Timer _systemObserverTimer = new System.Timers.Timer(16.666666666666668);
+        private readonly System.Timers.Timer _systemObserverTimer = new System.Timers.Timer(1000.0 / 60);
 
         private DateTime SetThreadExecutionTime { get; set; }
 

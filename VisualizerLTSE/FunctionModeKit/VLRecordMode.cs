@@ -129,11 +129,11 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
         public override void PreparingPrimaryFunction()
         {
             IsPreparingPrimary = true;
-            Boolean NeedResolutionCheck;
+            Boolean isSupported;
             // If CheckFormat returns true, recording starts at once; otherwise this method leaves
             // IsPreparingPrimary set and starts nothing.
-            CheckFormat(1920,1080, out NeedResolutionCheck);
-            if (NeedResolutionCheck)
+            CheckFormat(1920,1080, out isSupported);
+            if (isSupported)
                 PrimaryFunction(true);
         }
         public void actionAfterRecordResolutionAlert(object isOk)

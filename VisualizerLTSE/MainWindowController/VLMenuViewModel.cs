@@ -351,7 +351,7 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
                 // touched by this pass.
                 IsSupportedDisplayMirror = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Mirror) && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Mirror);
                 IsSupportedDisplayRotate = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Rotate) && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Rotate);
-                IsSupportedDisplayZoom = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Zoom) && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Zoom); ;
+                IsSupportedDisplayZoom = ActionCamera != null && ActionCamera.hasCapability(ICCamera.Capability.Zoom) && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Zoom);
                 IsSupportedDisplayMagnify = ActionCamera != null && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Magnify);
                 IsSupportedDisplayReadingAids = ActionCamera != null && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.ReadingAids);
                 IsSupportedDisplayDevice = ActionCamera != null && LockMenuFunction.SupportedMenu.Contains(VLMenuButton.MenuType.Device);

@@ -174,14 +174,14 @@ namespace com.dormetro.windows.VisualizerLTSE.MainWindowController
                     }
                     // Screen.FromHandle picks the monitor holding most of the window. Its Bounds
                     // are in device pixels and cover the whole monitor, taskbar area included.
-                    var toolbarLeft = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.X / dpiFactorX;
-                    var toolbarTop = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.Y / dpiFactorX;
-                    var toolbarWidth = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.Width / dpiFactorX;
-                    var toolbarHeight = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.Height / dpiFactorX;
-                    window.Left = toolbarLeft;
-                    window.Top = toolbarTop;
-                    window.Width = toolbarWidth;
-                    window.Height = toolbarHeight;
+                    var screenLeft = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.X / dpiFactorX;
+                    var screenTop = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.Y / dpiFactorX;
+                    var screenWidth = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.Width / dpiFactorX;
+                    var screenHeight = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle).Bounds.Height / dpiFactorX;
+                    window.Left = screenLeft;
+                    window.Top = screenTop;
+                    window.Width = screenWidth;
+                    window.Height = screenHeight;
 
                     // Blocks edge dragging while full screen; the restore branch allows it again.
                     window.ResizeMode = ResizeMode.NoResize;
