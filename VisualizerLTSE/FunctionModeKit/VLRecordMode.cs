@@ -25,7 +25,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
     {
         public Object owner;
 
-        MF_VideoRecording.VideoGenerator mf_vg;
+        MF_VideoRecording.VideoGenerator videoGenerator;
         System.Windows.Threading.DispatcherTimer _timer;
         System.Windows.Threading.DispatcherTimer recordingTimer;
         /// <summary>
@@ -98,8 +98,6 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                 List<VLMenuButton.MenuType> support_menu = base.SupportedMenu;
                 if (IsPreparingPrimary || IsPrimaryAction)
                 {
-                    support_menu.Contains(VLMenuButton.MenuType.Mirror);
-                    support_menu.Contains(VLMenuButton.MenuType.Rotate);
                     if (support_menu.Contains(VLMenuButton.MenuType.Zoom))
                     {
                         support_menu.Remove(VLMenuButton.MenuType.Zoom);
@@ -131,11 +129,11 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
         public override void PreparingPrimaryFunction()
         {
             IsPreparingPrimary = true;
-            Boolean NeedResolutionCheck;
+            Boolean isSupported;
             // If CheckFormat returns true, recording starts at once; otherwise this method leaves
             // IsPreparingPrimary set and starts nothing.
-            CheckFormat(1920,1080, out NeedResolutionCheck);
-            if (NeedResolutionCheck)
+            CheckFormat(1920,1080, out isSupported);
+            if (isSupported)
                 PrimaryFunction(true);
         }
         public void actionAfterRecordResolutionAlert(object isOk)
@@ -195,17 +193,16 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                             int Width = Convert.ToInt32(dic[ICCamera.FormatKey.Width]);
                             // This 30 matches the 33 ms frame timer in StartEncode.
                             int FPS = 30;
-                            mf_vg = new VideoGenerator((int)Height,(int) Width, FPS, 5000);
-                            mf_vg.isLive = false;
-                            mf_vg.recordMsgDictionary = new Dictionary<VideoGenerator.image2videoSourceType, int>();
-                            mf_vg.recordMsgDictionary.Add(VideoGenerator.image2videoSourceType.SOURCE_TYPE_FRAME_BUFFER, FPS);
-                            String sourceName = outputString;
-                            mf_vg.InitializSinkWriter_thread(sourceName);
-                            mf_vg.setAudioSource("input0");
+                            videoGenerator = new VideoGenerator(Height, Width, FPS, 5000);
+                            videoGenerator.isLive = false;
+                            videoGenerator.recordMsgDictionary = new Dictionary<VideoGenerator.image2videoSourceType, int>();
+                            videoGenerator.recordMsgDictionary.Add(VideoGenerator.image2videoSourceType.SOURCE_TYPE_FRAME_BUFFER, FPS);
+                            videoGenerator.InitializSinkWriter_thread(outputString);
+                            videoGenerator.setAudioSource("input0");
                             // The pause total is reset so a new file does not inherit the offset
                             // from an earlier recording.
                             totalPauseTime = 0;
-                            mf_vg.setPause(false, totalPauseTime);
+                            videoGenerator.setPause(false, totalPauseTime);
                             isWritingFrame = false;
                             StartEncode();
                         }
@@ -237,9 +234,9 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                 {"IsAction", false}
             };
             PostFunctionaInfo("FunctionInfo", this, status_message);
-            if (mf_vg != null)
+            if (videoGenerator != null)
             {
-                mf_vg.close_recording();
+                videoGenerator.close_recording();
                 SaveVideo();
             }
         }
@@ -247,7 +244,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
         {
             // Pause and resume are ignored unless a recording is running; after a stop, _timer is
             // null.
-            if (mf_vg != null && _timer != null)
+            if (videoGenerator != null && _timer != null)
             {
                 DateTime tmpTime = System.DateTime.Now;
                 if (isAction)
@@ -265,7 +262,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                     }
                     // While paused, no frames are written and the elapsed counter is frozen, so
                     // the posted time excludes the paused span.
-                    mf_vg.setPause(true, totalPauseTime);
+                    videoGenerator.setPause(true, totalPauseTime);
 
                 }
                 else
@@ -278,7 +275,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                     totalPauseTime = totalPauseTime + tmpTime.Ticks;
                     // The generator gets the running total of paused ticks, not just the last
                     // pause.
-                    mf_vg.setPause(false, totalPauseTime);
+                    videoGenerator.setPause(false, totalPauseTime);
                     if (_timer != null)
                     {
                         _timer.Start();
@@ -292,7 +289,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
         }
         private void StartEncode()
         {
-            if (mf_vg != null)
+            if (videoGenerator != null)
             {
                 DateTime presenTime = System.DateTime.Now;
                 this.PostSecond = 0;
@@ -363,7 +360,7 @@ namespace com.dormetro.windows.VisualizerLTSE.FunctionModeKit
                         // The supplied image is cloned and wrapped in a WriteableBitmap, and its
                         // back buffer pointer is passed to the generator.
                         WriteableBitmap wb = new WriteableBitmap(getImageForVideo().Clone());
-                        mf_vg.WriteFrame(wb.BackBuffer);
+                        videoGenerator.WriteFrame(wb.BackBuffer);
                     }
                     this.isWritingFrame = false;
                 }
